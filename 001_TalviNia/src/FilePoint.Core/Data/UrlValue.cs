@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel;
+
+namespace Quabeno.Tools.SharePoint.Data
+{
+    [Serializable]
+    [TypeConverter(typeof(UrlConverter))]
+    public class UrlValue
+    {
+        public string Url { get; set; }
+        public string Description { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Web;
+
+namespace Quabeno.Tools.SharePoint.Extensions
+{
+	internal static class HttpRequestExtensions
+	{
+		public static string GetClientIp(this HttpRequest request)
+		{
+
+			if (!String.IsNullOrEmpty(request.ServerVariables["HTTP_X_FORWARDED_FOR"]))
+				return request.ServerVariables["HTTP_X_FORWARDED_FOR"].Split(',')[0].Trim();
+			else
+				return request.ServerVariables["REMOTE_ADDR"];
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace Quabeno.Tools.SharePoint.Data
+{
+    internal class DocumentEntity : ItemEntity
+    {
+    }
+}
