@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Quabeno.Tools.Core.Extensions;
 using Quabeno.Tools.SharePoint.Services.Localization;
-using Quabeno.Tools.SharePoint.Services.Metadata;
 
 namespace Quabeno.Tools.SharePoint.Provisioning.Advanced
 {

@@ -1,6 +1,5 @@
 namespace Quabeno.TalviNia.Services
 {
-	using Quabeno.Tools.SharePoint.LoggingService;
 	using Quabeno.Tools.SharePoint.Provisioning;
 	using Microsoft.SharePoint;
 	using System;

@@ -290,7 +290,7 @@ namespace Quabeno.TalviNia.Forms {
         internal Panel CreateFilePanel(FilePointFileInfo info, FileModes filemode) {
             Panel filePanel = new Panel { CssClass = info.CssClass, ToolTip = info.ToolTip };
             filePanel.Attributes.Add("data-itemid", info.ItemId.ToString());
-            if (filemode != FileModes.ReadOnly) {
+            if (filemode != FileModes.Display) {
                 CheckBox filecheckbox = new CheckBox {
                     ID = "filecheckbox_" + info.ItemId + "_" + info.FileName,
                 };

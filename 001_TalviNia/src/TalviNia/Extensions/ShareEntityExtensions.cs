@@ -169,7 +169,7 @@ namespace Quabeno.TalviNia.Extensions
         {
             return (int)Math.Ceiling((float)entity.GetMinimalQuota(folder) / 1048576);
         }
-        public static string ResolveCalculatedValue(string value)
+        public static string ResolveCalculatedValue(this string value)
         {
             if (!string.IsNullOrWhiteSpace(value) && value.Contains(";#"))
                 return value.Split(new string[] { ";#" }, StringSplitOptions.None)[1];

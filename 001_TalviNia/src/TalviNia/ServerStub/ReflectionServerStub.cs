@@ -37,7 +37,7 @@ namespace Quabeno.Tools.SharePoint.ServerStub
 
 
     internal abstract class ReflectionServerStub<T>
-        : ServerStub where T : new()
+        : Microsoft.SharePoint.Client.ServerStub where T : new()
 
     {
         #region fields

@@ -1,4 +1,4 @@
-using Quabeno.RalbeTec.Entity.Constants;
+using Quabeno.RalbeTec;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 using System;

@@ -1,4 +1,4 @@
-using Quabeno.RalbeTec.Entity.Constants;
+using Quabeno.RalbeTec;
 using System;
 using System.Web.SessionState;
 

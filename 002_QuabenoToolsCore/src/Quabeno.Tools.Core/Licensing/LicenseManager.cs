@@ -40,21 +40,21 @@ namespace Quabeno.Tools.Core.Licensing {
             try {
                 licenseData = LoadLicenseData();
             } catch (Exception ex) {
-                return new T {ValidationCode = LicenseValidationResult.InvalidDataStorageCode, ValidationMessage = "Invalid license data storage: " + ex.ToString()};
+                return new T {ValidationCode = LicenseValidationCode.InvalidStorage, ValidationMessage = "Invalid license data storage: " + ex.ToString()};
             }
 
             if (licenseData == null || string.IsNullOrEmpty(licenseData.Trim()))
-                return new T { ValidationCode = LicenseValidationResult.NoDataFoundCode, ValidationMessage = "No license data found" };
+                return new T { ValidationCode = LicenseValidationCode.Missing, ValidationMessage = "No license data found" };
 
             LicenseData license = null;
             try {
                 license = new LicenseData(licenseData);
             } catch (Exception ex) {
-                return new T { ValidationCode = LicenseValidationResult.DeserializationFailedCode, ValidationMessage = "Failed to deserialize license data: " + ex.ToString() };
+                return new T { ValidationCode = LicenseValidationCode.InvalidDeserialization, ValidationMessage = "Failed to deserialize license data: " + ex.ToString() };
             }
 
             if (license == null)
-                return new T { ValidationCode = LicenseValidationResult.DeserializedDataNullCode, ValidationMessage = "Deserialized license data is null" };
+                return new T { ValidationCode = LicenseValidationCode.InvalidNullDeserialization, ValidationMessage = "Deserialized license data is null" };
 
             // Signature check
             try {
@@ -62,17 +62,17 @@ namespace Quabeno.Tools.Core.Licensing {
                 doc.XmlResolver = null;
                 doc.LoadXml(licenseData);
                 if (!doc.ValidateSignature(Convert.FromBase64String(PublicKey)))
-                    return new T { ValidationCode = LicenseValidationResult.InvalidSignatureCode, ValidationMessage = "Invalid signature" };
+                    return new T { ValidationCode = LicenseValidationCode.InvalidSignature, ValidationMessage = "Invalid signature" };
 
             } catch (Exception ex) {
-                return new T { ValidationCode = LicenseValidationResult.SignatureCheckFailedCode, ValidationMessage = "Failed to check signature: " + ex.ToString() };
+                return new T { ValidationCode = LicenseValidationCode.SignatureCheckFailed, ValidationMessage = "Failed to check signature: " + ex.ToString() };
             }
 
             var validatedLicense = new T();
             try {
                 validatedLicense.InitializeFromLicenseData(license);
             } catch (Exception ex) {
-                return new T { ValidationCode = LicenseValidationResult.InitializeFailedCode, ValidationMessage = "Failed to initialize license: " + ex.ToString() };
+                return new T { ValidationCode = LicenseValidationCode.InvalidData, ValidationMessage = "Failed to initialize license: " + ex.ToString() };
             }
 
             try {
@@ -80,7 +80,7 @@ namespace Quabeno.Tools.Core.Licensing {
                 validatedLicense.ValidationCode = result.Code;
                 validatedLicense.ValidationMessage = result.Message ?? string.Empty;
             } catch (Exception ex) {
-                return new T { ValidationCode = LicenseValidationResult.LicenseValidationFailedCode, ValidationMessage = "Failed to initialize validate license: " + ex.ToString() };
+                return new T { ValidationCode = LicenseValidationCode.ValidationFailed, ValidationMessage = "Failed to initialize validate license: " + ex.ToString() };
             }
 
             return validatedLicense;

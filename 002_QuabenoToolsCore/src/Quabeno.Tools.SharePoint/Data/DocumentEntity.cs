@@ -1,6 +1,8 @@
 namespace Quabeno.Tools.SharePoint.Data
 {
-    internal class DocumentEntity : ItemEntity
+    public class DocumentEntity : ItemEntity
     {
+        [FieldMapping("FileRef")]
+        public string FileRef { get; set; }
     }
 }

@@ -2,7 +2,7 @@ using Microsoft.SharePoint;
 
 namespace Quabeno.Tools.SharePoint.Data
 {
-    internal abstract class EntityBase
+    public abstract class EntityBase
     {
         [PermissionMapping(SPBasePermissions.EditListItems, true)]
         public bool UserHasEditPermission { get; internal set; }

@@ -62,6 +62,12 @@ namespace Quabeno.Tools.SharePoint.Data
             }
         }
 
+        internal object GetFieldValue(Type targetType, SPListItemVersion version, SPFieldCollection fields)
+        {
+            var versionField = this.IdentifierIsGuid ? fields[new Guid(this.Identifier)] : fields.GetFieldByInternalName(this.Identifier);
+            return version[versionField.InternalName].ConvertSharePointFieldValue(version.ListItem.Web, targetType);
+        }
+
         internal void SetFieldValue(object propertyValue, SPListItem listItem)
         {
             var docField = this.IdentifierIsGuid ? listItem.Fields[new Guid(this.Identifier)] : listItem.Fields.GetFieldByInternalName(this.Identifier);

@@ -2,7 +2,7 @@ using System;
 
 namespace Quabeno.Tools.SharePoint.Data
 {
-    internal class ItemEntity : EntityBase
+    public class ItemEntity : EntityBase
     {
         [FieldMapping("fa564e0f-0c70-4ab9-b863-0177e6ddd247")]
         public string Title { get; set; }

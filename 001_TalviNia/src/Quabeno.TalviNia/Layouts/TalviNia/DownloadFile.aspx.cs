@@ -2,8 +2,6 @@ namespace Quabeno.TalviNia.Forms
 {
     using Quabeno.TalviNia.Data;
     using Quabeno.TalviNia.Extensions;
-    using Quabeno.TalviNia.Layouts.TalviNia;
-    using Quabeno.TalviNia.Layouts.TalviNia.Helpers;
     using Quabeno.TalviNia.Services;
     using Quabeno.Tools;
     using Quabeno.Tools.SharePoint.Extensions;

@@ -224,7 +224,7 @@ namespace Quabeno.RalbeTec.Pages
             if (this.currentMode == SPControlMode.New)
             {
                 string requestType = this.Request.Params["type"];
-                this.currentType = requestType == "r" ? NavigationEntryType.RootNode : requestType == "s" || requestType == "sd" ? NavigationEntryType.SubNode : NavigationEntryType.RootNode;
+                this.currentType = requestType == "r" ? NavigationEntryType.RootNode : requestType == "s" || requestType == "sd" ? NavigationEntryType.StaticSubNode : NavigationEntryType.RootNode;
             }
             else
             {
@@ -250,12 +250,12 @@ namespace Quabeno.RalbeTec.Pages
             }
             else
             {
-                this.nodeType.Items.Add(new ListItem(LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeType_Sub_Title"), Convert.ToString((int)NavigationEntryType.SubNode)));
+                this.nodeType.Items.Add(new ListItem(LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeType_Sub_Title"), Convert.ToString((int)NavigationEntryType.StaticSubNode)));
                 LicenseService licenseService = new LicenseService();
                 if (licenseService.IsValidAdvancedEdition(licenseService.GetLicense()))
                 {
-                    this.nodeType.Items.Add(new ListItem(LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeType_SubDynamicWeb_Title"), Convert.ToString((int)NavigationEntryType.DynamicSubNodeWebScope)));
-                    this.nodeType.Items.Add(new ListItem(LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeType_SubDynamicSite_Title"), Convert.ToString((int)NavigationEntryType.DynamicSubNodeSiteScope)));
+                    this.nodeType.Items.Add(new ListItem(LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeType_SubDynamicWeb_Title"), Convert.ToString((int)NavigationEntryType.DynamicSubNodeWeb)));
+                    this.nodeType.Items.Add(new ListItem(LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeType_SubDynamicSite_Title"), Convert.ToString((int)NavigationEntryType.DynamicSubNodeSite)));
                 }
             }
         }

@@ -62,6 +62,17 @@ namespace Quabeno.Tools.SharePoint.Extensions
             }
         }
 
+        /// <summary>
+        /// Gets the site column with the specified unique identifier without throwing an exception if it does not exist.
+        /// </summary>
+        /// <param name="web">This instance</param>
+        /// <param name="id">The unique identifier of the field.</param>
+        /// <returns>An instance of the field if it exists, otherwise null.</returns>
+        public static SPField GetWebFieldSafe(this SPWeb web, Guid id)
+        {
+            return web.Fields.Cast<SPField>().Where(f => f.Id.Equals(id)).FirstOrDefault();
+        }
+
         public static SPList FindListByName(this SPWeb web, string name)
         {
             return web.Lists.Cast<SPList>().Where(list => list.RootFolder.Name.Equals(name, StringComparison.InvariantCulture)).FirstOrDefault();

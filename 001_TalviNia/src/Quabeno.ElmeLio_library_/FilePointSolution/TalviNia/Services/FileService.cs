@@ -1,5 +1,4 @@
 using Quabeno.TalviNia.Data;
-using Quabeno.TalviNia.Helpers;
 using Quabeno.Tools.SharePoint.Data;
 using Quabeno.Tools.SharePoint.Extensions;
 using Microsoft.SharePoint;
@@ -319,7 +318,7 @@ namespace Quabeno.TalviNia.Services
         {
             if (BlockedFileTypes == null || WebFileExtensions == null)
             {
-                SPWebExtensions.RunAsElevatedUnsafeUpdate(
+                Quabeno.Tools.SharePoint.Extensions.SPWebExtensions.RunAsElevatedUnsafeUpdate(
                     SPContext.Current.Web,
                     delegate (SPSite elvSite, SPWeb elvWeb)
                     {

@@ -402,7 +402,7 @@ namespace Quabeno.TalviNia.Forms
 
                 if (!string.IsNullOrEmpty(this.RecipientEmailsBox.Text))
                 {
-                    if (NotificationService.VerfiyRecipients(this.RecipientEmailsBox.Text).Length == 0)
+                    if (NotificationService.VerfiyRecipients(this.RecipientEmailsBox.Text, false).Length == 0)
                     {
                         this.RecipientEmailsValidationLabel.Text = LocalizationService.Instance.GetLocalizedString("Forms_Share_Error_EMailInvalid");
                         this.ShowMailControlsToggle.Checked = true;
@@ -492,7 +492,7 @@ namespace Quabeno.TalviNia.Forms
             if (License.IsValid == false)
             {
                 this.MainControlsTable.Visible = false;
-                this.FormValidationLabel.Text = GetLicenseErrorMessage("License_Error_ExpiredInternal");
+                this.FormValidationLabel.Text = GetLicenseErrorMessage("License_Error_ExpiredInternal", false);
             }
         }
 
@@ -590,7 +590,7 @@ namespace Quabeno.TalviNia.Forms
                     EvaluateConfigurationValues(web, entity);
                     UpdateUsedLabel(folder);
 
-                    var layoutsUrl = SPContext.Current.Web.GetVersionedLayoutsUrl();
+                    var layoutsUrl = SPContext.Current.Web.GetVersionedLayoutsUrl(false);
                     var selectedDownloadBasePath = layoutsUrl + "/Quabeno.TalviNia/forms/DownloadFiles.aspx?folder=" + this.FolderGuid.ToString() + "&files=";
                     this.DownloadSelectedUploadedFiles.Attributes.Add("data-url", selectedDownloadBasePath);
                     if (entity.UserHasEditPermission == false)
@@ -942,7 +942,7 @@ namespace Quabeno.TalviNia.Forms
                 {
                     foreach (var member in entity.Members)
                     {
-                        if (this.Members.AllEntities.Any(pe => pe.Key.Equals(member.LoginName)) == false)
+                        if (this.Members.AllEntities.Any(pe => pe.Key.Equals(member.User.LoginName)) == false)
                         {
                             var userName = member.User != null ? member.User.LoginName : string.Empty;
                             if (!string.IsNullOrWhiteSpace(userName))
@@ -959,7 +959,7 @@ namespace Quabeno.TalviNia.Forms
                 {
                     foreach (var owner in entity.Owners)
                     {
-                        if (this.Owners.AllEntities.Any(pe => pe.Key.Equals(owner.LoginName)) == false)
+                        if (this.Owners.AllEntities.Any(pe => pe.Key.Equals(owner.User.LoginName)) == false)
                         {
                             var userName = owner.User != null ? owner.User.LoginName : string.Empty;
                             if (!string.IsNullOrWhiteSpace(userName))
@@ -1048,7 +1048,7 @@ namespace Quabeno.TalviNia.Forms
 
         private void OnEdit(object sender, EventArgs args)
         {
-            SPUtility.Redirect(SPContext.Current.Web.GetVersionedLayoutsUrl() + "/Quabeno.TalviNia/forms/CreateShare.aspx?hash=" + this.FolderGuid.ToString(), SPRedirectFlags.Default, HttpContext.Current);
+            SPUtility.Redirect(SPContext.Current.Web.GetVersionedLayoutsUrl(false) + "/Quabeno.TalviNia/forms/CreateShare.aspx?hash=" + this.FolderGuid.ToString(), SPRedirectFlags.Default, HttpContext.Current);
         }
 
         private bool SendLinkToUsers()
@@ -1189,7 +1189,7 @@ namespace Quabeno.TalviNia.Forms
 
                         if (success)
                         {
-                            fileInfo = FileService.UploadFileToFolder(web, shareEntity, this.Page, folder, postedFile, redirectUrl, SPContext.Current.Web.CurrentUser.LoginName, shareEntity.UserHasEditPermission);
+                            fileInfo = FileService.UploadFileToFolder(web, shareEntity, this.Page, folder, postedFile, redirectUrl, SPContext.Current.Web.CurrentUser.LoginName, shareEntity.UserHasEditPermission, false);
                         }
                         else
                         {
@@ -1215,7 +1215,7 @@ namespace Quabeno.TalviNia.Forms
         private string GenerateRedirectUrl(SPWeb web)
         {
             var redirectUrl = string.Empty;
-            redirectUrl = SPContext.Current.Web.GetVersionedLayoutsUrl() + "/Quabeno.TalviNia/forms/CreateShare.aspx" + "?hash=" + this.FolderGuid.ToString();
+            redirectUrl = SPContext.Current.Web.GetVersionedLayoutsUrl(false) + "/Quabeno.TalviNia/forms/CreateShare.aspx" + "?hash=" + this.FolderGuid.ToString();
             if (!string.IsNullOrWhiteSpace(this.RecipientEmailsBox.Text))
             {
                 redirectUrl += "&recipients=" + Uri.EscapeDataString(this.RecipientEmailsBox.Text);

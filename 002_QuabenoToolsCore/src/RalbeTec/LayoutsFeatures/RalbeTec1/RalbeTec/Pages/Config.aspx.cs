@@ -99,7 +99,7 @@ namespace Quabeno.RalbeTec.Pages
                     break;
             }
 
-            if (scope == Scopes.Invalid || scopeId == Guid.Empty)
+            if (scope == Scopes.Undefined || scopeId == Guid.Empty)
             {
                 this.Controls.Clear();
                 this.Controls.Add(new Label
@@ -240,7 +240,7 @@ namespace Quabeno.RalbeTec.Pages
                         break;
                 }
 
-                if (InheritanceScopeDropDown.Items.Count > 0 && this.configData.InheritanceScope != Scopes.Invalid)
+                if (InheritanceScopeDropDown.Items.Count > 0 && this.configData.InheritanceScope != Scopes.Undefined)
                     InheritanceScopeDropDown.SelectedValue = ScopeUtility.GetScope(this.configData.InheritanceScope);
                 this.OnInheritanceScopeChanged(null, null);
 
@@ -292,7 +292,7 @@ namespace Quabeno.RalbeTec.Pages
             {
                 cacheTimeout = 0;
             }
-            var resolutieBehavior = this.ResolutionBehaviorDropDown.SelectedValue == "show" ? NodeResolutionBehaviors.Show : NodeResolutionBehaviors.Invalid;
+            var resolutieBehavior = this.ResolutionBehaviorDropDown.SelectedValue == "show" ? NodeResolutionBehaviors.Show : NodeResolutionBehaviors.Undefined;
             var aggregationMode = this.AggregationModeDropDown.SelectedValue == "search" ? AggregationModes.Search : AggregationModes.Direct;
 
             // save configuration
