@@ -155,16 +155,15 @@ namespace Microsoft.SharePoint.Administration
     /// <summary>The content web service: its web applications and the web.config modifications applied to them.</summary>
     public class SPWebService : SPService
     {
-        private static SPWebService content;
-        internal static SPWebService CreateContentService() { return content = new SPWebService("", null); }
+        internal static SPWebService CreateContentService() { return new SPWebService("", null); }
         public SPWebService(string name, SPFarm farm) : base(name, farm)
         {
             WebApplications = new SPWebApplicationCollection(this);
             WebConfigModifications = new Collection<SPWebConfigModification>();
             Features = new SPFeatureCollection(this);
         }
-        public static SPWebService ContentService { get { return content; } }
-        public static SPWebService AdministrationService { get { return content; } }
+        public static SPWebService ContentService { get { return SPFarm.Local.Services.GetValue<SPWebService>(); } }
+        public static SPWebService AdministrationService { get { return ContentService; } }
         public SPWebApplicationCollection WebApplications { get; private set; }
         public Collection<SPWebConfigModification> WebConfigModifications { get; private set; }
         public SPFeatureCollection Features { get; private set; }
@@ -240,31 +239,37 @@ namespace Microsoft.SharePoint.Administration
             return result;
         }
 
+        private readonly List<SPWebConfigModification> applied = new List<SPWebConfigModification>();
+
+        /// <summary>
+        /// Brings web.config in line with the modifications: a child node is found by its Name (an XPath below Path) and
+        /// added or replaced; one applied before and no longer wanted is removed. The file is written only when it changes.
+        /// </summary>
         internal void ApplyWebConfig(IEnumerable<SPWebConfigModification> serviceModifications)
         {
             if (string.IsNullOrEmpty(WebConfigPath) || !File.Exists(WebConfigPath)) return;
             var doc = new XmlDocument { PreserveWhitespace = true };
             doc.Load(WebConfigPath);
             string before = doc.OuterXml;
-            var wanted = serviceModifications.Concat(WebConfigModifications).OrderBy(m => m.Sequence).ToList();
-            // remove what a modification applied earlier and no longer wants
-            foreach (XmlElement applied in doc.SelectNodes("//*[@spmodowner]").Cast<XmlElement>().ToList())
+            var wanted = serviceModifications.Concat(WebConfigModifications)
+                .Where(m => m.Type == SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode).OrderBy(m => m.Sequence).ToList();
+            foreach (var old in applied.Where(o => !wanted.Any(m => m.Path == o.Path && m.Name == o.Name)))
             {
-                string owner = applied.GetAttribute("spmodowner"), name = applied.GetAttribute("spmodname");
-                if (!wanted.Any(m => m.Owner == owner && m.Name == name)) applied.ParentNode.RemoveChild(applied);
+                var node = doc.SelectSingleNode(old.Path + "/" + old.Name);
+                if (node != null) node.ParentNode.RemoveChild(node);
             }
-            foreach (var mod in wanted.Where(m => m.Type == SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode))
+            foreach (var mod in wanted)
             {
                 var parent = EnsurePath(doc, mod.Path);
                 var fragment = new XmlDocument();
                 fragment.LoadXml(mod.Value);
-                var node = (XmlElement)doc.ImportNode(fragment.DocumentElement, true);
-                node.SetAttribute("spmodowner", mod.Owner);
-                node.SetAttribute("spmodname", mod.Name);
-                var existing = parent.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.GetAttribute("spmodowner") == mod.Owner && e.GetAttribute("spmodname") == mod.Name);
+                var node = doc.ImportNode(fragment.DocumentElement, true);
+                var existing = parent.SelectSingleNode(mod.Name);
                 if (existing == null) parent.AppendChild(node);
                 else if (existing.OuterXml != node.OuterXml) parent.ReplaceChild(node, existing);
             }
+            applied.Clear();
+            applied.AddRange(wanted);
             if (doc.OuterXml != before) doc.Save(WebConfigPath);
         }
 

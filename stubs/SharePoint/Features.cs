@@ -22,6 +22,7 @@ namespace Microsoft.SharePoint
         public string ReceiverAssembly { get; internal set; }
         public string ReceiverClass { get; internal set; }
         public string RootDirectory { get; internal set; }
+        public bool ActivateOnDefault { get; internal set; }
         public string GetTitle(CultureInfo culture) { return Title; }
 
         internal SPFeatureReceiver CreateReceiver()
@@ -52,7 +53,8 @@ namespace Microsoft.SharePoint
                 Scope = (SPFeatureScope)Enum.Parse(typeof(SPFeatureScope), root.GetAttribute("Scope")),
                 ReceiverAssembly = root.GetAttribute("ReceiverAssembly"),
                 ReceiverClass = root.GetAttribute("ReceiverClass"),
-                RootDirectory = System.IO.Path.GetDirectoryName(featureXmlPath)
+                RootDirectory = System.IO.Path.GetDirectoryName(featureXmlPath),
+                ActivateOnDefault = !string.Equals(root.GetAttribute("ActivateOnDefault"), "FALSE", StringComparison.OrdinalIgnoreCase)
             };
             definitions[definition.Id] = definition;
             var receiver = definition.CreateReceiver();

@@ -94,9 +94,12 @@ namespace Microsoft.SharePoint
         private readonly SPWeb web;
         private readonly string url;
         internal SPFile(SPListItem item) { this.item = item; web = item.Web; }
+        private readonly SPView view;
         internal SPFile(SPWeb web, string serverRelativeUrl) { this.web = web; url = serverRelativeUrl; }
+        /// <summary>A list view's page.</summary>
+        internal SPFile(SPWeb web, SPView view) : this(web, view.ServerRelativeUrl) { this.view = view; }
 
-        public bool Exists { get { return item != null && item.ParentList.Data.Items.Contains(item.Data); } }
+        public bool Exists { get { return view != null ? view.ParentList.Views.Contains(view) : item != null && item.ParentList.Data.Items.Contains(item.Data); } }
         public string Name { get { return item != null ? item.Data.Name : url.Split('/').Last(); } }
         public string ServerRelativeUrl { get { return item != null ? item.Data.ServerRelativeUrl : url; } }
         public string Url { get { return item != null ? item.Url : url; } }
@@ -127,6 +130,14 @@ namespace Microsoft.SharePoint
         /// <summary>Moves the file to another URL in the same library.</summary>
         public void MoveTo(string newUrl, bool bOverWrite)
         {
+            if (view != null)
+            {
+                string root = view.ServerRelativeUrl.Substring(0, view.ServerRelativeUrl.Length - view.PageName.Length);
+                string page = newUrl.StartsWith("/") ? newUrl : SPUrl.Combine(web.ServerRelativeUrl, newUrl);
+                if (!page.StartsWith(root, StringComparison.OrdinalIgnoreCase)) throw new SPException("A view page can only move within its list.");
+                view.PageName = page.Substring(root.Length);
+                return;
+            }
             string target = newUrl.StartsWith("/") ? newUrl : SPUrl.Combine(web.ServerRelativeUrl, newUrl);
             var existing = item.ParentList.Data.Items.FirstOrDefault(i => i != item.Data && string.Equals(i.ServerRelativeUrl, target, StringComparison.OrdinalIgnoreCase));
             if (existing != null)

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
@@ -20,7 +21,7 @@ namespace Microsoft.SharePoint
             if (fields != null) foreach (var f in fields) ViewFields.Add(f);
             Scope = SPViewScope.Default;
         }
-        private string PageName;
+        internal string PageName;
         public Guid ID { get; private set; }
         public string Title { get; set; }
         public string Url { get { return list.RootFolderUrl.Substring(list.Web.ServerRelativeUrl.TrimEnd('/').Length + 1) + "/" + PageName; } }
@@ -86,9 +87,10 @@ namespace Microsoft.SharePoint
         /// <summary>Creates a view page of the list; a title with resource tokens is resolved in the web's language.</summary>
         public SPView Add(string strViewName, StringCollection strCollViewFields, string strQuery, uint iRowLimit, bool bPaged, bool bMakeViewDefault)
         {
-            string page = strViewName.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase) ? strViewName : strViewName + ".aspx";
+            string title = SPUtility.GetLocalizedString(strViewName, null, list.ParentWeb.Language);
+            string page = title.Replace(" ", string.Empty) + (title.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase) ? string.Empty : ".aspx");
             if (list.Data.IsLibrary) page = "Forms/" + page;
-            var view = new SPView(list.Data, Guid.NewGuid(), strViewName, page, strCollViewFields, strQuery, iRowLimit, bPaged, bMakeViewDefault);
+            var view = new SPView(list.Data, Guid.NewGuid(), title, page, strCollViewFields, strQuery, iRowLimit, bPaged, bMakeViewDefault);
             if (bMakeViewDefault) foreach (var v in list.Data.Views) v.DefaultView = false;
             list.Data.Views.Add(view);
             return view;

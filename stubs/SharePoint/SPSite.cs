@@ -200,7 +200,7 @@ namespace Microsoft.SharePoint
                 var context = http.Items["SPContext"] as SPContext;
                 if (context == null)
                 {
-                    context = new SPContext(http.Request.Url);
+                    context = new SPContext(new Uri(http.Request.Url, http.Request.RawUrl));
                     http.Items["SPContext"] = context;
                 }
                 return context;

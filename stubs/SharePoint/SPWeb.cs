@@ -155,6 +155,8 @@ namespace Microsoft.SharePoint
             {
                 var item = list.Items.FirstOrDefault(i => !i.IsFolder && string.Equals(i.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
                 if (item != null) return new SPFile(new SPList(this, list).Wrap(item));
+                var view = list.Views.FirstOrDefault(v => string.Equals(v.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
+                if (view != null) return new SPFile(this, view);
             }
             return new SPFile(this, url);
         }

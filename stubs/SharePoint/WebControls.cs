@@ -250,6 +250,28 @@ namespace Microsoft.SharePoint.WebPartPages
     public class WebPart : System.Web.UI.WebControls.WebParts.WebPart
     {
         public virtual string LoadResource(string id) { return id; }
+
+        /// <summary>
+        /// The page's web part manager, as every SharePoint page has one. Mono's System.Web has no WebPartManager, so web
+        /// parts deriving from this class find this one under that name; the page is in Design mode when its query says so.
+        /// </summary>
+        protected sealed class WebPartManager
+        {
+            private WebPartManager(string mode) { DisplayMode = new WebPartDisplayMode(mode); }
+            public WebPartDisplayMode DisplayMode { get; private set; }
+            public static WebPartManager GetCurrentWebPartManager(Page page)
+            {
+                return new WebPartManager(page != null && page.Request.QueryString["DisplayMode"] == "Design" ? "Design" : "Browse");
+            }
+        }
+
+        protected sealed class WebPartDisplayMode
+        {
+            internal WebPartDisplayMode(string name) { Name = name; }
+            public string Name { get; private set; }
+        }
+        /// <summary>Rendered without a direction (Mono's web part leaves this member unimplemented).</summary>
+        public override ContentDirection Direction { get { return ContentDirection.NotSet; } set { } }
         public virtual ToolPart[] GetToolParts() { return new ToolPart[0]; }
     }
 

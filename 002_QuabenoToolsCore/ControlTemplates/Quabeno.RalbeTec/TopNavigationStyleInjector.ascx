@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="Quabeno.RalbeTec.Controls.TopNavigationStyleInjector, Quabeno.RalbeTec" %>

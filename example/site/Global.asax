@@ -1,0 +1,1 @@
+<%@ Application Inherits="Quabeno.Example.Host.Global" Language="C#" %>
