@@ -30,6 +30,7 @@ for part in 001_TalviNia 002_QuabenoToolsCore; do
   cp -r "$ROOT/$part/Features/." "$SITE/Features/"
 done
 cp -r "$ROOT/stubs/SharePoint/Resources/." "$SITE/Resources/" 2>/dev/null || true
+cp -r "$ROOT/stubs/SharePoint/Layouts/." "$SITE/_layouts/15/"
 sed -e "s|@SITE_URL@|http://127.0.0.1:$PORT/|" -e "s|@SITE_OWNER@|$SITE_OWNER|" -e "s|@MAIL_DROP@|$MAIL_DROP|" -e "s|@MAIL_FROM@|$MAIL_FROM|" \
   "$EXAMPLE/site/web.config" > "$SITE/web.config"
 

@@ -84,7 +84,7 @@ namespace Quabeno.RalbeTec.Pages
                 case Scopes.WebApplication:
                     try
                     {
-                        this.scopeId = new Guid(this.Request.Params["id"]);
+                        this.scopeId = new Guid(this.Request.Params["scopeid"]);
                     }
                     catch (Exception exp)
                     {
