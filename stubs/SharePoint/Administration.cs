@@ -97,7 +97,7 @@ namespace Microsoft.SharePoint.Administration
     }
     public enum SPJobLockType { None, ContentDatabase, Job }
 
-    /// <summary>A timer job. Update() registers it on its service; RunNow() executes it at once.</summary>
+    /// <summary>A timer job. Update() registers it on its service; RunNow() executes it at once, as the timer service's account.</summary>
     public abstract class SPJobDefinition : SPPersistedObject
     {
         protected SPJobDefinition() { }
@@ -123,7 +123,7 @@ namespace Microsoft.SharePoint.Administration
             }
         }
         public override void Delete() { if (Service != null) Service.JobDefinitions.Remove(this); }
-        public void RunNow() { LastRunTime = DateTime.Now; Execute(Guid.Empty); }
+        public void RunNow() { LastRunTime = DateTime.Now; SPSecurity.RunWithElevatedPrivileges(() => Execute(Guid.Empty)); }
     }
     public abstract class SPSchedule { }
     public class SPHourlySchedule : SPSchedule

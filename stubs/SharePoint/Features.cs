@@ -23,6 +23,8 @@ namespace Microsoft.SharePoint
         public string ReceiverClass { get; internal set; }
         public string RootDirectory { get; internal set; }
         public bool ActivateOnDefault { get; internal set; }
+        /// <summary>The names of the CustomUpgradeAction elements of the Feature.xml.</summary>
+        public List<string> UpgradeActions { get; internal set; }
         public string GetTitle(CultureInfo culture) { return Title; }
 
         internal SPFeatureReceiver CreateReceiver()
@@ -54,7 +56,8 @@ namespace Microsoft.SharePoint
                 ReceiverAssembly = root.GetAttribute("ReceiverAssembly"),
                 ReceiverClass = root.GetAttribute("ReceiverClass"),
                 RootDirectory = System.IO.Path.GetDirectoryName(featureXmlPath),
-                ActivateOnDefault = !string.Equals(root.GetAttribute("ActivateOnDefault"), "FALSE", StringComparison.OrdinalIgnoreCase)
+                ActivateOnDefault = !string.Equals(root.GetAttribute("ActivateOnDefault"), "FALSE", StringComparison.OrdinalIgnoreCase),
+                UpgradeActions = root.GetElementsByTagName("CustomUpgradeAction", root.NamespaceURI).Cast<XmlElement>().Select(a => a.GetAttribute("Name")).ToList()
             };
             definitions[definition.Id] = definition;
             var receiver = definition.CreateReceiver();
@@ -73,6 +76,15 @@ namespace Microsoft.SharePoint
         public object Parent { get; private set; }
         public Hashtable Properties { get; private set; }
         public DateTime TimeActivated { get; internal set; }
+
+        /// <summary>Upgrades the activated feature: calls its receiver's FeatureUpgrading once per custom upgrade action.</summary>
+        public void Upgrade(bool force)
+        {
+            var receiver = Definition.CreateReceiver();
+            if (receiver == null) return;
+            foreach (var action in Definition.UpgradeActions)
+                receiver.FeatureUpgrading(new SPFeatureReceiverProperties(Definition, this), action, new Dictionary<string, string>());
+        }
     }
 
     /// <summary>The features activated at one scope (farm, web application, site or web).</summary>

@@ -3,9 +3,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -111,15 +113,17 @@ namespace Microsoft.SharePoint.Utilities
         }
 
         /// <summary>
-        /// Sends an HTML mail through System.Net.Mail and the host's mail settings (a pickup directory drops .eml files);
-        /// the sender is the "from" header, else the SPOutboundMailSender setting. False when it cannot be sent.
+        /// Sends an HTML mail through System.Net.Mail and the mail settings of the web's web application (the &lt;smtp&gt; element of
+        /// its web.config, else of the program's configuration; a pickup directory drops .eml files); the sender is the "from"
+        /// header, else the settings' from, else the SPOutboundMailSender setting. False when it cannot be sent.
         /// </summary>
         public static bool SendEmail(SPWeb web, StringDictionary messageHeaders, string messageBody)
         {
             try
             {
+                var smtp = GetMailSettings(web);
                 string from = messageHeaders["from"];
-                if (string.IsNullOrEmpty(from)) from = Environment.GetEnvironmentVariable("SPOutboundMailSender") ?? "sharepoint@localhost";
+                if (string.IsNullOrEmpty(from)) from = smtp != null && !string.IsNullOrEmpty(smtp.From) ? smtp.From : Environment.GetEnvironmentVariable("SPOutboundMailSender") ?? "sharepoint@localhost";
                 using (var message = new MailMessage { From = new MailAddress(from), Subject = messageHeaders["subject"] ?? string.Empty, Body = messageBody, IsBodyHtml = true })
                 {
                     message.BodyEncoding = System.Text.Encoding.UTF8;
@@ -129,7 +133,16 @@ namespace Microsoft.SharePoint.Utilities
                     foreach (var bcc in Split(messageHeaders["bcc"])) message.Bcc.Add(bcc);
                     foreach (var replyTo in Split(messageHeaders["reply-to"])) message.ReplyToList.Add(replyTo);
                     if (message.To.Count + message.CC.Count + message.Bcc.Count == 0) return false;
-                    using (var client = new SmtpClient()) client.Send(message);
+                    using (var client = new SmtpClient())
+                    {
+                        if (smtp != null)
+                        {
+                            client.DeliveryMethod = smtp.DeliveryMethod;
+                            client.PickupDirectoryLocation = smtp.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                            if (!string.IsNullOrEmpty(smtp.Network.Host)) { client.Host = smtp.Network.Host; client.Port = smtp.Network.Port; }
+                        }
+                        client.Send(message);
+                    }
                 }
                 return true;
             }
@@ -138,6 +151,14 @@ namespace Microsoft.SharePoint.Utilities
                 if (ex is FormatException || ex is SmtpException || ex is InvalidOperationException || ex is ArgumentException) return false;
                 throw;
             }
+        }
+        private static SmtpSection GetMailSettings(SPWeb web)
+        {
+            string path = web == null ? null : web.Site.WebApplication.WebConfigPath;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path)) return null;
+            var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None);
+            var smtp = config.GetSection("system.net/mailSettings/smtp") as SmtpSection;
+            return smtp != null && smtp.ElementInformation.IsPresent ? smtp : null;
         }
         private static IEnumerable<string> Split(string addresses)
         {

@@ -17,8 +17,12 @@ namespace Quabeno.Tests
         private Farm()
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;
-            WebConfigPath = Path.Combine(Path.GetTempPath(), "quabeno-tests-" + Guid.NewGuid().ToString("N") + ".config");
-            File.WriteAllText(WebConfigPath, "<?xml version=\"1.0\"?><configuration><system.web></system.web></configuration>");
+            string run = Path.Combine(Path.GetTempPath(), "quabeno-tests-" + Guid.NewGuid().ToString("N"));
+            WebConfigPath = run + ".config";
+            MailDrop = Directory.CreateDirectory(run + "-maildrop").FullName;
+            File.WriteAllText(WebConfigPath, "<?xml version=\"1.0\"?><configuration><system.web></system.web><system.net><mailSettings>"
+                + "<smtp deliveryMethod=\"SpecifiedPickupDirectory\" from=\"sharepoint@farm.test\"><specifiedPickupDirectory pickupDirectoryLocation=\"" + MailDrop + "\" />"
+                + "</smtp></mailSettings></system.net></configuration>");
             Url = new Uri("http://farm.test/");
             Site = FarmSetup.Start(Url, Owner, Path.Combine(folder, "Features"), WebConfigPath);
         }
@@ -26,6 +30,8 @@ namespace Quabeno.Tests
         public static Farm Current { get { return instance.Value; } }
         public Uri Url { get; private set; }
         public string WebConfigPath { get; private set; }
+        /// <summary>The folder the web application's mail settings drop sent mails into (.eml files).</summary>
+        public string MailDrop { get; private set; }
         public SPSite Site { get; private set; }
     }
 }

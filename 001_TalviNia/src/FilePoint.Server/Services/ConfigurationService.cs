@@ -33,7 +33,7 @@ namespace Quabeno.TalviNia.Services
             var config = new Configuration(web.Url);
             try
             {
-                config.ExternalUrl = ReadTextProperty(web, "lsfp_externalurl", web.Url + "/_layouts/15/Quabeno.TalviNia/forms");
+                config.ExternalUrl = ReadTextProperty(web, "lsfp_externalurl", web.Url + "/_layouts/15/Quabeno.TalviNia/Forms");
                 config.MaxDownloadCount = ReadIntProperty(web, "lsfp_maxdownloadcount", null);
                 config.DirectDownload = ReadBoolProperty(web, "lsfp_directdownload", false);
                 config.MaxDaysUntilExpiry = ReadIntProperty(web, "lsfp_maxdaysuntilexpiry", null);

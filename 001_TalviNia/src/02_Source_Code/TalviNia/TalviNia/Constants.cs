@@ -256,7 +256,7 @@ namespace Quabeno.TalviNia
         {
             /// <summary>
             /// Gets the delete after the expiry date was reached configuration.
-            /// Values can contain strings such as "1", "n/a", "yes", "please". The file folder is deleted after the expiry date is reached unless one of the strings is part of the value (lowercase or uppercase doesn't matter).
+            /// The value is a number of days: the share folder is recycled that many days after its expiry date was reached (no value: never).
             /// </summary>
             public const string DeleteAfterExpiryDate = "lsfp_deleteAfterExpiryDateWasReached";
 

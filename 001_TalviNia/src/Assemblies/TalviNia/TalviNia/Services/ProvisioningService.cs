@@ -351,7 +351,7 @@ namespace Quabeno.TalviNia.Services {
                     
             var url = string.Empty;
             var view = string.Empty;
-            var urlBase = "_layouts/15/Quabeno.TalviNia/Forms/CreateShare.aspx";
+            var urlBase = "_layouts/15/Quabeno.TalviNia/forms/CreateShare.aspx";
 
             if (!clear) {
                 url = urlBase;
