@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Web;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+
+namespace Quabeno.Example.Host
+{
+    /// <summary>
+    /// What Central Administration's timer job pages do, for the site collection's administrator: GET lists the farm's timer
+    /// jobs, POST with "job" runs that job now (SPJobDefinition.RunNow), as "Run now" does. Anyone else gets 401 or 403.
+    /// </summary>
+    public class TimerJobsHandler : IHttpHandler
+    {
+        #region Properties
+
+        public bool IsReusable { get { return true; } }
+
+        #endregion
+
+        #region Methods
+
+        public void ProcessRequest(HttpContext context)
+        {
+            var response = context.Response;
+            var user = SPContext.Current.Web.CurrentUser;
+            if (user == null)
+            {
+                response.StatusCode = 401;
+                response.AddHeader("WWW-Authenticate", "Basic realm=\"SharePoint\"");
+                response.Write("401 UNAUTHORIZED");
+                return;
+            }
+
+            if (!user.IsSiteAdmin)
+            {
+                response.StatusCode = 403;
+                response.Write("403 FORBIDDEN: only the site collection's administrator runs timer jobs");
+                return;
+            }
+
+            var jobs = SPFarm.Local.Services.SelectMany(service => service.JobDefinitions).ToList();
+            string message = string.Empty;
+            if (context.Request.HttpMethod == "POST")
+            {
+                var job = jobs.FirstOrDefault(j => j.Name == context.Request.Form["job"]);
+                if (job == null)
+                {
+                    response.StatusCode = 404;
+                    response.Write("No timer job named " + HttpUtility.HtmlEncode(context.Request.Form["job"]));
+                    return;
+                }
+
+                job.RunNow();
+                message = "<p>Ran " + HttpUtility.HtmlEncode(job.Name) + " at " + job.LastRunTime.ToString("s") + ".</p>";
+            }
+
+            response.ContentType = "text/html";
+            response.Write("<!DOCTYPE html><html><head><title>Timer jobs</title></head><body><h1>Timer jobs</h1>" + message
+                + "<table><tr><th>Name</th><th>Title</th><th>Schedule</th><th>Last run</th><th></th></tr>");
+            foreach (var job in jobs)
+            {
+                response.Write("<tr><td>" + HttpUtility.HtmlEncode(job.Name) + "</td><td>" + HttpUtility.HtmlEncode(job.DisplayName) + "</td><td>"
+                    + (job.Schedule == null ? string.Empty : job.Schedule.GetType().Name) + "</td><td>"
+                    + (job.LastRunTime == DateTime.MinValue ? string.Empty : job.LastRunTime.ToString("s")) + "</td><td><form method=\"post\">"
+                    + "<input type=\"hidden\" name=\"job\" value=\"" + HttpUtility.HtmlAttributeEncode(job.Name) + "\" /><input type=\"submit\" value=\"Run now\" />"
+                    + "</form></td></tr>");
+            }
+
+            response.Write("</table></body></html>");
+        }
+
+        #endregion
+    }
+}
