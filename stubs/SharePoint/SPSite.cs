@@ -86,10 +86,11 @@ namespace Microsoft.SharePoint
     {
         internal readonly SPSiteData Data;
         internal readonly SPUserToken Token;
+        private readonly string requestUrl;
 
         internal SPSite(SPSiteData data, SPUserToken token) { Data = data; Token = token ?? SPSecurity.CurrentToken; }
         public SPSite(string requestUrl) : this(requestUrl, null) { }
-        public SPSite(string requestUrl, SPUserToken userToken) : this(FindByUrl(requestUrl), userToken) { }
+        public SPSite(string requestUrl, SPUserToken userToken) : this(FindByUrl(requestUrl), userToken) { this.requestUrl = requestUrl; }
         public SPSite(Guid id) : this(id, null) { }
         public SPSite(Guid id, SPUserToken userToken) : this(FindById(id), userToken) { }
 
@@ -129,7 +130,8 @@ namespace Microsoft.SharePoint
         public SPWebCollection AllWebs { get { return new SPWebCollection(this, Data.AllWebs.ToList(), null); } }
         public bool CatchAccessDeniedException { get; set; }
 
-        public SPWeb OpenWeb() { return RootWeb; }
+        /// <summary>The web the URL the site was opened with lies in; the root web when it was opened by id.</summary>
+        public SPWeb OpenWeb() { return requestUrl == null ? RootWeb : OpenWeb(requestUrl, false); }
         public SPWeb OpenWeb(Guid id)
         {
             var data = Data.AllWebs.FirstOrDefault(w => w.Id == id);

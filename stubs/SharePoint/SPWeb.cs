@@ -60,7 +60,9 @@ namespace Microsoft.SharePoint
         public bool AllowUnsafeUpdates { get; set; }
         public bool RecycleBinEnabled { get { return true; } }
         public SPRegionalSettings RegionalSettings { get { return new SPRegionalSettings(Data.Language); } }
-        public SPPropertyBag Properties { get { return new SPPropertyBag(Data.Properties); } }
+        /// <summary>The web's property bag; one per SPWeb object, so values set on it are kept by its Update().</summary>
+        public SPPropertyBag Properties { get { return properties ?? (properties = new SPPropertyBag(Data.Properties)); } }
+        private SPPropertyBag properties;
         public Hashtable AllProperties { get { return Data.AllProperties; } }
         public SPFeatureCollection Features { get { return new SPFeatureCollection(this, Data.Features); } }
         public SPWebCollection Webs { get { return new SPWebCollection(site, Data.Webs, this); } }

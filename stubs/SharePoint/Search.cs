@@ -100,7 +100,7 @@ namespace Microsoft.Office.Server.Search.Query
             private int pos;
             public KqlParser(string text)
             {
-                tokens = Regex.Matches(text, "\\(|\\)|\\w+:\"[^\"]*\"|\\S+").Cast<Match>().Select(m => m.Value).ToList();
+                tokens = Regex.Matches(text, "\\(|\\)|\\w+:\"[^\"]*\"|[^\\s()]+").Cast<Match>().Select(m => m.Value).ToList();
             }
             public Func<IDictionary<string, object>, bool> Parse() { var c = Or(); return c ?? (d => true); }
             private Func<IDictionary<string, object>, bool> Or()

@@ -56,6 +56,12 @@ namespace Quabeno.RalbeTec.NavigationProviders
             {
                 lock (this)
                 {
+                    // a node being added looks the site map up again (Mono's StaticSiteMapProvider.AddNode): answer with the map being built
+                    if (this.temporaryRootNode != null)
+                    {
+                        return this.temporaryRootNode;
+                    }
+
                     // get Navigation and ScopeConfigData
                     NavigationConfig config = NavigationService.GetEffectiveConfig(SPContext.Current.Web);
                     if (config != null && config.FromGuid != Guid.Empty && config.Config != null)
@@ -152,6 +158,9 @@ namespace Quabeno.RalbeTec.NavigationProviders
             }
             catch (Exception ex)
             {
+                // a map that failed half-way must not stay the root node of every later request
+                this.temporaryRootNode = null;
+
                 // log and swallow exception
                 LoggingService.Instance.LogUnexpected(
                     string.Format("Unexpected exception while building site map: {0}", ex.ToString()));
