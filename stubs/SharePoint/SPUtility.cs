@@ -112,7 +112,8 @@ namespace Microsoft.SharePoint.Utilities
 
         /// <summary>
         /// Sends an HTML mail through System.Net.Mail and the host's mail settings (a pickup directory drops .eml files);
-        /// the sender is the "from" header, else the SPOutboundMailSender setting. False when it cannot be sent.
+        /// the sender is the "from" header, else the SPOutboundMailSender setting; the SPMailDrop setting names a pickup directory
+        /// (Mono's SmtpClient does not read the configured one). False when it cannot be sent.
         /// </summary>
         public static bool SendEmail(SPWeb web, StringDictionary messageHeaders, string messageBody)
         {
@@ -129,7 +130,12 @@ namespace Microsoft.SharePoint.Utilities
                     foreach (var bcc in Split(messageHeaders["bcc"])) message.Bcc.Add(bcc);
                     foreach (var replyTo in Split(messageHeaders["reply-to"])) message.ReplyToList.Add(replyTo);
                     if (message.To.Count + message.CC.Count + message.Bcc.Count == 0) return false;
-                    using (var client = new SmtpClient()) client.Send(message);
+                    using (var client = new SmtpClient())
+                    {
+                        string drop = Environment.GetEnvironmentVariable("SPMailDrop");
+                        if (!string.IsNullOrEmpty(drop)) { client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory; client.PickupDirectoryLocation = drop; }
+                        client.Send(message);
+                    }
                 }
                 return true;
             }

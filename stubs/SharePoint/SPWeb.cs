@@ -132,7 +132,7 @@ namespace Microsoft.SharePoint
                 if (SPUrl.IsUnder(url, root))
                 {
                     var item = list.Items.FirstOrDefault(i => i.IsFolder && string.Equals(i.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
-                    return new SPFolder(new SPList(this, list), item, url);
+                    return item != null ? new SPFolder(new SPList(this, list), item, url) : new SPFolder(this, url);
                 }
             }
             return new SPFolder(this, url);

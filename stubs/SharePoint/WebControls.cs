@@ -183,14 +183,16 @@ namespace Microsoft.SharePoint.WebControls
             input = new TextBox { ID = "Logins", TextMode = TextBoxMode.MultiLine, Rows = 2 };
             Controls.Add(input);
         }
-        /// <summary>The entered principals, each resolved in the current web.</summary>
+        private List<PickerEntity> entities;
+        /// <summary>The entered principals, each resolved in the current web; entities added to the list are rendered back.</summary>
         public List<PickerEntity> AllEntities
         {
             get
             {
                 EnsureChildControls();
+                if (entities != null) return entities;
                 var web = SPContext.Current != null ? SPContext.Current.Web : null;
-                return input.Text.Split(new[] { ';', '\n', '\r', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Where(s => s.Length > 0)
+                return entities = input.Text.Split(new[] { ';', '\n', '\r', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Where(s => s.Length > 0)
                     .Select(login => new PickerEntity { Key = login, DisplayText = login, IsResolved = web != null })
                     .Take(AllowMultipleEntities ? int.MaxValue : 1).ToList();
             }
@@ -198,10 +200,12 @@ namespace Microsoft.SharePoint.WebControls
         public List<PickerEntity> ResolvedEntities { get { return AllEntities.Where(e => e.IsResolved).ToList(); } }
         public void AddEntities(IEnumerable entities)
         {
-            EnsureChildControls();
-            var keys = AllEntities.Select(e => e.Key).ToList();
-            foreach (PickerEntity entity in entities) if (!keys.Contains(entity.Key)) keys.Add(entity.Key);
-            input.Text = string.Join("; ", keys);
+            foreach (PickerEntity entity in entities) if (!AllEntities.Any(e => e.Key == entity.Key)) AllEntities.Add(entity);
+        }
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (entities != null) input.Text = string.Join("; ", entities.Select(entity => entity.Key));
         }
         public void Validate() { IsValid = !Required || AllEntities.Count > 0; }
     }

@@ -76,7 +76,7 @@ namespace Quabeno.TalviNia.Data
             {
                 Query = string.Format(@"<Where>
                         <Eq>
-                            <FieldRef ID='FileLeafRef' />
+                            <FieldRef Name='FileLeafRef' />
                             <Value Type='Text'>{0}</Value>
                         </Eq>
                     </Where>", hash.ToString())
