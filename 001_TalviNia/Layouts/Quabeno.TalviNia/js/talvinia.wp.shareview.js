@@ -7,10 +7,11 @@ Quabeno.FilePoint.WebParts.ShareView = {
     /** The rows shown: the page ending before LastItem; ItemsPerPage 0 shows all. */
     Paging: { ItemsPerPage: 0, LastItem: 0 },
 
-    /** Opens a form (CreateShare.aspx) in a dialog frame over the page. */
+    /** Opens a form (CreateShare.aspx) in a dialog frame over the page; its close link (or the form) closes it. */
     openSPDialog: function (title, url) {
-        var dialog = jQuery('<div class="lsfp-dialog"><iframe></iframe></div>').attr('title', title).appendTo('body');
+        var dialog = jQuery('<div class="lsfp-dialog"><a class="lsfp-dialog-close" href="#">&times;</a><iframe></iframe></div>').attr('title', title).appendTo('body');
         dialog.find('iframe').attr('src', url + (url.indexOf('?') < 0 ? '?' : '&') + 'IsDlg=1');
+        dialog.find('.lsfp-dialog-close').click(function () { dialog.remove(); return false; });
     },
 
     /** Starts paging the table anew with the view's row limit. */
