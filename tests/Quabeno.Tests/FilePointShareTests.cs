@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
-using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
@@ -44,7 +43,7 @@ namespace Quabeno.Tests
             Assert.True(page.Save(true));
 
             var web = SPContext.Current.Web;
-            var share = RepositoryService.CreateShareRepository(web).GetEntityByHash(page.FolderGuid);
+            var share = Repository().GetEntityByHash(page.FolderGuid);
             Assert.Equal("Quarterly figures", share.Title);
             Assert.Equal(3, share.Limit);
             Assert.Equal(5L * 1048576, share.StorageLimit);
@@ -55,6 +54,26 @@ namespace Quabeno.Tests
             var groups = web.SiteGroups.Cast<SPGroup>().Where(g => g.Name.EndsWith(page.FolderGuid.ToString())).ToList();
             Assert.Equal(2, groups.Count);
             Assert.Contains(groups, g => g.Users.Cast<SPUser>().Any(u => u.LoginName == "member@farm.test"));
+        }
+
+        [Fact]
+        public void CreateShare_EditAndView_ShowTheSavedShare()
+        {
+            var share = SavedShare("Board papers", "3");
+
+            var request = FarmRequest.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName, Farm.Owner);
+            var edit = FarmPage.Create<CreateShare>();
+            request.Run(edit);
+            Assert.Equal(Text("Forms_Title_EditShare"), edit.Control<Label>("FormTitleLabel").Text);
+            Assert.Equal("Board papers", edit.Control<TextBox>("DisplayName").Text);
+            Assert.Equal("3", edit.Control<TextBox>("DownloadLimit").Text);
+            Assert.Equal(new[] { "member@farm.test" }, edit.Control<ClientPeoplePicker>("Members").AllEntities.Select(e => e.Key));
+
+            request = FarmRequest.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName + "&view=1", Farm.Owner);
+            var view = FarmPage.Create<CreateShare>();
+            request.Run(view);
+            Assert.Equal(Text("Forms_Title_ViewShare"), view.Control<Label>("FormTitleLabel").Text);
+            Assert.False(view.Control<TextBox>("DisplayName").Enabled);
         }
 
         [Fact]
@@ -197,10 +216,11 @@ namespace Quabeno.Tests
             return RepositoryService.CreateShareRepository(SPContext.Current.Web);
         }
 
-        /// <summary>A share saved on CreateShare by its owner (notify me set), with files named as given ("name content" in each).</summary>
+        /// <summary>A share saved on CreateShare by its owner (a member, notify me set), with files named as given ("name content" in each).</summary>
         private static ShareEntity SavedShare(string title, string downloads, params string[] files)
         {
             var page = NewSharePage(title);
+            page.Control<ClientPeoplePicker>("Members").AllEntities.Add(new PickerEntity { Key = "member@farm.test" });
             page.Control<TextBox>("DownloadLimit").Text = downloads;
             page.Control<CheckBox>("NotifyMeCheckbox").Checked = true;
             Assert.True(page.Save(true));
