@@ -120,17 +120,7 @@ namespace Quabeno.Tests
         /// <summary>The mails dropped for the address, headers and decoded body.</summary>
         internal static IEnumerable<string> MailsTo(string address)
         {
-            foreach (var file in Directory.GetFiles(Farm.Current.MailDrop, "*.eml"))
-            {
-                string text = File.ReadAllText(file);
-                if (!text.Contains("To: " + address))
-                {
-                    continue;
-                }
-
-                int body = text.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
-                yield return text.Substring(0, body) + Encoding.UTF8.GetString(Convert.FromBase64String(text.Substring(body)));
-            }
+            return MailDrop.Sent().Where(mail => mail.Contains("To: " + address));
         }
     }
 }
