@@ -1,7 +1,7 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" Inherits="Microsoft.SharePoint.WebControls.LayoutsPageBase" %>
 <%@ Register TagPrefix="RalbeTec" TagName="StyleInjector" Src="~/_controltemplates/15/Quabeno.RalbeTec/TopNavigationStyleInjector.ascx" %>
 <%@ Register TagPrefix="FilePoint" Namespace="Quabeno.TalviNia.WebParts" Assembly="Quabeno.TalviNia" %>
-<%-- The example's home page: stands in for SharePoint's master page and web part page. --%>
+<%-- The example's home page: stands in for SharePoint's master page and web part page (signed-in users only, as a site without anonymous access). --%>
 <!DOCTYPE html>
 <html>
 <head runat="server">
