@@ -20,9 +20,10 @@ namespace System.Runtime.CompilerServices
 namespace Quabeno.Tests
 {
     /// <summary>
-    /// A signed-in user's browser on the deployed pages, in this process: the test domain is made the ASP.NET application of
-    /// the test output folder (web.config, _layouts/15, _controltemplates/15) the way Mono's ApplicationHost sets up a new
-    /// domain, so a request runs a page's markup through ASP.NET's own pipeline against <see cref="Farm.Current"/>.
+    /// A signed-in user's browser (anonymous without a login) on the deployed pages, in this process: the test domain is made
+    /// the ASP.NET application of the test output folder (web.config, default.aspx, _layouts/15, _controltemplates/15) the way
+    /// Mono's ApplicationHost sets up a new domain, so a request runs a page's markup through ASP.NET's own pipeline against
+    /// <see cref="Farm.Current"/>.
     /// </summary>
     public sealed class Browser
     {
@@ -34,6 +35,7 @@ namespace Quabeno.Tests
         public Browser(string login)
         {
             this.login = login;
+            GC.KeepAlive(Farm.Current); // the farm starts before the first request: a request that starts it gets no response
         }
 
         /// <summary>Makes this domain the web application before anything reads the web configuration.</summary>
@@ -54,7 +56,16 @@ namespace Quabeno.Tests
         /// <summary>Requests a URL of the farm's site; <paramref name="atLoad"/> runs on the page once it has loaded.</summary>
         public Response Get(string url, Action<Page> atLoad = null)
         {
-            return Send("GET", url, null, atLoad);
+            return Send(url, null, null, atLoad);
+        }
+
+        /// <summary>Posts a file as the form's file field "files" does (multipart); <paramref name="atLoad"/> runs on the page once it has loaded.</summary>
+        public Response Upload(string url, string fileName, byte[] content, Action<Page> atLoad)
+        {
+            string boundary = Guid.NewGuid().ToString("N");
+            var part = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"files\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+            var body = part.Concat(content).Concat(Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n")).ToArray();
+            return Send(url, body, "multipart/form-data; boundary=" + boundary, atLoad);
         }
 
         /// <summary>Posts the page's form back as a browser does (its fields as they are), with the given fields set; a button's name and value clicks it.</summary>
@@ -82,7 +93,7 @@ namespace Quabeno.Tests
                 fields.Add(new KeyValuePair<string, string>(nameValues[i], nameValues[i + 1]));
             }
             var body = string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
-            return Send("POST", page.Url, Encoding.UTF8.GetBytes(body), null);
+            return Send(page.Url, Encoding.UTF8.GetBytes(body), "application/x-www-form-urlencoded", null);
         }
 
         private static string Attribute(string tag, string name)
@@ -91,15 +102,21 @@ namespace Quabeno.Tests
             return match.Success ? match.Groups[1].Value : null;
         }
 
-        private Response Send(string method, string url, byte[] body, Action<Page> atLoad)
+        private Response Send(string url, byte[] body, string contentType, Action<Page> atLoad)
         {
-            var request = new Request(method, url, body, login, string.Join("; ", cookies.Select(c => c.Key + "=" + c.Value)));
+            var request = new Request(url, body, contentType, login, string.Join("; ", cookies.Select(c => c.Key + "=" + c.Value)));
             probe = atLoad;
-            probeError = null;
+            probeError = atLoad == null ? null : new Exception("the page did not load (" + url + ")");
             try
             {
                 HttpRuntime.ProcessRequest(request);
                 request.Done.WaitOne(TimeSpan.FromMinutes(1));
+                if ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
+                {
+                    // a page's Response.End aborts the thread it runs on, and Mono keeps the abort pending past the page's
+                    // catch: it ends with the request here rather than somewhere later in the test run
+                    Thread.ResetAbort();
+                }
             }
             finally
             {
@@ -113,7 +130,9 @@ namespace Quabeno.Tests
             {
                 cookies[cookie[0]] = cookie[1];
             }
-            return new Response(url, request.Status, request.Headers, request.Output.ToArray());
+            // as a browser, no more than the bytes the response says it has (under Mono a page renders on after its Response.End)
+            var length = request.Headers.Where(h => h.Key == "Content-Length").Select(h => int.Parse(h.Value)).DefaultIfEmpty(int.MaxValue).First();
+            return new Response(url, request.Status, request.Headers, request.Output.ToArray().Take(length).ToArray());
         }
 
         /// <summary>A response: status, headers and body.</summary>
@@ -160,6 +179,7 @@ namespace Quabeno.Tests
                     {
                         page.LoadComplete += (s, a) =>
                         {
+                            probeError = null;
                             try { action(page); }
                             catch (Exception ex) { probeError = ex; }
                         };
@@ -174,17 +194,18 @@ namespace Quabeno.Tests
 
         private sealed class Request : SimpleWorkerRequest
         {
-            private readonly string method, path, query, authorization, cookie;
+            private readonly string method, path, query, contentType, authorization, cookie;
             private readonly byte[] body;
 
-            public Request(string method, string url, byte[] body, string login, string cookie)
+            public Request(string url, byte[] body, string contentType, string login, string cookie)
                 : base(string.Empty, string.Empty, TextWriter.Null)
             {
-                this.method = method;
+                method = body == null ? "GET" : "POST";
+                this.contentType = contentType;
                 path = url.Split('?')[0];
                 query = url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : string.Empty;
                 this.body = body ?? new byte[0];
-                authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(login + ":x"));
+                authorization = login == null ? null : "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(login + ":x"));
                 this.cookie = cookie;
             }
 
@@ -213,7 +234,7 @@ namespace Quabeno.Tests
                     case HeaderAuthorization: return authorization;
                     case HeaderHost: return Farm.Current.Url.Authority;
                     case HeaderCookie: return cookie;
-                    case HeaderContentType: return method == "POST" ? "application/x-www-form-urlencoded" : null;
+                    case HeaderContentType: return contentType;
                     case HeaderContentLength: return body.Length.ToString();
                     default: return base.GetKnownRequestHeader(index);
                 }

@@ -9,70 +9,64 @@ using talvinia::Quabeno.TalviNia.Services;
 namespace Quabeno.Tests
 {
     /// <summary>
-    /// FilePoint's pages through their markup in the running example (unlicensed): each opens at the URL the code builds,
-    /// with the scripts and styles it registers, and shows what an unlicensed farm shows.
+    /// FilePoint's pages through their markup (unlicensed): each opens at the URL the code builds, with the scripts and styles
+    /// it registers, and shows what an unlicensed farm shows.
     /// </summary>
-    public class FilePointPagesTests : IClassFixture<ExampleHost>
+    public class FilePointPagesTests
     {
         private const string Layouts = "/_layouts/15/Quabeno.TalviNia/";
-        private const string User = "admin@localhost";
-        private readonly ExampleHost host;
-
-        public FilePointPagesTests(ExampleHost host)
-        {
-            this.host = host;
-        }
+        private readonly Browser browser = new Browser(Farm.Owner);
+        private readonly Browser anonymous = new Browser(null);
 
         [Fact]
         public void CreateShare_OpensForASignedInUser_WithTheFormHiddenBehindTheLicenceText()
         {
-            var page = host.Request(Layouts + "forms/CreateShare.aspx", User);
+            var page = browser.Get(Layouts + "forms/CreateShare.aspx");
 
             Assert.Equal(200, page.Status);
-            Assert.Contains(HttpUtility.HtmlEncode(LocalizationService.Instance.GetLocalizedString("License_Error_ExpiredInternal")), page.Text);
-            Assert.DoesNotContain("id=\"MainControlsTable\"", page.Text);
-            AssertServed(page.Text);
-            Assert.Equal(401, host.Request(Layouts + "forms/CreateShare.aspx", null).Status);
+            Assert.Contains(HttpUtility.HtmlEncode(LocalizationService.Instance.GetLocalizedString("License_Error_ExpiredInternal")), page.Body);
+            Assert.DoesNotContain("id=\"MainControlsTable\"", page.Body);
+            AssertServed(page.Body);
+            Assert.Equal(401, anonymous.Get(Layouts + "forms/CreateShare.aspx").Status);
         }
 
         [Fact]
         public void FileShare_OpensAnonymously_WithTheShareHiddenBehindTheLicenceText()
         {
-            var page = host.Request(Layouts + "Forms/FileShare.aspx?hash=" + Guid.NewGuid(), null);
+            var page = anonymous.Get(Layouts + "Forms/FileShare.aspx?hash=" + Guid.NewGuid());
 
             Assert.Equal(200, page.Status);
-            Assert.Contains(HttpUtility.HtmlEncode(LocalizationService.Instance.GetLocalizedString("License_Error_ExpiredExternal")), page.Text);
-            Assert.DoesNotContain("id=\"ApplicationWrapper\"", page.Text);
-            AssertServed(page.Text);
+            Assert.Contains(HttpUtility.HtmlEncode(LocalizationService.Instance.GetLocalizedString("License_Error_ExpiredExternal")), page.Body);
+            Assert.DoesNotContain("id=\"ApplicationWrapper\"", page.Body);
+            AssertServed(page.Body);
         }
 
         [Fact]
         public void DownloadFiles_OpensForASignedInUser_AndStreamsNothingForAnUnknownShare()
         {
-            var page = host.Request(Layouts + "forms/DownloadFiles.aspx?folder=" + Guid.NewGuid() + "&files=1|2", User);
+            var page = browser.Get(Layouts + "forms/DownloadFiles.aspx?folder=" + Guid.NewGuid() + "&files=1|2");
 
             Assert.Equal(200, page.Status);
-            Assert.Contains("<body></body>", page.Text);
-            Assert.Equal(401, host.Request(Layouts + "forms/DownloadFiles.aspx?folder=" + Guid.NewGuid() + "&files=1", null).Status);
+            Assert.Contains("<body></body>", page.Body);
+            Assert.Equal(401, anonymous.Get(Layouts + "forms/DownloadFiles.aspx?folder=" + Guid.NewGuid() + "&files=1").Status);
         }
 
         [Fact]
         public void ShareViewWebPart_OnTheHomePage_ShowsOneButtonPerView_AndTheChosenViewAfterItsButton()
         {
-            var home = host.Request("/", User);
+            var home = browser.Get("/default.aspx");
 
             Assert.Equal(200, home.Status);
-            Assert.Contains(Layouts + "forms/CreateShare.aspx?adl=1&amp;aul=0", home.Text);
-            AssertServed(home.Text);
-            var views = Regex.Matches(home.Text, "__doPostBack\\(&#39;(ShareViewWebPart\\$ViewID_[^&]+)&#39;");
+            Assert.Contains(Layouts + "forms/CreateShare.aspx?adl=1&amp;aul=0", home.Body);
+            AssertServed(home.Body);
+            var views = Regex.Matches(home.Body, "__doPostBack\\(&#39;(ShareViewWebPart\\$ViewID_[^&]+)&#39;");
             Assert.True(views.Count > 1);
             string last = views[views.Count - 1].Groups[1].Value;
 
-            var chosen = host.Request("/default.aspx", User, "__EVENTTARGET=" + HttpUtility.UrlEncode(last) + "&__EVENTARGUMENT="
-                + "&__VIEWSTATE=" + HttpUtility.UrlEncode(Hidden(home.Text, "__VIEWSTATE")) + "&__EVENTVALIDATION=" + HttpUtility.UrlEncode(Hidden(home.Text, "__EVENTVALIDATION")));
+            var chosen = browser.Post(home, "__EVENTTARGET", last);
 
             Assert.Equal(200, chosen.Status);
-            Assert.Contains("id=\"" + last.Replace('$', '_') + "\" class=\"lsfp-viewbutton selected\"", chosen.Text);
+            Assert.Contains("id=\"" + last.Replace('$', '_') + "\" class=\"lsfp-viewbutton selected\"", chosen.Body);
         }
 
         /// <summary>Every script and style sheet of FilePoint the page links is there.</summary>
@@ -80,13 +74,8 @@ namespace Quabeno.Tests
         {
             foreach (Match link in Regex.Matches(html, "(?:src|href)=\"(" + Regex.Escape(Layouts) + "(?:js|css)/[^\"]+)\""))
             {
-                Assert.Equal(200, host.Request(link.Groups[1].Value, null).Status);
+                Assert.Equal(200, anonymous.Get(link.Groups[1].Value).Status);
             }
-        }
-
-        private static string Hidden(string html, string name)
-        {
-            return Regex.Match(html, "name=\"" + name + "\" id=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value;
         }
     }
 }
