@@ -1,14 +1,11 @@
 extern alias talvinia;
 
 using System;
-using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
-using System.Text.RegularExpressions;
-using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
@@ -18,9 +15,7 @@ using talvinia::Quabeno.TalviNia.Data;
 using talvinia::Quabeno.TalviNia.Extensions;
 using talvinia::Quabeno.TalviNia.Forms;
 using talvinia::Quabeno.TalviNia.Services;
-using talvinia::Quabeno.TalviNia.WebParts;
 using talvinia::Quabeno.TalviNia;
-using FileShare = talvinia::Quabeno.TalviNia.Forms.FileShare;
 
 namespace Quabeno.Tests
 {
@@ -30,20 +25,25 @@ namespace Quabeno.Tests
     /// </summary>
     public class FilePointShareTests
     {
-        private const string Layouts = "http://farm.test/_layouts/15/Quabeno.TalviNia/";
+        private const string Layouts = "/_layouts/15/Quabeno.TalviNia/";
+        private readonly Browser browser = new Browser(Farm.Owner);
+        private readonly Browser anonymous = new Browser(null);
+        private readonly SPWeb web = Farm.Current.Site.RootWeb;
 
         [Fact]
         public void CreateShare_Save_StoresTheShareItsLimitsAndItsGroups()
         {
-            var page = NewSharePage("Quarterly figures");
-            page.Control<ClientPeoplePicker>("Members").AllEntities.Add(new PickerEntity { Key = "member@farm.test" });
-            page.Control<CheckBox>("NotifyMeCheckbox").Checked = true;
+            var hash = Guid.Empty;
+            OnNewShare("Quarterly figures", page =>
+            {
+                Control<ClientPeoplePicker>(page, "Members").AllEntities.Add(new PickerEntity { Key = "member@farm.test" });
+                Control<CheckBox>(page, "NotifyMeCheckbox").Checked = true;
+                Assert.True(page.ValidateForm());
+                Assert.True(page.Save(true));
+                hash = page.FolderGuid;
+            });
 
-            Assert.True(page.ValidateForm());
-            Assert.True(page.Save(true));
-
-            var web = SPContext.Current.Web;
-            var share = Repository().GetEntityByHash(page.FolderGuid);
+            var share = Repository().GetEntityByHash(hash);
             Assert.Equal("Quarterly figures", share.Title);
             Assert.Equal(3, share.Limit);
             Assert.Equal(5L * 1048576, share.StorageLimit);
@@ -51,7 +51,7 @@ namespace Quabeno.Tests
             var folder = share.GetAssignedFolder(web);
             Assert.True((bool)folder.Properties["LSFP_FolderIsValid"]);
             Assert.True((bool)folder.Properties["LSFP_NotifyMe"]);
-            var groups = web.SiteGroups.Cast<SPGroup>().Where(g => g.Name.EndsWith(page.FolderGuid.ToString())).ToList();
+            var groups = web.SiteGroups.Cast<SPGroup>().Where(g => g.Name.EndsWith(hash.ToString())).ToList();
             Assert.Equal(2, groups.Count);
             Assert.Contains(groups, g => g.Users.Cast<SPUser>().Any(u => u.LoginName == "member@farm.test"));
         }
@@ -61,75 +61,79 @@ namespace Quabeno.Tests
         {
             var share = SavedShare("Board papers", "3");
 
-            var request = FarmRequest.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName, Farm.Owner);
-            var edit = FarmPage.Create<CreateShare>();
-            request.Run(edit);
-            Assert.Equal(Text("Forms_Title_EditShare"), edit.Control<Label>("FormTitleLabel").Text);
-            Assert.Equal("Board papers", edit.Control<TextBox>("DisplayName").Text);
-            Assert.Equal("3", edit.Control<TextBox>("DownloadLimit").Text);
-            Assert.Equal(new[] { "member@farm.test" }, edit.Control<ClientPeoplePicker>("Members").AllEntities.Select(e => e.Key));
-
-            request = FarmRequest.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName + "&view=1", Farm.Owner);
-            var view = FarmPage.Create<CreateShare>();
-            request.Run(view);
-            Assert.Equal(Text("Forms_Title_ViewShare"), view.Control<Label>("FormTitleLabel").Text);
-            Assert.False(view.Control<TextBox>("DisplayName").Enabled);
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName, edit =>
+            {
+                Assert.Equal(Text("Forms_Title_EditShare"), Control<Label>(edit, "FormTitleLabel").Text);
+                Assert.Equal("Board papers", Control<TextBox>(edit, "DisplayName").Text);
+                Assert.Equal("3", Control<TextBox>(edit, "DownloadLimit").Text);
+                Assert.Equal(new[] { "member@farm.test" }, Control<ClientPeoplePicker>(edit, "Members").AllEntities.Select(e => e.Key));
+            });
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName + "&view=1", view =>
+            {
+                Assert.Equal(Text("Forms_Title_ViewShare"), Control<Label>(view, "FormTitleLabel").Text);
+                Assert.False(Control<TextBox>(view, "DisplayName").Enabled);
+            });
         }
 
         [Fact]
         public void CreateShare_Validate_NamesEachFieldInError()
         {
-            var page = NewSharePage(" ");
-            page.Control<TextBox>("RecipientEmailsBox").Text = "no address";
-            page.Control<TextBox>("DownloadLimit").Text = "many";
-
-            Assert.False(page.ValidateForm());
-            Assert.Equal(Text("Forms_Common_Error_FieldIsRequired"), page.Control<Label>("DisplayNameValidationLabel").Text);
-            Assert.Equal(Text("Forms_Share_Error_EMailInvalid"), page.Control<Label>("RecipientEmailsValidationLabel").Text);
-            Assert.Equal(Text("Forms_Share_Error_LimitInvalid"), page.Control<Label>("DownloadLimitValidationLabel").Text);
-
-            page = NewSharePage("No downloads");
-            page.Control<TextBox>("DownloadLimit").Text = "0";
-            Assert.False(page.ValidateForm());
-            Assert.Equal(string.Format(Text("Forms_Share_Error_Limit_Too_Small"), "1"), page.Control<Label>("DownloadLimitValidationLabel").Text);
+            OnNewShare(" ", page =>
+            {
+                Control<TextBox>(page, "RecipientEmailsBox").Text = "no address";
+                Control<TextBox>(page, "DownloadLimit").Text = "many";
+                Assert.False(page.ValidateForm());
+                Assert.Equal(Text("Forms_Common_Error_FieldIsRequired"), Control<Label>(page, "DisplayNameValidationLabel").Text);
+                Assert.Equal(Text("Forms_Share_Error_EMailInvalid"), Control<Label>(page, "RecipientEmailsValidationLabel").Text);
+                Assert.Equal(Text("Forms_Share_Error_LimitInvalid"), Control<Label>(page, "DownloadLimitValidationLabel").Text);
+            });
+            OnNewShare("No downloads", page =>
+            {
+                Control<TextBox>(page, "DownloadLimit").Text = "0";
+                Assert.False(page.ValidateForm());
+                Assert.Equal(string.Format(Text("Forms_Share_Error_Limit_Too_Small"), "1"), Control<Label>(page, "DownloadLimitValidationLabel").Text);
+            });
         }
 
         [Fact]
         public void CreateShare_SendLink_MailsTheLinkFromTheOwnerToTheRecipients()
         {
-            var page = NewSharePage("Contracts");
-            page.Control<TextBox>("RecipientEmailsBox").Text = "anna@example.test; ben@example.test";
-            page.Control<TextBox>("CommentBox").Text = "Please sign";
-            page.Control<CheckBox>("ShowMyEmail").Checked = true;
-            MailDrop.Clear();
+            var hash = Guid.Empty;
+            OnNewShare("Contracts", page =>
+            {
+                Control<TextBox>(page, "RecipientEmailsBox").Text = "anna@example.test; ben@example.test";
+                Control<TextBox>(page, "CommentBox").Text = "Please sign";
+                Control<CheckBox>(page, "ShowMyEmail").Checked = true;
+                MailDrop.Clear();
+                typeof(CreateShare).GetMethod("OnSendLink", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { page, EventArgs.Empty });
+                Assert.Equal(Text("Forms_Share_EmailSuccess"), Control<Label>(page, "EmailsSentValidationLabel").Text);
+                hash = page.FolderGuid;
+            });
 
-            page.Raise("OnSendLink");
-
-            Assert.Equal(Text("Forms_Share_EmailSuccess"), page.Control<Label>("EmailsSentValidationLabel").Text);
             var mail = Assert.Single(MailDrop.Sent());
             Assert.Contains("anna@example.test", mail);
             Assert.Contains("ben@example.test", mail);
             Assert.Contains("<" + Farm.Owner + ">", mail);
             Assert.Contains("Please sign", mail);
-            Assert.Contains("FileShare.aspx?hash=" + page.FolderGuid, mail);
+            Assert.Contains("FileShare.aspx?hash=" + hash, mail);
         }
 
         [Fact]
         public void FileShare_Upload_StoresTheRecipientsFileAndTellsTheOwner()
         {
             var share = SavedShare("Returns", "1");
-            FarmRequest.Upload(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, null, new KeyValuePair<string, byte[]>("answer.txt", Encoding.UTF8.GetBytes("signed")));
             MailDrop.Clear();
 
             FilePointFileInfo uploaded = null;
-            SPSecurity.RunWithElevatedPrivileges(() =>
-            {
-                var web = new SPSite(Farm.Current.Url.ToString()).OpenWeb();
-                uploaded = FileService.UploadFileToFolder(web, share, null, share.GetAssignedFolder(web), HttpContext.Current.Request.Files[0], share.ShareLink.Url, share.GetOwner(web).LoginName, true, true);
-            });
+            anonymous.Upload(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, "answer.txt", Encoding.UTF8.GetBytes("signed"), page =>
+                SPSecurity.RunWithElevatedPrivileges(() =>
+                {
+                    var elevated = new SPSite(Farm.Current.Url.ToString()).OpenWeb();
+                    uploaded = FileService.UploadFileToFolder(elevated, share, page, share.GetAssignedFolder(elevated), page.Request.Files[0], share.ShareLink.Url, share.GetOwner(elevated).LoginName, true, true);
+                }));
 
             Assert.Equal(FileStatus.Success, uploaded.Status);
-            var file = share.GetAssignedFolder(SPContext.Current.Web).GetFiles().Single();
+            var file = share.GetAssignedFolder(web).GetFiles().Single();
             Assert.Equal("answer.txt", file.Name);
             Assert.Equal("signed", Encoding.UTF8.GetString(file.OpenBinary()));
             var mail = Assert.Single(MailDrop.Sent());
@@ -141,14 +145,13 @@ namespace Quabeno.Tests
         public void FileShare_DownloadOfChosenFiles_StreamsThemZipped_AndTheLastAllowedOneClosesTheShare()
         {
             var share = SavedShare("Photos", "1", "a.txt", "b.txt", "c.txt");
-            var ids = share.GetAssignedFolder(SPContext.Current.Web).GetFiles().Where(f => f.Name != "b.txt").Select(f => f.Item.ID);
+            var ids = share.GetAssignedFolder(web).GetFiles().Where(f => f.Name != "b.txt").Select(f => f.Item.ID);
             MailDrop.Clear();
 
-            var response = FarmRequest.Get(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName + "&files=" + string.Join("__", ids), null)
-                .Run(FarmPage.Create<FileShare>());
+            var response = anonymous.Get(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName + "&files=" + string.Join("__", ids));
 
-            Assert.Contains(".zip", response.Headers["Content-Disposition"]);
-            using (var zip = new ZipArchive(new MemoryStream(response.Body.ToArray())))
+            Assert.Contains(".zip", response.Header("Content-Disposition"));
+            using (var zip = new ZipArchive(new MemoryStream(response.Bytes)))
             {
                 Assert.Equal(new[] { "a.txt", "c.txt" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
                 Assert.Equal("c.txt content", new StreamReader(zip.GetEntry("c.txt").Open()).ReadToEnd());
@@ -163,34 +166,26 @@ namespace Quabeno.Tests
         public void DownloadFiles_OneChosenFile_StreamsTheFileItself()
         {
             var share = SavedShare("Manual", "3", "manual.pdf", "notes.txt");
-            var file = share.GetAssignedFolder(SPContext.Current.Web).GetFiles().Single(f => f.Name == "manual.pdf");
+            var file = share.GetAssignedFolder(web).GetFiles().Single(f => f.Name == "manual.pdf");
 
-            var response = FarmRequest.Get(Layouts + "forms/DownloadFiles.aspx?folder=" + share.FolderName + "&files=" + file.Item.ID, Farm.Owner)
-                .Run(new DownloadFiles());
+            var response = browser.Get(Layouts + "forms/DownloadFiles.aspx?folder=" + share.FolderName + "&files=" + file.Item.ID);
 
-            Assert.Contains("filename=\"manual.pdf\"", response.Headers["Content-Disposition"]);
-            Assert.Equal("manual.pdf content", response.Text);
+            Assert.Contains("filename=\"manual.pdf\"", response.Header("Content-Disposition"));
+            Assert.Equal("manual.pdf content", response.Body);
         }
 
         [Fact]
         public void ShareViewWebPart_Delete_RemovesTheShareAndItsGroups()
         {
             var share = SavedShare("Old drafts", "3");
-            var shown = FarmRequest.Get("http://farm.test/default.aspx", Farm.Owner).Run(HomePage());
-            Assert.Contains(">Old drafts</a>", shown.Text);
+            var shown = browser.Get("/default.aspx");
+            Assert.Contains(">Old drafts</a>", shown.Body);
 
-            var postback = new NameValueCollection
-            {
-                { "__EVENTTARGET", "ShareViewWebPart$deleteItem_" + share.ItemId },
-                { "__EVENTARGUMENT", string.Empty },
-                { "__VIEWSTATE", Hidden(shown.Text, "__VIEWSTATE") },
-                { "__EVENTVALIDATION", Hidden(shown.Text, "__EVENTVALIDATION") },
-            };
-            var after = FarmRequest.Post("http://farm.test/default.aspx", Farm.Owner, postback).Run(HomePage());
+            var after = browser.Post(shown, "__EVENTTARGET", "ShareViewWebPart$deleteItem_" + share.ItemId);
 
-            Assert.DoesNotContain(">Old drafts</a>", after.Text);
+            Assert.DoesNotContain(">Old drafts</a>", after.Body);
             Assert.Null(Repository().GetEntityByHash(share.GetFolderId()));
-            Assert.DoesNotContain(SPContext.Current.Web.SiteGroups.Cast<SPGroup>(), g => g.Name.Contains(share.FolderName));
+            Assert.DoesNotContain(web.SiteGroups.Cast<SPGroup>(), g => g.Name.Contains(share.FolderName));
         }
 
         private static string Text(string key)
@@ -198,52 +193,49 @@ namespace Quabeno.Tests
             return LocalizationService.Instance.GetLocalizedString(key);
         }
 
-        /// <summary>The example's home page as far as the share list web part needs it.</summary>
-        private static Page HomePage()
+        private static T Control<T>(Page page, string id) where T : Control
         {
-            var page = FarmPage.Create<Page>();
-            page.FindControl("form").Controls.Add(new FilePointShareViewWebPart { ID = "ShareViewWebPart" });
-            return page;
+            return (T)page.FindControl(id);
         }
 
-        private static string Hidden(string html, string name)
+        private ShareRepository Repository()
         {
-            return Regex.Match(html, "name=\"" + name + "\" id=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value;
-        }
-
-        private static ShareRepository Repository()
-        {
-            return RepositoryService.CreateShareRepository(SPContext.Current.Web);
+            return RepositoryService.CreateShareRepository(web);
         }
 
         /// <summary>A share saved on CreateShare by its owner (a member, notify me set), with files named as given ("name content" in each).</summary>
-        private static ShareEntity SavedShare(string title, string downloads, params string[] files)
+        private ShareEntity SavedShare(string title, string downloads, params string[] files)
         {
-            var page = NewSharePage(title);
-            page.Control<ClientPeoplePicker>("Members").AllEntities.Add(new PickerEntity { Key = "member@farm.test" });
-            page.Control<TextBox>("DownloadLimit").Text = downloads;
-            page.Control<CheckBox>("NotifyMeCheckbox").Checked = true;
-            Assert.True(page.Save(true));
-            var share = Repository().GetEntityByHash(page.FolderGuid);
+            var hash = Guid.Empty;
+            OnNewShare(title, page =>
+            {
+                Control<ClientPeoplePicker>(page, "Members").AllEntities.Add(new PickerEntity { Key = "member@farm.test" });
+                Control<TextBox>(page, "DownloadLimit").Text = downloads;
+                Control<CheckBox>(page, "NotifyMeCheckbox").Checked = true;
+                Assert.True(page.Save(true));
+                hash = page.FolderGuid;
+            });
+            var share = Repository().GetEntityByHash(hash);
             foreach (var file in files)
             {
-                share.GetAssignedFolder(SPContext.Current.Web).Files.Add(file, Encoding.UTF8.GetBytes(file + " content"));
+                share.GetAssignedFolder(web).Files.Add(file, Encoding.UTF8.GetBytes(file + " content"));
             }
             return share;
         }
 
-        /// <summary>A new share on CreateShare as its owner fills it in: a title, 3 downloads, 5 MB, no expiry date.</summary>
-        private static CreateShare NewSharePage(string title)
+        /// <summary>Acts on a new share on CreateShare once its owner has filled it in: a title, 3 downloads, 5 MB, no expiry date.</summary>
+        private void OnNewShare(string title, Action<CreateShare> act)
         {
-            FarmRequest.Get(Layouts + "forms/CreateShare.aspx", Farm.Owner);
-            var page = FarmPage.Create<CreateShare>();
-            page.Control<DropDownList>("QuotaSizeSelector").Items.Add("MB");
-            page.Control<DropDownList>("QuotaSizeSelector").Items.Add("GB");
-            page.Control<TextBox>("DisplayName").Text = title;
-            page.Control<TextBox>("DownloadLimit").Text = "3";
-            page.Control<TextBox>("Quota").Text = "5";
-            page.Control<CheckBox>("ExpiryDateUnlimitedTrigger").Checked = true;
-            return page;
+            browser.Get(Layouts + "forms/CreateShare.aspx", page =>
+            {
+                Control<TextBox>(page, "DisplayName").Text = title;
+                Control<CheckBox>(page, "DownloadLimitUnlimitedTrigger").Checked = false;
+                Control<TextBox>(page, "DownloadLimit").Text = "3";
+                Control<CheckBox>(page, "QuotaUnlimitedTrigger").Checked = false;
+                Control<TextBox>(page, "Quota").Text = "5";
+                Control<CheckBox>(page, "ExpiryDateUnlimitedTrigger").Checked = true;
+                act((CreateShare)page);
+            });
         }
     }
 }
