@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Principal;
 using System.Threading;
 using System.Web;
-using System.Web.SessionState;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using ralbetec::Quabeno.RalbeTec;
@@ -236,16 +234,16 @@ namespace Quabeno.Tests
         [Fact]
         public void SessionDraft_IsKeptPerScopeAndUser()
         {
-            var context = Request(Farm.Owner, Farm.Current.Site.RootWeb);
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("draft", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             var scope = Guid.NewGuid();
 
-            SessionStateService.SetNavigationEntries(context.Session, scope, Farm.Owner, Own(Entry(NavigationEntryType.RootNode, "Draft", "/draft", false)).NavigationEntries);
+            new Browser(Farm.Owner).Get("/default.aspx", page =>
+            {
+                SessionStateService.SetNavigationEntries(page.Session, scope, Farm.Owner, Own(Entry(NavigationEntryType.RootNode, "Draft", "/draft", false)).NavigationEntries);
 
-            Assert.Equal("Draft", SessionStateService.GetNavigationEntries(context.Session, scope, Farm.Owner).Single().Title);
-            Assert.Empty(SessionStateService.GetNavigationEntries(context.Session, scope, Reader));
-            Assert.Empty(SessionStateService.GetNavigationEntries(context.Session, Guid.NewGuid(), Farm.Owner));
+                Assert.Equal("Draft", SessionStateService.GetNavigationEntries(page.Session, scope, Farm.Owner).Single().Title);
+                Assert.Empty(SessionStateService.GetNavigationEntries(page.Session, scope, Reader));
+                Assert.Empty(SessionStateService.GetNavigationEntries(page.Session, Guid.NewGuid(), Farm.Owner));
+            });
         }
 
         #region Helpers
@@ -283,38 +281,19 @@ namespace Quabeno.Tests
             ScopeConfigService.SaveConfigurationByScope(web, config, scope, scopeId);
         }
 
-        /// <summary>
-        /// A request of the user to the web. Mono's System.Web reads two settings through the request's path once a request is
-        /// current, which fails outside a hosted application: they are read before.
-        /// </summary>
-        private static HttpContext Request(string login, SPWeb web)
-        {
-            HttpRuntime.Cache.Insert(typeof(NavigationTests).FullName, true);
-            ScopeConfigService.DeserializeConfig(ScopeConfigService.SerializeConfig(new ScopeConfigData()));
-            var context = new HttpContext(new HttpRequest(string.Empty, web.Url + "/default.aspx", string.Empty), new HttpResponse(TextWriter.Null));
-            context.User = new GenericPrincipal(new GenericIdentity(login), new string[0]);
-            return context;
-        }
-
         /// <summary>The site map the provider builds for the user on a request to the web: one line per node, "-" per level.</summary>
         private static string[] Build(string login, SPWeb web)
         {
-            HttpContext.Current = Request(login, web);
-            try
+            var lines = new List<string>();
+            new Browser(login).Get(web.ServerRelativeUrl + "/default.aspx", page =>
             {
-                var lines = new List<string>();
                 var root = Provider.BuildSiteMap();
                 if (root != null)
                 {
                     Describe(root, string.Empty, lines);
                 }
-
-                return lines.ToArray();
-            }
-            finally
-            {
-                HttpContext.Current = null;
-            }
+            });
+            return lines.ToArray();
         }
 
         private static void Describe(SiteMapNode node, string indent, List<string> lines)
