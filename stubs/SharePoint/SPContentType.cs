@@ -104,12 +104,10 @@ namespace Microsoft.SharePoint
         private SPContentType FindParentIn(SPWebData web)
         {
             for (var w = web; w != null; w = w.Parent)
-                for (var id = Id.Parent; ; id = id.Parent)
-                {
-                    var hit = w.ContentTypes.Find(id);
-                    if (hit != null) return hit;
-                    if (id.ToString().Length <= 2) break;
-                }
+            {
+                var hit = FindParent(w.ContentTypes);
+                if (hit != null) return hit;
+            }
             return null;
         }
         public SPList ParentList { get { return Owner != null && Owner.ListData != null ? Owner.ListContext : null; } }

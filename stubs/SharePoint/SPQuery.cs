@@ -372,7 +372,6 @@ namespace Microsoft.SharePoint
             if (function == "TRUE" || function == "WAHR") return true;
             if (function == "FALSE" || function == "FALSCH") return false;
             Take("(");
-            var args = new List<Func<object>>();
             var values = new List<object>();
             if (function == "IF" || function == "WENN")
             {

@@ -132,27 +132,27 @@ namespace Microsoft.SharePoint
     public class SPUserCollection : IEnumerable<SPUser>
     {
         private readonly SPWeb web;
-        private readonly Func<IEnumerable<SPUserData>> users;
-        internal SPUserCollection(SPWeb web, IEnumerable<SPUserData> users) { this.web = web; this.users = () => users; }
-        public int Count { get { return users().Count(); } }
-        public SPUser this[int index] { get { return new SPUser(users().ElementAt(index), web); } }
+        private readonly IEnumerable<SPUserData> users;
+        internal SPUserCollection(SPWeb web, IEnumerable<SPUserData> users) { this.web = web; this.users = users; }
+        public int Count { get { return users.Count(); } }
+        public SPUser this[int index] { get { return new SPUser(users.ElementAt(index), web); } }
         public SPUser this[string loginName]
         {
             get
             {
-                var data = users().FirstOrDefault(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
+                var data = users.FirstOrDefault(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
                 if (data == null) throw new SPException("User cannot be found.");
                 return new SPUser(data, web);
             }
         }
         public SPUser GetByID(int id)
         {
-            var data = users().FirstOrDefault(u => u.Id == id);
+            var data = users.FirstOrDefault(u => u.Id == id);
             if (data == null) throw new SPException("User cannot be found.");
             return new SPUser(data, web);
         }
         public SPUser GetByEmail(string email) { return this.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase)); }
-        public IEnumerator<SPUser> GetEnumerator() { return users().ToList().Select(u => new SPUser(u, web)).GetEnumerator(); }
+        public IEnumerator<SPUser> GetEnumerator() { return users.ToList().Select(u => new SPUser(u, web)).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
