@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using System.Web;
 using Microsoft.SharePoint;
 
@@ -6,7 +8,8 @@ namespace Quabeno.Example.Host
 {
     /// <summary>
     /// SharePoint's virtual paths: /_layouts, /_controltemplates and the home page exist below every web; a request under a
-    /// sub-web is served by the same files while SPContext keeps the web of the requested URL.
+    /// sub-web is served by the same files while SPContext keeps the web of the requested URL. Each request runs in its
+    /// web's language.
     /// </summary>
     public class LayoutsModule : IHttpModule
     {
@@ -24,17 +27,18 @@ namespace Quabeno.Example.Host
         private void MapToRoot(HttpContext context)
         {
             string path = context.Request.Path;
-            if (path.StartsWith("/_layouts/", StringComparison.OrdinalIgnoreCase) || path.StartsWith("/_controltemplates/", StringComparison.OrdinalIgnoreCase))
-            {
-                return;
-            }
-
             SPWeb web;
             try
             {
                 web = SPContext.Current.Web;
             }
             catch (System.IO.FileNotFoundException)
+            {
+                return;
+            }
+
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo((int)web.Language);
+            if (path.StartsWith("/_layouts/", StringComparison.OrdinalIgnoreCase) || path.StartsWith("/_controltemplates/", StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }

@@ -120,6 +120,7 @@ namespace Microsoft.SharePoint
         public byte[] OpenBinary()
         {
             if (!Exists) throw new FileNotFoundException("File Not Found.", url);
+            if (!item.DoesUserHavePermissions(SPBasePermissions.OpenItems)) throw new UnauthorizedAccessException("Access denied.");
             return (byte[])(item.Data.Content ?? new byte[0]).Clone();
         }
         public Stream OpenBinaryStream() { return new MemoryStream(OpenBinary(), false); }

@@ -117,6 +117,7 @@ namespace Microsoft.SharePoint
             var calculated = field as SPFieldCalculated;
             if (calculated != null) return SPFormula.Evaluate(calculated, this);
             Data.Values.TryGetValue(field.InternalName, out value);
+            if (field is SPFieldUser && value is string) return string.Join(";#", new SPFieldLookupValueCollection((string)value).Select(v => UserValue(v.LookupId) ?? v.ToString()));
             return value;
         }
         private string UserValue(int id)

@@ -119,7 +119,7 @@ namespace Microsoft.SharePoint
         public bool IncludeMandatoryColumns { get; set; }
     }
 
-    /// <summary>Runs a query: the scope (folder, Recursive, RecursiveAll, FilesOnly), Where, OrderBy and RowLimit.</summary>
+    /// <summary>Runs a query for the site's user: the items they may view in the scope (folder, Recursive, RecursiveAll, FilesOnly), Where, OrderBy and RowLimit.</summary>
     internal static class SPCaml
     {
         public static List<SPListItem> Run(SPList list, SPQuery query)
@@ -134,7 +134,7 @@ namespace Microsoft.SharePoint
                 case "FilesOnly": candidates = candidates.Where(i => !i.IsFolder && string.Equals(i.FolderUrl, folder, StringComparison.OrdinalIgnoreCase)); break;
                 default: candidates = candidates.Where(i => string.Equals(i.FolderUrl, folder, StringComparison.OrdinalIgnoreCase)); break;
             }
-            var items = candidates.Select(list.Wrap).ToList();
+            var items = candidates.Select(list.Wrap).Where(i => i.DoesUserHavePermissions(SPBasePermissions.ViewListItems)).ToList();
             var doc = new XmlDocument();
             doc.LoadXml("<Query>" + StripQueryElement(query.Query) + "</Query>");
             var where = doc.DocumentElement.SelectSingleNode("Where") as XmlElement;

@@ -72,6 +72,7 @@ namespace Quabeno.Tests
             {
                 Assert.Equal(Text("Forms_Title_ViewShare"), Control<Label>(view, "FormTitleLabel").Text);
                 Assert.False(Control<TextBox>(view, "DisplayName").Enabled);
+                Assert.Equal(new[] { "member" }, view.FindControl("Members").Parent.Controls.OfType<Label>().Where(l => l.CssClass == "lsfp-member-view").Select(l => l.Text));
             });
         }
 
@@ -172,6 +173,7 @@ namespace Quabeno.Tests
 
             Assert.Contains("filename=\"manual.pdf\"", response.Header("Content-Disposition"));
             Assert.Equal("manual.pdf content", response.Body);
+            Assert.DoesNotContain("manual.pdf content", new Browser("outsider@farm.test").Get(Layouts + "forms/DownloadFiles.aspx?folder=" + share.FolderName + "&files=" + file.Item.ID).Body);
         }
 
         [Fact]
@@ -180,6 +182,8 @@ namespace Quabeno.Tests
             var share = SavedShare("Old drafts", "3");
             var shown = browser.Get("/default.aspx");
             Assert.Contains(">Old drafts</a>", shown.Body);
+            Assert.Contains(">Old drafts</a>", new Browser("member@farm.test").Get("/default.aspx").Body);
+            Assert.DoesNotContain(">Old drafts</a>", new Browser("outsider@farm.test").Get("/default.aspx").Body);
 
             var after = browser.Post(shown, "__EVENTTARGET", "ShareViewWebPart$deleteItem_" + share.ItemId);
 

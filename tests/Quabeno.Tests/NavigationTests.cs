@@ -2,10 +2,8 @@ extern alias ralbetec;
 
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Web;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
@@ -95,16 +93,9 @@ namespace Quabeno.Tests
             childless.TrimWhenNoChilds = true;
             Save(web, Scopes.Web, web.ID, Own(root, childless));
 
-            var culture = Thread.CurrentThread.CurrentUICulture;
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
-            try
-            {
-                Assert.Equal(new[] { "Licence invalid", "-Projekte /de", "--Open " + url + "/open#lansconewtab" }, Build(Reader, web));
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentUICulture = culture;
-            }
+            Assert.Equal(new[] { "Licence invalid", "-Projects " + url, "--Open " + url + "/open#lansconewtab" }, Build(Reader, web));
+            web.Language = 1031;
+            Assert.Equal(new[] { "Licence invalid", "-Projekte /de", "--Open " + url + "/open#lansconewtab" }, Build(Reader, web));
         }
 
         [Fact]
