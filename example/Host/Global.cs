@@ -14,7 +14,7 @@ namespace Quabeno.Example.Host
         {
             var settings = WebConfigurationManager.AppSettings;
             string root = HttpRuntime.AppDomainAppPath;
-            FarmSetup.Start(new Uri(settings["SiteUrl"]), settings["SiteOwner"], Path.Combine(root, "Features"), Path.Combine(root, "web.config"));
+            FarmSetup.Start(new Uri(settings["SiteUrl"]), settings["SiteOwner"], Path.Combine(root, "Features"), Path.Combine(root, "web.config")).Dispose();
         }
 
         #endregion

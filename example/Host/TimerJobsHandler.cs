@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Web;
 using Microsoft.SharePoint;
@@ -9,9 +10,18 @@ namespace Quabeno.Example.Host
     /// <summary>
     /// What Central Administration's timer job pages do, for the site collection's administrator: GET lists the farm's timer
     /// jobs, POST with "job" runs that job now (SPJobDefinition.RunNow), as "Run now" does. Anyone else gets 401 or 403.
+    /// As SharePoint's form digest does, a POST must carry the "__REQUESTDIGEST" the page gave this user, so another site's
+    /// form cannot run a job with the administrator's credentials.
     /// </summary>
     public class TimerJobsHandler : IHttpHandler
     {
+        #region Fields
+
+        /// <summary>Each user's form digest (a random value), for as long as the host process lives.</summary>
+        private static readonly ConcurrentDictionary<string, string> digests = new ConcurrentDictionary<string, string>();
+
+        #endregion
+
         #region Properties
 
         public bool IsReusable { get { return true; } }
@@ -41,8 +51,16 @@ namespace Quabeno.Example.Host
 
             var jobs = SPFarm.Local.Services.SelectMany(service => service.JobDefinitions).ToList();
             string message = string.Empty;
+            string digest = digests.GetOrAdd(user.LoginName, login => Guid.NewGuid().ToString("N"));
             if (context.Request.HttpMethod == "POST")
             {
+                if (context.Request.Form["__REQUESTDIGEST"] != digest)
+                {
+                    response.StatusCode = 403;
+                    response.Write("403 FORBIDDEN: the form digest is missing or not valid; run the job from this page");
+                    return;
+                }
+
                 var job = jobs.FirstOrDefault(j => j.Name == context.Request.Form["job"]);
                 if (job == null)
                 {
@@ -63,7 +81,8 @@ namespace Quabeno.Example.Host
                 response.Write("<tr><td>" + HttpUtility.HtmlEncode(job.Name) + "</td><td>" + HttpUtility.HtmlEncode(job.DisplayName) + "</td><td>"
                     + (job.Schedule == null ? string.Empty : job.Schedule.GetType().Name) + "</td><td>"
                     + (job.LastRunTime == DateTime.MinValue ? string.Empty : job.LastRunTime.ToString("s")) + "</td><td><form method=\"post\">"
-                    + "<input type=\"hidden\" name=\"job\" value=\"" + HttpUtility.HtmlAttributeEncode(job.Name) + "\" /><input type=\"submit\" value=\"Run now\" />"
+                    + "<input type=\"hidden\" name=\"job\" value=\"" + HttpUtility.HtmlAttributeEncode(job.Name) + "\" />"
+                    + "<input type=\"hidden\" name=\"__REQUESTDIGEST\" value=\"" + digest + "\" /><input type=\"submit\" value=\"Run now\" />"
                     + "</form></td></tr>");
             }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Xunit;
@@ -19,6 +20,21 @@ namespace Quabeno.Tests
             Assert.Equal(web.Url, SPFarm.Local.Properties["lsfp_libraryweb"]);
             Assert.NotNull(SPFarm.Local.TimerService.JobDefinitions["QuabenoTalviNiaMaintenanceJob"]);
             Assert.Contains("QuabenoRalbeTecTopNavigationProvider", File.ReadAllText(farm.WebConfigPath));
+        }
+
+        [Fact]
+        public void TimerJobs_RunNow_RunsFromThePagesForm_NotFromAPostWithoutItsDigest()
+        {
+            var administrator = new Browser(Farm.Owner);
+            var page = administrator.Get("/_admin/TimerJobs.ashx");
+            string digest = Regex.Match(page.Body, "name=\"__REQUESTDIGEST\" value=\"([^\"]*)\"").Groups[1].Value;
+
+            var foreign = administrator.Post(page, "job", "QuabenoTalviNiaMaintenanceJob", "__REQUESTDIGEST", string.Empty);
+            Assert.Equal(403, foreign.Status);
+            Assert.DoesNotContain("Ran QuabenoTalviNiaMaintenanceJob", foreign.Body);
+
+            var ran = administrator.Post(page, "job", "QuabenoTalviNiaMaintenanceJob", "__REQUESTDIGEST", digest);
+            Assert.Contains("Ran QuabenoTalviNiaMaintenanceJob", ran.Body);
         }
     }
 }
