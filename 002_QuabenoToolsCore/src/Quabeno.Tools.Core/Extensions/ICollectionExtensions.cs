@@ -27,7 +27,10 @@ namespace Quabeno.Tools.Core.Extensions {
             if (values == null)
                 throw new ArgumentNullException("values");
 
-            return collection.Concat(values.Select(n => (T)n)).ToArray();
+            foreach (var value in values)
+                collection.Add(value);
+
+            return collection;
         }
 
         /// <summary>
@@ -51,7 +54,10 @@ namespace Quabeno.Tools.Core.Extensions {
             if (values == null)
                 throw new ArgumentNullException("values");
 
-            return collection.Concat(values.Select(n => (T)n)).ToArray();
+            foreach (var value in values)
+                collection.Add(value);
+
+            return collection;
         }
 
         /// <summary>
@@ -65,7 +71,10 @@ namespace Quabeno.Tools.Core.Extensions {
             if (collection == null)
                 throw new ArgumentNullException("collection");
 
-            return collection.Where(n => !predicate(n)).ToArray();
+            foreach (var item in collection.Where(n => predicate(n)).ToArray())
+                collection.Remove(item);
+
+            return collection;
         }
     }
 }

@@ -1,0 +1,40 @@
+extern alias ralbetec;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Microsoft.SharePoint;
+using Xunit;
+using TopNavigationProvider = ralbetec::Quabeno.RalbeTec.NavigationProviders.TopNavigationProvider;
+
+namespace Quabeno.Tests
+{
+    /// <summary>The helper library RalbeTec ships: its internal extension methods, called directly as no job reaches them.</summary>
+    public class RalbeTecToolsTests
+    {
+        private static readonly Assembly Library = typeof(TopNavigationProvider).Assembly;
+
+        [Fact]
+        public void CollectionExtensions_AddRangeAndRemoveAll_ChangeTheCollectionItself()
+        {
+            var methods = Library.GetType("Quabeno.Tools.Core.Extensions.ICollectionExtensions", true).GetMethods();
+            var addValues = methods.Single(m => m.Name == "AddRange" && m.GetParameters()[1].ParameterType.IsArray).MakeGenericMethod(typeof(string), typeof(string));
+            var addEnumerable = methods.Single(m => m.Name == "AddRange" && !m.GetParameters()[1].ParameterType.IsArray).MakeGenericMethod(typeof(string), typeof(string));
+            var removeAll = methods.Single(m => m.Name == "RemoveAll").MakeGenericMethod(typeof(string));
+            var titles = new List<string> { "Budget" };
+
+            addValues.Invoke(null, new object[] { titles, new[] { "R&D <draft>" } });
+            addEnumerable.Invoke(null, new object[] { titles, new List<string> { "Tom's \"plan\"", "Draft notes" } });
+            Assert.Equal(new[] { "Budget", "R&D <draft>", "Tom's \"plan\"", "Draft notes" }, titles);
+
+            removeAll.Invoke(null, new object[] { titles, new Predicate<string>(t => t.Contains("raft")) });
+            Assert.Equal(new[] { "Budget", "Tom's \"plan\"" }, titles);
+        }
+
+        private static object Call(string type, string method, params object[] arguments)
+        {
+            return Library.GetType(type, true).GetMethod(method).Invoke(null, arguments);
+        }
+    }
+}
