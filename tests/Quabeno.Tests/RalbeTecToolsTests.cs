@@ -32,6 +32,13 @@ namespace Quabeno.Tests
             Assert.Equal(new[] { "Budget", "Tom's \"plan\"" }, titles);
         }
 
+        [Fact]
+        public void GetAllDaysUntil_AnEarlierOtherDate_KeepsItAndLeavesOutTheStartDate()
+        {
+            var days = (IEnumerable<DateTime>)Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "GetAllDaysUntil", new DateTime(2024, 3, 5), new DateTime(2024, 3, 1), false, true);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, days.Select(d => d.Day));
+        }
+
         private static object Call(string type, string method, params object[] arguments)
         {
             return Library.GetType(type, true).GetMethod(method).Invoke(null, arguments);
