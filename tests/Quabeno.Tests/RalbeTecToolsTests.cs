@@ -39,6 +39,18 @@ namespace Quabeno.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, days.Select(d => d.Day));
         }
 
+        [Fact]
+        public void IpAndUrlChecks_TakeOnlyTheWholeString()
+        {
+            const string strings = "Quabeno.Tools.Core.Extensions.StringExtensions";
+            Assert.True((bool)Call(strings, "IsValidV4Ip", "10.0.0.1"));
+            Assert.False((bool)Call(strings, "IsValidV4Ip", "10.0.0.1.5"));
+            Assert.False((bool)Call(strings, "IsValidV4Ip", "server 10.0.0.1"));
+            Assert.True((bool)Call(strings, "IsValidUrl", "https://www.example.com/docs/plan.aspx?id=1"));
+            Assert.False((bool)Call(strings, "IsValidUrl", "see https://www.example.com/docs"));
+            Assert.False((bool)Call(strings, "IsValidUrl", "https://www.example.com/R&D <draft>"));
+        }
+
         private static object Call(string type, string method, params object[] arguments)
         {
             return Library.GetType(type, true).GetMethod(method).Invoke(null, arguments);
