@@ -51,6 +51,16 @@ namespace Quabeno.Tests
             Assert.False((bool)Call(strings, "IsValidUrl", "https://www.example.com/R&D <draft>"));
         }
 
+        [Fact]
+        public void ListSiteRelativeUrl_InASiteCollectionBelowTheRoot_LeavesOutTheSitePath()
+        {
+            var site = Farm.Current.Site.WebApplication.Sites.Add("/sites/tools" + Guid.NewGuid().ToString("N"), Farm.Owner, Farm.Owner);
+            var team = site.RootWeb.Webs.Add("team");
+            var list = team.Lists[team.Lists.Add("Notes", string.Empty, SPListTemplateType.GenericList)];
+
+            Assert.Equal("/team/" + list.RootFolder.Url, Call("Quabeno.Tools.SharePoint.Extensions.SPListExtensions", "GetSiteRelativeUrl", list));
+        }
+
         private static object Call(string type, string method, params object[] arguments)
         {
             return Library.GetType(type, true).GetMethod(method).Invoke(null, arguments);

@@ -47,7 +47,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentNullException("list");
 
             // also ensures valid url by not having a / at the beginning and one at the end
-            return (list.ParentWebUrl.EnsureEndsWith("/") + list.RootFolder.Url).TrimEnd('/');
+            return (list.ParentWebUrl.Substring(list.ParentWeb.Site.ServerRelativeUrl.TrimEnd('/').Length).EnsureEndsWith("/") + list.RootFolder.Url).TrimEnd('/');
         }
 
         // Returns the web relative url for this list.
@@ -126,7 +126,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
             if (workflowHistoryListTitle == null)
                 throw new ArgumentNullException("workflowHistoryListTitle");
 
-            using (SPWeb web = list.ParentWeb)
+            SPWeb web = list.ParentWeb;
             {
                 // gets the corresponding template for this workflow
                 SPWorkflowTemplate template = web.WorkflowTemplates.Cast<SPWorkflowTemplate>().First(n => n.Name == workflowName);
@@ -184,7 +184,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
             if (workflowName == null)
                 throw new ArgumentNullException("workflowName");
 
-            using (SPWeb web = list.ParentWeb)
+            SPWeb web = list.ParentWeb;
             {
                 // search for existing workflow association
                 List<SPWorkflowAssociation> existing = list.WorkflowAssociations.Cast<SPWorkflowAssociation>().Where(n => n.Name == workflowName).ToList();
