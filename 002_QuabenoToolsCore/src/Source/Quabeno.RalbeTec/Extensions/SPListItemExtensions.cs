@@ -228,7 +228,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentNullException("user");
             if (item.ParentList.ParentWeb.Site.ID != user.ParentWeb.Site.ID)
                 throw new ArgumentException("The specified user originates from a different site collection than the item.", "user");
-            using (SPWeb web = user.ParentWeb)
+            SPWeb web = user.ParentWeb;
             {
                 item[SPBuiltInFieldId.Editor] = new SPFieldUserValue(web, user.ID, user.Name);
                 item.Update();
