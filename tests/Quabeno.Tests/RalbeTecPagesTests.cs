@@ -84,11 +84,11 @@ namespace Quabeno.Tests
         public void NavigationEditor_SelectsMovesAndDeletesDraftNodes_AndLinksTheNodeDialog()
         {
             NavigationEntryCollection draft = null;
-            string addRoot = null, edit = null, info = null;
+            string addRoot = null, edit = null, info = null, infoUrl = null, confirm = null;
             browser.Get(web.ServerRelativeUrl + Pages + "Config.aspx?scope=web", config =>
             {
                 var editor = (NavigationEditor)config.FindControl("navigationEditor");
-                var entries = new NavigationEntryCollection { new NavigationEntry { Title = "A", Type = NavigationEntryType.RootNode }, new NavigationEntry { Title = "B", Type = NavigationEntryType.RootNode } };
+                var entries = new NavigationEntryCollection { new NavigationEntry { Title = "A", Type = NavigationEntryType.RootNode }, new NavigationEntry { Title = "R&D <draft>", Url = "/r&d", Type = NavigationEntryType.RootNode } };
                 editor.ScopeId = web.ID;
                 editor.NavigationEntries = entries;
                 editor.LoadNavigationTree(entries);
@@ -96,6 +96,8 @@ namespace Quabeno.Tests
                 tree.Nodes[1].Select();
                 Raise(tree, typeof(TreeView), "OnSelectedNodeChanged");
                 info = ((Label)editor.FindControl("infoLabelNameValue")).Text;
+                infoUrl = ((Label)editor.FindControl("infoLabelUrlValue")).Text;
+                confirm = ((LinkButton)editor.FindControl("deleteNode")).OnClientClick;
                 edit = ((LinkButton)editor.FindControl("editSelectedNode")).OnClientClick;
                 Raise(editor.FindControl("moveUp"), typeof(LinkButton), "OnClick");
                 Raise(editor.FindControl("deleteNode"), typeof(LinkButton), "OnClick");
@@ -103,7 +105,8 @@ namespace Quabeno.Tests
                 draft = editor.NavigationEntries;
             });
 
-            Assert.Equal("B", info);
+            Assert.Equal(new[] { "R&amp;D &lt;draft&gt;", "/r&amp;d" }, new[] { info, infoUrl });
+            Assert.Contains("LS.NavigationEditor.linkConfirm(this, ", confirm);
             Assert.Contains("LS.NavigationEditor.openDialog('" + web.ServerRelativeUrl + Pages + "CreateEditNode.aspx?mode=e&scopeid=" + web.ID + "&nodeid=", edit);
             Assert.Contains(Pages + "CreateEditNode.aspx?mode=n&type=r&scopeid=" + web.ID + "'", addRoot);
             Assert.Equal("A", draft.Single().Title);
@@ -126,6 +129,18 @@ namespace Quabeno.Tests
             root = Draft().Single();
             Assert.Equal(new object[] { "Welcome", NavigationEntryType.RootNode, true, "Start" }, new object[] { root.Title, root.Type, root.NewTab, root.Localizations.Single(l => l.LCID == 1031).Title });
             Assert.Equal(new object[] { "News", "/home/news", NavigationEntryType.StaticSubNode }, new object[] { root.Children.Single().Title, root.Children.Single().Url, root.Children.Single().Type });
+        }
+
+        [Fact]
+        public void FormRow_ShowsItsTitleAndDescriptionAsText()
+        {
+            var getTableRow = typeof(RalbeTec.Forms.FormPageBase).GetMethod("GetTableRow", BindingFlags.NonPublic | BindingFlags.Instance);
+            var row = (TableRow)getTableRow.Invoke(new RalbeTec.Pages.CreateEditNode(), new object[] { "nodeName", "R&D <draft>", "Tom's \"plan\"", new TextBox(), false });
+
+            var html = new System.IO.StringWriter();
+            row.Cells[0].RenderControl(new HtmlTextWriter(html));
+
+            Assert.Contains("title=\"Tom&#39;s &quot;plan&quot;\"><nobr>R&amp;D &lt;draft&gt;</nobr>", html.ToString());
         }
 
         [Fact]

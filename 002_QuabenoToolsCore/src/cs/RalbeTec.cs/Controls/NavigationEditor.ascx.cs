@@ -228,7 +228,7 @@ namespace Quabeno.RalbeTec.Controls
         {
             TreeNode treeNode = new TreeNode()
             {
-                Text = navEntry.Title,
+                Text = SPHttpUtility.HtmlEncode(navEntry.Title),
                 Value = navEntry.Id,
                 ImageUrl = SPContext.Current.Web.ServerRelativeUrl.TrimEnd('/') + NavigationNodeTypeIcons.GetNodeIcon(SPContext.Current.Web, navEntry.Type)
             };
@@ -319,7 +319,7 @@ namespace Quabeno.RalbeTec.Controls
                         break;
                 }
 
-                this.infoLabelUrlValue.Text = navigationEntry.Url;
+                this.infoLabelUrlValue.Text = SPHttpUtility.HtmlEncode(navigationEntry.Url);
             }
         }
 
@@ -452,6 +452,10 @@ namespace Quabeno.RalbeTec.Controls
                         if (!enable)
                         {
                             this.deleteNode.OnClientClick = null;
+                        }
+                        else
+                        {
+                            this.deleteNode.OnClientClick = "javascript:return LS.NavigationEditor.linkConfirm(this, '" + LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_DeleteNode_Confirm") + "');";
                         }
                     }
                 }

@@ -27,7 +27,7 @@ namespace Quabeno.RalbeTec.Forms
 
             TableCell labelCell = new TableCell() { CssClass = "ms-formlabel", VerticalAlign = System.Web.UI.WebControls.VerticalAlign.Top };
             string fieldRequiredHtml = fieldRequired ? "<span class=\"ms-formvalidation\" title=\"" + LocalizationService.Instance.GetLocalizedString("Pages_Common_RequiredFieldDescription") + "\"> *</span>" : string.Empty;
-            labelCell.Controls.Add(new Literal() { Text = "<h3 class=\"ms-standardheader\" title=\"" + (description ?? string.Empty) + "\"><nobr>" + title + fieldRequiredHtml + "</nobr></h3>" });
+            labelCell.Controls.Add(new Literal() { Text = "<h3 class=\"ms-standardheader\" title=\"" + SPHttpUtility.HtmlEncode(description ?? string.Empty) + "\"><nobr>" + SPHttpUtility.HtmlEncode(title) + fieldRequiredHtml + "</nobr></h3>" });
             row.Cells.Add(labelCell);
 
             TableCell fieldCell = new TableCell() { CssClass = "ms-formbody", VerticalAlign = System.Web.UI.WebControls.VerticalAlign.Top, Width = Unit.Percentage(100.0) };
