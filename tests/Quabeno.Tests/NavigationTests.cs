@@ -129,6 +129,39 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void SiteMap_ForAnAnonymousVisitor_ShowsTheEntriesWithoutTrimming()
+        {
+            var site = NewSite("anonymous");
+            var web = site.RootWeb;
+            web.Webs.Add("open");
+            string url = site.ServerRelativeUrl;
+            Save(web, Scopes.Web, web.ID, Own(Entry(NavigationEntryType.RootNode, "Projects", "/projects", false,
+                Entry(NavigationEntryType.StaticSubNode, "Open", url + "/open", true))));
+
+            Assert.Equal(new[] { "Licence invalid", "-Projects /projects" }, Build(null, web));
+        }
+
+        [Fact]
+        public void SiteMap_BuiltForOneUser_KeepsItsNodesWhenTheNextUserGetsHis()
+        {
+            var site = NewSite("shared");
+            var web = site.RootWeb;
+            web.Webs.Add("closed", "Closed", string.Empty, 1033, "STS#0", true, false);
+            Grant(web, Reader);
+            string url = site.ServerRelativeUrl;
+            Save(web, Scopes.Web, web.ID, Own(Entry(NavigationEntryType.RootNode, "Projects", url, false,
+                Entry(NavigationEntryType.StaticSubNode, "Closed", url + "/closed", true))));
+
+            SiteMapNode owners = null;
+            new Browser(Farm.Owner).Get(web.ServerRelativeUrl + "/default.aspx", page => owners = Provider.BuildSiteMap());
+            Assert.Equal(new[] { "Licence invalid", "-Projects " + url }, Build(Reader, web));
+
+            var lines = new List<string>();
+            Describe(owners, string.Empty, lines);
+            Assert.Equal(new[] { "Licence invalid", "-Projects " + url, "--Closed " + url + "/closed" }, lines);
+        }
+
+        [Fact]
         public void SiteMap_IsTakenFromTheUsersCache_UntilTheConfigurationIsNewer()
         {
             var web = NewSite("cache").RootWeb;
@@ -272,11 +305,14 @@ namespace Quabeno.Tests
             ScopeConfigService.SaveConfigurationByScope(web, config, scope, scopeId);
         }
 
-        /// <summary>The site map the provider builds for the user on a request to the web: one line per node, "-" per level.</summary>
+        /// <summary>
+        /// The site map the provider builds for the user on a request to the web (without a login, to a page that allows
+        /// anonymous access): one line per node, "-" per level.
+        /// </summary>
         private static string[] Build(string login, SPWeb web)
         {
             var lines = new List<string>();
-            new Browser(login).Get(web.ServerRelativeUrl + "/default.aspx", page =>
+            new Browser(login).Get(web.ServerRelativeUrl + (login == null ? "/_layouts/15/Quabeno.TalviNia/Forms/FileShare.aspx?hash=" + Guid.NewGuid() : "/default.aspx"), page =>
             {
                 var root = Provider.BuildSiteMap();
                 if (root != null)

@@ -35,7 +35,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
         {
             get
             {
-                if (this.temporaryRootNode != null)
+                if (this.temporaryRootNode != null && Monitor.IsEntered(this))
                 {
                     return this.temporaryRootNode;
                 }
@@ -71,7 +71,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
                         ProductLicense license = licenseService.GetLicense();
 
                         // get cached data
-                        ScopeConfigData navData = NavigationService.GetCachedNodes(HttpContext.Current.Cache, config.FromGuid, SPContext.Current.Web.CurrentUser.LoginName);
+                        ScopeConfigData navData = NavigationService.GetCachedNodes(HttpContext.Current.Cache, config.FromGuid, SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName);
                         
                         // Cache empty or navigationentries are expired
                         if (navData == null || navData.LastUpdate < config.Config.LastUpdate)
@@ -125,7 +125,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
                             // cache them
                             if (navData.NavigationEntries != null)
                             {
-                                NavigationService.CacheNodes(HttpContext.Current.Cache, config.FromGuid, SPContext.Current.Web.CurrentUser.LoginName, navData);
+                                NavigationService.CacheNodes(HttpContext.Current.Cache, config.FromGuid, SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName, navData);
                             }
                         }
 
@@ -184,7 +184,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
             {
                 // Get SPWeb from the context
                 SPWeb contextWeb = SPContext.Current.Web;
-                string userLogin = SPContext.Current.Web.CurrentUser.LoginName;
+                string userLogin = SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName;
 
                 // we iterate in reverse array order as we want to remove/add nodes while processing an entry
                 for (int i = entries.Count - 1; i >= 0; i--)
@@ -301,7 +301,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
         {
             if (parentNode != null && navEntries != null)
             {
-                string userLogin = SPContext.Current.Web.CurrentUser.LoginName;
+                string userLogin = SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName;
 
                 for (int i = 0; i < navEntries.Count; i++)
                 {
@@ -344,6 +344,9 @@ namespace Quabeno.RalbeTec.NavigationProviders
                         this.CreateNode(newNode, navEntry.Children);
                     }
                 }
+
+                // the node keeps its children: the provider's tables are cleared and rebuilt on the next user's request
+                parentNode.ChildNodes = this.GetChildNodes(parentNode);
             }
         }
     }
