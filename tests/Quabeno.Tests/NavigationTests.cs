@@ -239,6 +239,27 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void WebExtensions_ShowSubsitesInNavigation_WhenTheWebHasNoSettingYet()
+        {
+            var web = NewSite("subsites").RootWeb;
+
+            WebExtension("SetShowSubsitesInGlobalNavigation").Invoke(null, new object[] { web, true });
+
+            Assert.Equal(3, web.AllProperties["__GlobalNavigationIncludeTypes"]);
+        }
+
+        [Fact]
+        public void WebExtensions_ApplyMasterPageToASubsite_PointsToTheSiteCollectionsGallery()
+        {
+            var site = NewSite("masterpage");
+            var sub = site.RootWeb.Webs.Add("sub");
+
+            WebExtension("ApplyMasterPage", typeof(SPWeb), typeof(string)).Invoke(null, new object[] { sub, "custom.master" });
+
+            Assert.Equal(new[] { site.ServerRelativeUrl + "/_catalogs/masterpage/custom.master", site.ServerRelativeUrl + "/_catalogs/masterpage/custom.master" }, new[] { sub.MasterUrl, sub.CustomMasterUrl });
+        }
+
+        [Fact]
         public void FeatureService_SwitchesTheProviderFeatureOfTheScope()
         {
             var site = NewSite("features");
@@ -321,6 +342,13 @@ namespace Quabeno.Tests
                 }
             });
             return lines.ToArray();
+        }
+
+        /// <summary>A public method of the library's SPWeb extensions (an internal class).</summary>
+        private static System.Reflection.MethodInfo WebExtension(string name, params Type[] parameters)
+        {
+            var extensions = typeof(TopNavigationProvider).Assembly.GetType("Quabeno.Tools.SharePoint.Extensions.SPWebExtensions");
+            return parameters.Length == 0 ? extensions.GetMethod(name) : extensions.GetMethod(name, parameters);
         }
 
         private static void Describe(SiteMapNode node, string indent, List<string> lines)

@@ -253,7 +253,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
         /// <param name="applyAsCustomMaster">Apply the master page as the site's default custom master page</param>
         public static void ApplyMasterPage(this SPWeb web, string masterPage, bool applyAsMaster, bool applyAsCustomMaster)
         {
-            string masterPageUrl = SPUrlUtility.CombineUrl(web.ServerRelativeUrl, "/_catalogs/masterpage/" + masterPage);
+            string masterPageUrl = SPUrlUtility.CombineUrl(web.Site.ServerRelativeUrl, "/_catalogs/masterpage/" + masterPage);
 
             if (applyAsCustomMaster) { web.CustomMasterUrl = masterPageUrl; }
             if (applyAsMaster) { web.MasterUrl = masterPageUrl; }
@@ -316,7 +316,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
         private static void SetShowSubsitesInNavigation(SPWeb web, bool show, string propertyKey)
         {
-            int navIncludeType = 2;
+            int navIncludeType = show ? 3 : 2;
             object navIncludeTypeCurrent = web.AllProperties[propertyKey];
             if (navIncludeTypeCurrent != null)
             {
