@@ -48,7 +48,7 @@ namespace Quabeno.RalbeTec.Services
                 }
             }
 
-            return true;
+            return inheritanceWebApp != null;
         }
 
         /// <summary>

@@ -303,7 +303,7 @@ namespace Quabeno.RalbeTec.Pages
             TableRow nodeNameRow;
             this.contentTable.Rows.Add(nodeNameRow = GetTableRow("nodeName", LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeName_Title"), LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeName_Description"), this.nodeName, true));
 
-            foreach (SPLanguage lang in SPLanguageSettings.GetGlobalInstalledLanguages((int)base.Site.CompatibilityLevel))
+            foreach (SPLanguage lang in SPLanguageSettings.GetGlobalInstalledLanguages(15))
             {
                 System.Globalization.CultureInfo cInfo = new System.Globalization.CultureInfo(lang.LCID);
                 this.contentTable.Rows.Add(row = this.GetTableRow("nodeNameLocalization" + lang.LCID, cInfo.DisplayName, LocalizationService.Instance.GetLocalizedString("Controls_NavigationEditor_NodeNameLocalization_Description"), this.nodeNameLocalizations[lang.LCID], false));

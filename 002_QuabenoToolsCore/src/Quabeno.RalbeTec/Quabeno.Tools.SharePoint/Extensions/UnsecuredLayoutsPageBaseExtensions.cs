@@ -56,7 +56,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
             string paramLower = parameter.ToLower();
             foreach (string paramKey in page.Request.Params.Keys)
             {
-                if (paramKey.ToLower() == paramLower)
+                if (paramKey != null && paramKey.ToLower() == paramLower)
                 {
                     return String.IsNullOrEmpty(page.Request.Params[paramKey]) ? null : page.Request.Params[paramKey];
                 }
