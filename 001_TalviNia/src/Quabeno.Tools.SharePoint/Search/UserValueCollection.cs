@@ -17,7 +17,7 @@ namespace Quabeno.Tools.SharePoint.Search
         /// <param name="searchResultUserData">Semi-colon separated "Person or Group" value to map to proeprties.</param>
         public UserValueCollection(string searchResultUserData)
         {
-            string[] users = (searchResultUserData ?? string.Empty).Split(new string[] { ";" }, StringSplitOptions.None).ToArray();
+            string[] users = (searchResultUserData ?? string.Empty).Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToArray();
             this.AddRange(users.Select(d => new UserValue(d)));
         }
 

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml;
 
 namespace Quabeno.Tools.SharePoint.ServerStub
@@ -17,21 +18,22 @@ namespace Quabeno.Tools.SharePoint.ServerStub
 
     internal class ClientValueHelper
     {
-        private static Dictionary<String, MethodInfo> genericConverterMethodsDict;
+        private static Dictionary<Type, MethodInfo> genericConverterMethodsDict;
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static MethodInfo GetGenericConverterMethod(Type typeToConvert)
         {
             if (genericConverterMethodsDict == null)
             {
-                genericConverterMethodsDict = new Dictionary<string, MethodInfo>();
+                genericConverterMethodsDict = new Dictionary<Type, MethodInfo>();
             }
 
-            if (!genericConverterMethodsDict.ContainsKey(typeToConvert.Name))
+            if (!genericConverterMethodsDict.ContainsKey(typeToConvert))
             {
-                genericConverterMethodsDict.Add(typeToConvert.Name, typeof(ClientValue).GetMethod("ConvertTo").MakeGenericMethod(typeToConvert));
+                genericConverterMethodsDict.Add(typeToConvert, typeof(ClientValue).GetMethod("ConvertTo").MakeGenericMethod(typeToConvert));
             }
 
-            return genericConverterMethodsDict[typeToConvert.Name];
+            return genericConverterMethodsDict[typeToConvert];
         }
     }
 

@@ -18,7 +18,7 @@ namespace Quabeno.Tools.Core.Extensions
             var type = typeof(T);
             if (type.IsValueType)
             {
-                return Nullable.GetUnderlyingType(type) != null && obj.GetHashCode() == 0;
+                return Nullable.GetUnderlyingType(type) != null && obj == null;
             }
             return obj == null || Convert.IsDBNull(obj);
         }

@@ -124,7 +124,7 @@ namespace Quabeno.Tools.Core.Extensions
                 {
                     document.Save(xmlWriter);
                 }
-                using (var streamReader = new StreamReader(memoryStream))
+                using (var streamReader = new StreamReader(memoryStream, encoding))
                 {
                     memoryStream.Seek(0L, SeekOrigin.Begin);
                     result = streamReader.ReadToEnd();
