@@ -165,7 +165,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentNullException("workflowHistoryListTitle");
             }
 
-            using (var web = list.ParentWeb)
+            var web = list.ParentWeb;
             {
                 // Get workflow template
                 var wfTemplate = web.WorkflowTemplates.Cast<SPWorkflowTemplate>().First(n => n.Name == workflowName);
@@ -226,7 +226,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentNullException("workflowName");
             }
 
-            using (var web = list.ParentWeb)
+            var web = list.ParentWeb;
             {
                 // Get associations by display name
                 var assocations = list.WorkflowAssociations.Cast<SPWorkflowAssociation>().Where(n => n.Name == workflowName).ToList();

@@ -53,12 +53,12 @@ namespace Quabeno.Tools.SharePoint.Services.SearchProperties
                             if (foundCrawledProperties.Count == 0)
                             {
                                 logger.LogMedium(string.Format("{0}Error getting CrawledProperty '{1}' (PropSet: {2}): Not found in search schema categories.", proxyName, mapping.CrawledProperty, mapping.CrawledPropertyPropset));
-                                return;
+                                continue;
                             }
                             else if (foundCrawledProperties.Count > 1)
                             {
                                 logger.LogMedium(string.Format("{0}Error getting CrawledProperty '{1}' (PropSet: {2}): Multiple properties found in search schema categories.", proxyName, mapping.CrawledProperty, mapping.CrawledPropertyPropset));
-                                return;
+                                continue;
                             }
                             crawledProperty = foundCrawledProperties[0];
                         }
