@@ -17,7 +17,7 @@ namespace Quabeno.Tools.SharePoint.Search
         {
             if (string.IsNullOrEmpty(managedPropertyName))
             {
-                throw new ArgumentNullException(managedPropertyName);
+                throw new ArgumentNullException("managedPropertyName");
             }
 
             this.ManagedPropertyName = managedPropertyName;

@@ -18,7 +18,7 @@ namespace Quabeno.TalviNia
         {
             foreach (T x in array)
             {
-                if (x.Equals(searchFor))
+                if (Equals(x, searchFor))
                 {
                     return true;
                 }

@@ -188,7 +188,7 @@ namespace Quabeno.TalviNia
         /// <param name="properties">The dictionary, containing the property key and the new value.</param>
         public static void UpdateFolderUnsafe(this SPFolder folder, Dictionary<Guid, object> fields, Dictionary<string, object> properties)
         {
-            if (folder.Exists && fields != null)
+            if (folder.Exists)
             {
                 bool originalAllowUnsafeUpdatesFlag = folder.ParentWeb.AllowUnsafeUpdates;
                 try

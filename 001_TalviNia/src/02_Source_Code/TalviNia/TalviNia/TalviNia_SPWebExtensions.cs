@@ -33,6 +33,11 @@ namespace Quabeno.TalviNia
             if (setAsNew || setAsEdit || setAsDisplay)
             {
                 SPContentType ct = web.ContentTypes[contentTypeId];
+                if (ct == null)
+                {
+                    return;
+                }
+
                 if (setAsNew)
                 {
                     ct.NewFormUrl = formUrl;

@@ -11,6 +11,7 @@ namespace Quabeno.Tools.SharePoint.WebControls
 
         protected override void OnLoad(EventArgs e)
         {
+            base.OnLoad(e);
             this.EnsureChildControls();
         }
     }
