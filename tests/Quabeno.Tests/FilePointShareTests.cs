@@ -125,15 +125,20 @@ namespace Quabeno.Tests
             var share = SavedShare("Returns", "1");
             MailDrop.Clear();
 
-            FilePointFileInfo uploaded = null;
-            anonymous.Upload(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, "answer.txt", Encoding.UTF8.GetBytes("signed"), page =>
-                SPSecurity.RunWithElevatedPrivileges(() =>
-                {
-                    var elevated = new SPSite(Farm.Current.Url.ToString()).OpenWeb();
-                    uploaded = FileService.UploadFileToFolder(elevated, share, page, share.GetAssignedFolder(elevated), page.Request.Files[0], share.ShareLink.Url, share.GetOwner(elevated).LoginName, true, true);
-                }));
+            Func<string, FileStatus> upload = name =>
+            {
+                FilePointFileInfo uploaded = null;
+                anonymous.Upload(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, name, Encoding.UTF8.GetBytes("signed"), page =>
+                    SPSecurity.RunWithElevatedPrivileges(() =>
+                    {
+                        var elevated = new SPSite(Farm.Current.Url.ToString()).OpenWeb();
+                        uploaded = FileService.UploadFileToFolder(elevated, share, page, share.GetAssignedFolder(elevated), page.Request.Files[0], share.ShareLink.Url, share.GetOwner(elevated).LoginName, true, true);
+                    }));
+                return uploaded.Status;
+            };
 
-            Assert.Equal(FileStatus.Success, uploaded.Status);
+            Assert.Equal(FileStatus.Success, upload("answer.txt"));
+            Assert.Equal(FileStatus.ErrorInvalidFileType, upload("Setup.EXE"));
             var file = share.GetAssignedFolder(web).GetFiles().Single();
             Assert.Equal("answer.txt", file.Name);
             Assert.Equal("signed", Encoding.UTF8.GetString(file.OpenBinary()));

@@ -334,13 +334,13 @@ namespace Quabeno.TalviNia.Services
             bool allowed = true;
 
             // Check if the extension is a web filetype and then check web permissions
-            if (WebFileExtensions.Contains(extension))
+            if (WebFileExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
             {
                 allowed &= UserCanUploadWebFiles(folder.ParentWeb, userLogin);
             }
 
             // Check if the extension is in the list of blocked file extensions defined at the web application administration
-            if (BlockedFileTypes.Contains(extension))
+            if (BlockedFileTypes.Contains(extension, StringComparer.OrdinalIgnoreCase))
             {
                 allowed = false;
             }
