@@ -450,7 +450,7 @@ namespace Quabeno.TalviNia.Services
                                 if (userCanOverwrite)
                                 {
                                     LoggingService.Instance.LogMedium("Adding file and overwriting if necessary");
-                                    folder.Files.Add(fileName, file.InputStream, properties, true);
+                                    uploadedFileUrl = folder.Files.Add(fileName, file.InputStream, properties, true).Url;
                                     if (sendMail && externalUpload)
                                     {
                                         NotificationService.SendNotificationToOwner(web, entity, NotificationTemplate.UploadNotification, new string[] { fileName }, Constants.DefaultLanguages);
