@@ -120,6 +120,17 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void CreateShare_FromChosenLinks_LinksTheDocumentsTheyPointTo()
+        {
+            var library = web.Lists[web.Lists.Add("Drop off " + Guid.NewGuid().ToString("N"), string.Empty, SPListTemplateType.DocumentLibrary)];
+            library.ContentTypes.Add(web.AvailableContentTypes[SPBuiltInContentTypeId.LinkToDocument]);
+            var link = Link(library, library.RootFolder, web.Url + "/" + library.RootFolder.Files.Add("budget.txt", Encoding.UTF8.GetBytes("budget")).Url);
+
+            browser.Get(Layouts + "forms/CreateShare.aspx?ListID=" + library.ID + "&FileIDs=" + link.Item.ID, page =>
+                Assert.Equal("budget.txt.aspx", FolderService.GetFolder(web, ((CreateShare)page).FolderGuid).GetFiles().Single().Name));
+        }
+
+        [Fact]
         public void FileShare_Upload_StoresTheRecipientsFileAndTellsTheOwner()
         {
             var share = SavedShare("Returns", "1");
@@ -210,6 +221,16 @@ namespace Quabeno.Tests
         private ShareRepository Repository()
         {
             return RepositoryService.CreateShareRepository(web);
+        }
+
+        /// <summary>A "Link to a Document" item in the folder of the library that points at the URL.</summary>
+        private static SPFile Link(SPList library, SPFolder folder, string url)
+        {
+            var link = folder.Files.Add(Guid.NewGuid().ToString("N") + ".aspx", new byte[0]);
+            link.Item[SPBuiltInFieldId.ContentTypeId] = library.ContentTypes.BestMatch(SPBuiltInContentTypeId.LinkToDocument);
+            link.Item[SPBuiltInFieldId.URL] = new SPFieldUrlValue { Url = url };
+            link.Item.Update();
+            return link;
         }
 
         /// <summary>A share saved on CreateShare by its owner (a member, notify me set), with files named as given ("name content" in each).</summary>

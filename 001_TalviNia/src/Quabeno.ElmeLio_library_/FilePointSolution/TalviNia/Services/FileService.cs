@@ -218,16 +218,12 @@ namespace Quabeno.TalviNia.Services
                         // bundle links in the same subsite
                         foreach (DocumentLinkEntity link in docLinks)
                         {
-                            // directly send links, where the link target is direct in the site
-                            if (!link.FileUrl.Url.StartsWith(fileWeb.Url))
+                            string linkParentFolder = SPUtility.GetUrlDirectory(link.FileUrl.Url);
+                            if (!docLinksInSubsite.ContainsKey(linkParentFolder))
                             {
-                                string linkParentFolder = SPUtility.GetUrlDirectory(link.FileUrl.Url);
-                                if (!docLinksInSubsite.ContainsKey(linkParentFolder))
-                                {
-                                    docLinksInSubsite.Add(linkParentFolder, new List<DocumentLinkEntity>());
-                                }
-                                docLinksInSubsite[linkParentFolder].Add(link);
+                                docLinksInSubsite.Add(linkParentFolder, new List<DocumentLinkEntity>());
                             }
+                            docLinksInSubsite[linkParentFolder].Add(link);
                         }
                     }
 
@@ -256,7 +252,6 @@ namespace Quabeno.TalviNia.Services
                                         {
                                             success = false;
                                             LoggingService.Instance.LogUnexpected("Error accessing file " + link.FileUrl.Url + " with exception, " + exDocLink.ToString());
-                                            continue;
                                         }
 
                                         if (!success)
@@ -281,7 +276,6 @@ namespace Quabeno.TalviNia.Services
                             {
                                 success = false;
                                 LoggingService.Instance.LogUnexpected("Error accessing file " + doc.FileRef + " with exception, " + exDocLink.ToString());
-                                continue;
                             }
                             if (!success)
                             {
