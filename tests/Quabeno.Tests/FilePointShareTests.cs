@@ -180,6 +180,20 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void FileShare_DownloadOfALinkWhoseDocumentIsGone_ShowsTheDownloadError()
+        {
+            var share = SavedShare("Drafts", "3", "draft.txt");
+            var folder = share.GetAssignedFolder(web);
+            var draft = folder.GetFiles().Single();
+            var link = Link(web.Lists[folder.ParentListId], folder, web.Url + "/" + draft.Url);
+            draft.Delete();
+
+            var response = anonymous.Get(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName + "&files=" + link.Item.ID);
+
+            Assert.Contains("showErrorFromIFrame('" + Text("Forms_Download_Error_DownloadingItem") + "')", response.Body);
+        }
+
+        [Fact]
         public void DownloadFiles_OneChosenFile_StreamsTheFileItself()
         {
             var share = SavedShare("Manual", "3", "manual.pdf", "notes.txt");

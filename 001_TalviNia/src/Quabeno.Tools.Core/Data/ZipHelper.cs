@@ -35,7 +35,7 @@ namespace Quabeno.TalviNia.Data
                     {
                         if ( FileService.IsLinkToDocument( f ) )
                         {
-                            FileService.ResolveLinkToDocument( f, owner, resolvedFile =>
+                            success = FileService.ResolveLinkToDocument( f, owner, resolvedFile =>
                             {
                                 FileService.StreamDownload( page, resolvedFile.Name, resolvedFile.OpenBinaryStream() );
                             } );
@@ -43,6 +43,7 @@ namespace Quabeno.TalviNia.Data
                         else
                         {
                             FileService.StreamDownload( page, f.Name, f.OpenBinaryStream() );
+                            success = true;
                         }
                     }
                     catch ( UnauthorizedAccessException )
@@ -53,8 +54,6 @@ namespace Quabeno.TalviNia.Data
                     {
                         LoggingService.Instance.LogUnexpected( "Cannot add file \"" + f.Url + "\" to zip: " + ex.ToString() );
                     }
-
-                    success = true;
                 }
                 else
                 {
@@ -110,8 +109,11 @@ namespace Quabeno.TalviNia.Data
                         {
                             if ( allOk )
                             {
-                                FileStream readerFs = new FileStream( tempFileName, FileMode.Open );
-                                FileService.StreamDownload( page, GenerateZipFileName( zipBaseName ), readerFs );
+                                using ( FileStream readerFs = new FileStream( tempFileName, FileMode.Open ) )
+                                {
+                                    FileService.StreamDownload( page, GenerateZipFileName( zipBaseName ), readerFs );
+                                }
+                                File.Delete( tempFileName );
 
                                 success = true;
                             }
