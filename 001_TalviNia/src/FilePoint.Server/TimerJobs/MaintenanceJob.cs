@@ -29,11 +29,14 @@ namespace Quabeno.TalviNia.TimerJobs
 
                 foreach (var filePointWeb in GetFilePointWebs())
                 {
-                    LoggingService.Instance.LogMedium("Maintenance started on web " + filePointWeb.ServerRelativeUrl.TrimEnd('/'));
+                    using (filePointWeb.Site)
+                    {
+                        LoggingService.Instance.LogMedium("Maintenance started on web " + filePointWeb.ServerRelativeUrl.TrimEnd('/'));
 
-                    FolderService.DisableExpiredShares(filePointWeb);
+                        FolderService.DisableExpiredShares(filePointWeb);
                     
-                    LoggingService.Instance.LogMedium("Maintenance completed on web " + filePointWeb.ServerRelativeUrl.TrimEnd('/'));
+                        LoggingService.Instance.LogMedium("Maintenance completed on web " + filePointWeb.ServerRelativeUrl.TrimEnd('/'));
+                    }
                 }
 
                 LoggingService.Instance.LogHigh("Maintenance completed");
