@@ -47,9 +47,10 @@ namespace Quabeno.Tools.Core
                 throw new Win32Exception( Marshal.GetLastWin32Error() );
             }
 
-            WindowsIdentity wi = new WindowsIdentity( userToken );
-
-            impersonationContext = wi.Impersonate();
+            using ( WindowsIdentity wi = new WindowsIdentity( userToken ) )
+            {
+                impersonationContext = wi.Impersonate();
+            }
         }
         #endregion
 

@@ -42,6 +42,7 @@ namespace Quabeno.TalviNia
             catch (Exception e)
             {
                 LoggingService.Instance.LogUnexpected("Unexpected exception while executing feature activation of Quabeno.TalviNia: " + e);
+                throw;
             }
         }
 

@@ -31,6 +31,7 @@ namespace Quabeno.TalviNia.Features
             catch (Exception e)
             {
                 LoggingService.Instance.LogUnexpected("Error activating maintenance feature: " + e.ToString());
+                throw;
             }
         }
 
