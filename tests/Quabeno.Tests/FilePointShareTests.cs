@@ -120,20 +120,36 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void CreateShare_FromChosenLinks_LinksTheDocumentsTheyPointTo()
+        {
+            var library = web.Lists[web.Lists.Add("Drop off " + Guid.NewGuid().ToString("N"), string.Empty, SPListTemplateType.DocumentLibrary)];
+            library.ContentTypes.Add(web.AvailableContentTypes[SPBuiltInContentTypeId.LinkToDocument]);
+            var link = Link(library, library.RootFolder, web.Url + "/" + library.RootFolder.Files.Add("budget.txt", Encoding.UTF8.GetBytes("budget")).Url);
+
+            browser.Get(Layouts + "forms/CreateShare.aspx?ListID=" + library.ID + "&FileIDs=" + link.Item.ID, page =>
+                Assert.Equal("budget.txt.aspx", FolderService.GetFolder(web, ((CreateShare)page).FolderGuid).GetFiles().Single().Name));
+        }
+
+        [Fact]
         public void FileShare_Upload_StoresTheRecipientsFileAndTellsTheOwner()
         {
             var share = SavedShare("Returns", "1");
             MailDrop.Clear();
 
-            FilePointFileInfo uploaded = null;
-            anonymous.Upload(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, "answer.txt", Encoding.UTF8.GetBytes("signed"), page =>
-                SPSecurity.RunWithElevatedPrivileges(() =>
-                {
-                    var elevated = new SPSite(Farm.Current.Url.ToString()).OpenWeb();
-                    uploaded = FileService.UploadFileToFolder(elevated, share, page, share.GetAssignedFolder(elevated), page.Request.Files[0], share.ShareLink.Url, share.GetOwner(elevated).LoginName, true, true);
-                }));
+            Func<string, FileStatus> upload = name =>
+            {
+                FilePointFileInfo uploaded = null;
+                anonymous.Upload(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, name, Encoding.UTF8.GetBytes("signed"), page =>
+                    SPSecurity.RunWithElevatedPrivileges(() =>
+                    {
+                        var elevated = new SPSite(Farm.Current.Url.ToString()).OpenWeb();
+                        uploaded = FileService.UploadFileToFolder(elevated, share, page, share.GetAssignedFolder(elevated), page.Request.Files[0], share.ShareLink.Url, share.GetOwner(elevated).LoginName, true, true);
+                    }));
+                return uploaded.Status;
+            };
 
-            Assert.Equal(FileStatus.Success, uploaded.Status);
+            Assert.Equal(FileStatus.Success, upload("answer.txt"));
+            Assert.Equal(FileStatus.ErrorInvalidFileType, upload("Setup.EXE"));
             var file = share.GetAssignedFolder(web).GetFiles().Single();
             Assert.Equal("answer.txt", file.Name);
             Assert.Equal("signed", Encoding.UTF8.GetString(file.OpenBinary()));
@@ -161,6 +177,20 @@ namespace Quabeno.Tests
             Assert.Equal(1, stored.Usage);
             Assert.False(stored.Active);
             Assert.Contains("To: " + Farm.Owner, Assert.Single(MailDrop.Sent()));
+        }
+
+        [Fact]
+        public void FileShare_DownloadOfALinkWhoseDocumentIsGone_ShowsTheDownloadError()
+        {
+            var share = SavedShare("Drafts", "3", "draft.txt");
+            var folder = share.GetAssignedFolder(web);
+            var draft = folder.GetFiles().Single();
+            var link = Link(web.Lists[folder.ParentListId], folder, web.Url + "/" + draft.Url);
+            draft.Delete();
+
+            var response = anonymous.Get(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName + "&files=" + link.Item.ID);
+
+            Assert.Contains("showErrorFromIFrame('" + Text("Forms_Download_Error_DownloadingItem") + "')", response.Body);
         }
 
         [Fact]
@@ -205,6 +235,16 @@ namespace Quabeno.Tests
         private ShareRepository Repository()
         {
             return RepositoryService.CreateShareRepository(web);
+        }
+
+        /// <summary>A "Link to a Document" item in the folder of the library that points at the URL.</summary>
+        private static SPFile Link(SPList library, SPFolder folder, string url)
+        {
+            var link = folder.Files.Add(Guid.NewGuid().ToString("N") + ".aspx", new byte[0]);
+            link.Item[SPBuiltInFieldId.ContentTypeId] = library.ContentTypes.BestMatch(SPBuiltInContentTypeId.LinkToDocument);
+            link.Item[SPBuiltInFieldId.URL] = new SPFieldUrlValue { Url = url };
+            link.Item.Update();
+            return link;
         }
 
         /// <summary>A share saved on CreateShare by its owner (a member, notify me set), with files named as given ("name content" in each).</summary>

@@ -218,16 +218,12 @@ namespace Quabeno.TalviNia.Services
                         // bundle links in the same subsite
                         foreach (DocumentLinkEntity link in docLinks)
                         {
-                            // directly send links, where the link target is direct in the site
-                            if (!link.FileUrl.Url.StartsWith(fileWeb.Url))
+                            string linkParentFolder = SPUtility.GetUrlDirectory(link.FileUrl.Url);
+                            if (!docLinksInSubsite.ContainsKey(linkParentFolder))
                             {
-                                string linkParentFolder = SPUtility.GetUrlDirectory(link.FileUrl.Url);
-                                if (!docLinksInSubsite.ContainsKey(linkParentFolder))
-                                {
-                                    docLinksInSubsite.Add(linkParentFolder, new List<DocumentLinkEntity>());
-                                }
-                                docLinksInSubsite[linkParentFolder].Add(link);
+                                docLinksInSubsite.Add(linkParentFolder, new List<DocumentLinkEntity>());
                             }
+                            docLinksInSubsite[linkParentFolder].Add(link);
                         }
                     }
 
@@ -256,7 +252,6 @@ namespace Quabeno.TalviNia.Services
                                         {
                                             success = false;
                                             LoggingService.Instance.LogUnexpected("Error accessing file " + link.FileUrl.Url + " with exception, " + exDocLink.ToString());
-                                            continue;
                                         }
 
                                         if (!success)
@@ -281,7 +276,6 @@ namespace Quabeno.TalviNia.Services
                             {
                                 success = false;
                                 LoggingService.Instance.LogUnexpected("Error accessing file " + doc.FileRef + " with exception, " + exDocLink.ToString());
-                                continue;
                             }
                             if (!success)
                             {
@@ -334,13 +328,13 @@ namespace Quabeno.TalviNia.Services
             bool allowed = true;
 
             // Check if the extension is a web filetype and then check web permissions
-            if (WebFileExtensions.Contains(extension))
+            if (WebFileExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
             {
                 allowed &= UserCanUploadWebFiles(folder.ParentWeb, userLogin);
             }
 
             // Check if the extension is in the list of blocked file extensions defined at the web application administration
-            if (BlockedFileTypes.Contains(extension))
+            if (BlockedFileTypes.Contains(extension, StringComparer.OrdinalIgnoreCase))
             {
                 allowed = false;
             }
@@ -450,7 +444,7 @@ namespace Quabeno.TalviNia.Services
                                 if (userCanOverwrite)
                                 {
                                     LoggingService.Instance.LogMedium("Adding file and overwriting if necessary");
-                                    folder.Files.Add(fileName, file.InputStream, properties, true);
+                                    uploadedFileUrl = folder.Files.Add(fileName, file.InputStream, properties, true).Url;
                                     if (sendMail && externalUpload)
                                     {
                                         NotificationService.SendNotificationToOwner(web, entity, NotificationTemplate.UploadNotification, new string[] { fileName }, Constants.DefaultLanguages);
