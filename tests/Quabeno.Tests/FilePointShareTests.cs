@@ -77,6 +77,20 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void CreateShare_ShareWithoutStorageLimit_ShowsItUnlimited()
+        {
+            var share = SavedShare("No quota", "3");
+            share.StorageLimit = null;
+            Repository().Update(share);
+
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName, edit =>
+            {
+                Assert.Equal("∞ " + Text("Forms_Share_Total_Title"), Control<Label>(edit, "ValueBarTotal").Text);
+                Assert.Equal("∞ " + Text("Forms_Share_Remaining_Title"), Control<Label>(edit, "ValueBarRemaining").Text);
+            });
+        }
+
+        [Fact]
         public void CreateShare_Validate_NamesEachFieldInError()
         {
             OnNewShare(" ", page =>

@@ -62,11 +62,11 @@ namespace Quabeno.TalviNia.Extensions
         }
         public static string GetStorageLimitRemainingDisplayString(this ShareEntity entity)
         {
-            if (entity.StorageLimit == -1)
+            if (entity.StorageLimit == null || entity.StorageLimit == -1)
                 return "∞";
 
             // Convert to MegaBytes with 1024 * 1024 = BytesToMegaBytes = 1048576
-            float value = (float)((entity.StorageLimit - entity.StorageUsage) / 1048576);
+            float value = (float)(entity.StorageLimit - entity.StorageUsage) / 1048576;
 
             if (value < 0)
                 return "0 MB";
@@ -76,7 +76,7 @@ namespace Quabeno.TalviNia.Extensions
         public static string GetStorageLimitDisplayString(this ShareEntity entity)
         {
             // Convert to MegaBytes with 1024 * 1024 = BytesToMegaBytes
-            float value = (float)entity.StorageLimit / 1048576;
+            float value = (float)(entity.StorageLimit ?? -1) / 1048576;
 
             if (value < 0)
                 return "∞";
