@@ -62,7 +62,7 @@ namespace Quabeno.TalviNia.Data
                     }))
                     info = new FilePointFileInfo(file, FileStatus.InsufficientRights);
             }
-            else if (!docIsLink)
+            else
                 info = new FilePointFileInfo(file, status);
 
             SetValues(info);
