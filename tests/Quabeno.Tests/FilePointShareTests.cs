@@ -91,6 +91,25 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void CreateShare_DeletingFiles_KeepsAnUnlimitedQuota_AndEmptiesTheFileList()
+        {
+            var share = SavedShare("Drafts", "3", "a.txt", "b.txt");
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName, edit =>
+            {
+                var page = (CreateShare)edit;
+                Control<CheckBox>(page, "QuotaUnlimitedTrigger").Checked = true;
+                Control<TextBox>(page, "Quota").Text = "5";
+                Assert.True(page.Save(false));
+                typeof(CreateShare).GetMethod("OnDeleteSelectedFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { page, EventArgs.Empty });
+                Assert.Equal(-1L, Repository().GetEntityByHash(page.FolderGuid).StorageLimit);
+
+                Assert.Equal(2, page.AlreadyUploadedFiles.Count);
+                typeof(FilePointBaseForm).GetMethod("DeleteFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { share.GetAssignedFolder(web), true });
+                Assert.Empty(page.AlreadyUploadedFiles);
+            });
+        }
+
+        [Fact]
         public void CreateShare_Validate_NamesEachFieldInError()
         {
             OnNewShare(" ", page =>

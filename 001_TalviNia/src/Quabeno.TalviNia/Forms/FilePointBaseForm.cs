@@ -241,6 +241,7 @@ namespace Quabeno.TalviNia.Forms {
                                 elfolder.DeleteFiles();
                             });
                         }
+                        this.fileinfos = new List<FilePointFileInfo>();
                         GenerateFileList(unsafeFolder);
                         this.fileCheckboxes = new Dictionary<int, CheckBox>();
                     }
@@ -263,6 +264,7 @@ namespace Quabeno.TalviNia.Forms {
                                 elfolder.DeleteFiles(removedfiles);
                             });
                         }
+                        this.fileinfos = new List<FilePointFileInfo>();
                         GenerateFileList(unsafeFolder);
                     }
                 });

@@ -593,9 +593,9 @@ namespace Quabeno.TalviNia.Forms
                     var layoutsUrl = SPContext.Current.Web.GetVersionedLayoutsUrl(false);
                     var selectedDownloadBasePath = layoutsUrl + "/Quabeno.TalviNia/forms/DownloadFiles.aspx?folder=" + this.FolderGuid.ToString() + "&files=";
                     this.DownloadSelectedUploadedFiles.Attributes.Add("data-url", selectedDownloadBasePath);
-                    if (entity.UserHasEditPermission == false)
+                    if (entity != null && entity.UserHasEditPermission == false)
                     {
-                        this.FormTitleLabel.Text = string.Format(LocalizationService.Instance.GetLocalizedString("Forms_Share_ManageFiles"), entity.Title);
+                        this.FormTitleLabel.Text = string.Format(LocalizationService.Instance.GetLocalizedString("Forms_Share_ManageFiles"), HttpUtility.HtmlEncode(entity.Title));
                         return;
                     }
                 }
@@ -896,7 +896,7 @@ namespace Quabeno.TalviNia.Forms
                     {
                         this.FolderGuid = hash;
                         var entity = RepositoryService.GetEntityFromFolder(folder);
-                        if (this.Page.IsPostBack == false)
+                        if (entity != null && this.Page.IsPostBack == false)
                         {
                             this.NotifyMeCheckbox.Checked = Convert.ToBoolean(folder.Properties[Constants.FolderPropertyKeys.NotifyCreator]);
                             this.ShowMyEmail.Checked = Convert.ToBoolean(folder.Properties[Constants.FolderPropertyKeys.UseCreatorEmail]);
@@ -983,7 +983,7 @@ namespace Quabeno.TalviNia.Forms
                         {
                             this.Members.Parent.Controls.Add(new Label
                                 {
-                                    Text = member.LookupValue,
+                                    Text = HttpUtility.HtmlEncode(member.LookupValue),
                                     CssClass = "lsfp-member-view",
                                     Width = new Unit(100, UnitType.Percentage)
                                 });
@@ -1004,7 +1004,7 @@ namespace Quabeno.TalviNia.Forms
                         {
                             this.Owners.Parent.Controls.Add(new Label
                                 {
-                                    Text = owner.LookupValue,
+                                    Text = HttpUtility.HtmlEncode(owner.LookupValue),
                                     CssClass = "lsfp-owner-view",
                                     Width = new Unit(100, UnitType.Percentage)
                                 });
@@ -1200,7 +1200,7 @@ namespace Quabeno.TalviNia.Forms
                     }
 
                     folder = FolderService.GetFolder(web, this.FolderGuid);
-                    shareEntity.UpdateUploadQuota(web, this.CalculateQuotaFromTextfield());
+                    shareEntity.UpdateUploadQuota(web, this.QuotaUnlimitedTrigger.Checked ? -1 : this.CalculateQuotaFromTextfield());
 
                     GenerateFileList(folder);
                     BuildFileList(UploadedFilesList, FileModes.Manage);
@@ -1260,7 +1260,7 @@ namespace Quabeno.TalviNia.Forms
                 {
                     var shareEntity = RepositoryService.GetEntityFromFolder(folder);
                     DeleteSelectedFiles(folder, shareEntity.UserHasDeletePermission);
-                    shareEntity.UpdateUploadQuota(web, this.CalculateQuotaFromTextfield());
+                    shareEntity.UpdateUploadQuota(web, this.QuotaUnlimitedTrigger.Checked ? -1 : this.CalculateQuotaFromTextfield());
                     UpdateUsedLabel(folder);
                     this.AlreadyUploadedFiles = new List<FilePointFileInfo>();
                     GenerateFileList(folder);
