@@ -176,6 +176,31 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void FileShare_DirectDownload_StartsOnOpeningOnly_UnderTheTitleAsText()
+        {
+            var share = SavedShare("R&D <draft>", "3", "plan.txt");
+            web.AllProperties["lsfp_directdownload"] = "True";
+            web.Update();
+            try
+            {
+                MailDrop.Clear();
+                var opened = anonymous.Get(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, page =>
+                    Assert.StartsWith(string.Format(Text("Forms_Share_Title"), "R&amp;D &lt;draft&gt;"), Control<Label>(page, "TitleLabel").Text));
+                Assert.Contains("&files=" + share.GetAssignedFolder(web).GetFiles().Single().Item.ID + "__", opened.Body);
+                Assert.Contains("To: " + Farm.Owner, Assert.Single(MailDrop.Sent()));
+
+                MailDrop.Clear();
+                Assert.Equal(200, anonymous.Post(opened).Status);
+                Assert.Empty(MailDrop.Sent());
+            }
+            finally
+            {
+                web.AllProperties["lsfp_directdownload"] = "False";
+                web.Update();
+            }
+        }
+
+        [Fact]
         public void FileShare_DownloadOfChosenFiles_StreamsThemZipped_AndTheLastAllowedOneClosesTheShare()
         {
             var share = SavedShare("Photos", "1", "a.txt", "b.txt", "c.txt");

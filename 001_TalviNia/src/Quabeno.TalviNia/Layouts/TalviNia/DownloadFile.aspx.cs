@@ -347,7 +347,7 @@ namespace Quabeno.TalviNia.Forms
                                     case SharingStatus.Active:
                                         this.LoadInterface(web);
                                         var config = ConfigurationService.LoadConfiguration(web);
-                                        if (config.DirectDownload)
+                                        if (config.DirectDownload && !this.IsPostBack)
                                         {
                                             this.DownloadAllFiles();
                                         }
@@ -510,7 +510,7 @@ namespace Quabeno.TalviNia.Forms
             this.AllowUploadsValue.Text = this.Entity.AllowUploads ? LocalizationCoreService.Instance.GetLocalizedString("fld_yes") : LocalizationCoreService.Instance.GetLocalizedString("fld_no");
 
             SPUser user = this.Entity.GetOwner(web);
-            this.SharedBy.Text = user == null ? string.Empty : user.Name;
+            this.SharedBy.Text = user == null ? string.Empty : HttpUtility.HtmlEncode(user.Name);
 
             DateTime? expiry = this.Entity.TimeLimit;
             if (expiry != null && expiry.HasValue)
@@ -535,7 +535,7 @@ namespace Quabeno.TalviNia.Forms
         private void UpdatePageTitle(SPWeb web, int additionalFileCount)
         {
             string title = LocalizationService.Instance.GetLocalizedString("Forms_Share_Title");
-            title = string.Format(title, this.Entity.Title);
+            title = string.Format(title, HttpUtility.HtmlEncode(this.Entity.Title));
 
             this.TitleLabel.Text = title + " (" + this.Entity.GetAssignedFolder(web).GetFileCountDisplayText(additionalFileCount) + ")";
         }
@@ -866,7 +866,7 @@ namespace Quabeno.TalviNia.Forms
                                     {
                                         if (existingFile.FileSizeBytes != file.ContentLength)
                                         {
-                                            long difference = Math.Abs(existingFile.FileSizeBytes - file.ContentLength);
+                                            long difference = file.ContentLength - existingFile.FileSizeBytes;
                                             futureFileSize += difference;
                                         }
                                     }
