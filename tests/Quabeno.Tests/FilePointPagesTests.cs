@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
 using talvinia::Quabeno.TalviNia.Services;
+using talvinia::Quabeno.TalviNia.WebParts;
 
 namespace Quabeno.Tests
 {
@@ -67,6 +68,16 @@ namespace Quabeno.Tests
 
             Assert.Equal(200, chosen.Status);
             Assert.Contains("id=\"" + last.Replace('$', '_') + "\" class=\"lsfp-viewbutton selected\"", chosen.Body);
+        }
+
+        [Fact]
+        public void ShareViewWebPart_AllowedViewsMatchingNoView_ShowsTheTableHeadOnly()
+        {
+            var home = browser.Get("/default.aspx", page => ((FilePointShareViewWebPart)page.FindControl("ShareViewWebPart")).AllowedListViews = "Archived shares");
+
+            Assert.Equal(200, home.Status);
+            Assert.DoesNotContain("ViewID_", home.Body);
+            Assert.Matches("<table class=\"lsfp-viewwebpart\"[^>]*>\\s*<tr>\\s*<th", home.Body);
         }
 
         /// <summary>Every script and style sheet of FilePoint the page links is there.</summary>

@@ -6,6 +6,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
@@ -248,6 +250,31 @@ namespace Quabeno.Tests
             Assert.DoesNotContain(">Old drafts</a>", after.Body);
             Assert.Null(Repository().GetEntityByHash(share.GetFolderId()));
             Assert.DoesNotContain(web.SiteGroups.Cast<SPGroup>(), g => g.Name.Contains(share.FolderName));
+        }
+
+        [Fact]
+        public void ShareViewWebPart_AndTheShareView_ShowTitleAndPeopleAsText_AndTheEditLinksComeBackToThePage()
+        {
+            var hash = Guid.Empty;
+            web.EnsureUser("rd.member@farm.test").Name = "Member <R&D>";
+            OnNewShare("R&D <draft>", page =>
+            {
+                Control<ClientPeoplePicker>(page, "Members").AllEntities.Add(new PickerEntity { Key = "rd.member@farm.test" });
+                Assert.True(page.Save(true));
+                hash = page.FolderGuid;
+            });
+
+            var home = browser.Get("/default.aspx?note=Tom's%20plan");
+
+            Assert.Contains(">R&amp;D &lt;draft&gt;</a>", home.Body);
+            Assert.Contains(" | Member &lt;R&amp;D&gt; | ", home.Body);
+            // a browser unescapes a javascript: link once before it runs it
+            var script = Uri.UnescapeDataString(HttpUtility.HtmlDecode(Regex.Match(home.Body, "href=\"javascript:([^\"]*" + hash + "[^\"]*view=1[^\"]*)\"").Groups[1].Value));
+            var dialog = Regex.Match(script, "^Quabeno\\.FilePoint\\.WebParts\\.ShareView\\.openSPDialog\\('','([^']*)'\\);$");
+            Assert.True(dialog.Success, script);
+            Assert.EndsWith("/default.aspx?note=Tom's%20plan", HttpUtility.ParseQueryString(new Uri(Farm.Current.Url, dialog.Groups[1].Value).Query)["Source"]);
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + hash + "&view=1", view =>
+                Assert.Equal(new[] { "Member &lt;R&amp;D&gt;" }, view.FindControl("Members").Parent.Controls.OfType<Label>().Where(l => l.CssClass == "lsfp-member-view").Select(l => l.Text)));
         }
 
         private static string Text(string key)

@@ -317,7 +317,7 @@ namespace Quabeno.TalviNia.WebParts
                 shareTable.Rows.Clear();
             }
 
-            if (entities.Length > CurrentView.RowLimit)
+            if (CurrentView != null && entities.Length > CurrentView.RowLimit)
             {
                 RenderPaging((int)CurrentView.RowLimit);
             }
@@ -450,7 +450,8 @@ namespace Quabeno.TalviNia.WebParts
             if (entity != null && valid)
             {
                 var layoutsUrl = SPContext.Current.Web.GetVersionedLayoutsUrl(false);
-                string editLink = layoutsUrl + "/Quabeno.TalviNia/forms/CreateShare.aspx?hash=" + entity.FolderName + "&Source=" + HttpUtility.UrlPathEncode(Page.Request.Url.AbsoluteUri);
+                // the source is escaped twice: a browser unescapes a javascript: link once before it runs it
+                string editLink = layoutsUrl + "/Quabeno.TalviNia/forms/CreateShare.aspx?hash=" + entity.FolderName + "&Source=" + Uri.EscapeDataString(Uri.EscapeDataString(Page.Request.Url.AbsoluteUri));
                 TableCell deleteCell = new TableCell { CssClass = "lsfp-cell delete" };
                 if (entity.UserHasDeletePermission)
                 {
@@ -471,7 +472,7 @@ namespace Quabeno.TalviNia.WebParts
                 row.Cells.Add(editCell);
 
                 TableCell titleCell = new TableCell { CssClass = "lsfp-cell title" };
-                titleCell.Controls.Add(new HyperLink { Text = entity.Title, NavigateUrl = "javascript:Quabeno.FilePoint.WebParts.ShareView.openSPDialog('','" + editLink + "&view=1');" });
+                titleCell.Controls.Add(new HyperLink { Text = HttpUtility.HtmlEncode(entity.Title), NavigateUrl = "javascript:Quabeno.FilePoint.WebParts.ShareView.openSPDialog('','" + editLink + "&view=1');" });
                 row.Cells.Add(titleCell);
 
                 TableCell urlCell = new TableCell { CssClass = "lsfp-cell url" };
@@ -558,7 +559,7 @@ namespace Quabeno.TalviNia.WebParts
         {
             Panel userpanel = new Panel { CssClass = "lsfp-person" }; 
             
-            userpanel.Controls.Add(new Literal { Text = sid + " | " + name + " | " + mail });
+            userpanel.Controls.Add(new Literal { Text = HttpUtility.HtmlEncode(sid + " | " + name + " | " + mail) });
 
             return userpanel;
         }
