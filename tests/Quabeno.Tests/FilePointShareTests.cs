@@ -6,6 +6,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
@@ -73,6 +75,39 @@ namespace Quabeno.Tests
                 Assert.Equal(Text("Forms_Title_ViewShare"), Control<Label>(view, "FormTitleLabel").Text);
                 Assert.False(Control<TextBox>(view, "DisplayName").Enabled);
                 Assert.Equal(new[] { "member" }, view.FindControl("Members").Parent.Controls.OfType<Label>().Where(l => l.CssClass == "lsfp-member-view").Select(l => l.Text));
+            });
+        }
+
+        [Fact]
+        public void CreateShare_ShareWithoutStorageLimit_ShowsItUnlimited()
+        {
+            var share = SavedShare("No quota", "3");
+            share.StorageLimit = null;
+            Repository().Update(share);
+
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName, edit =>
+            {
+                Assert.Equal("∞ " + Text("Forms_Share_Total_Title"), Control<Label>(edit, "ValueBarTotal").Text);
+                Assert.Equal("∞ " + Text("Forms_Share_Remaining_Title"), Control<Label>(edit, "ValueBarRemaining").Text);
+            });
+        }
+
+        [Fact]
+        public void CreateShare_DeletingFiles_KeepsAnUnlimitedQuota_AndEmptiesTheFileList()
+        {
+            var share = SavedShare("Drafts", "3", "a.txt", "b.txt");
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + share.FolderName, edit =>
+            {
+                var page = (CreateShare)edit;
+                Control<CheckBox>(page, "QuotaUnlimitedTrigger").Checked = true;
+                Control<TextBox>(page, "Quota").Text = "5";
+                Assert.True(page.Save(false));
+                typeof(CreateShare).GetMethod("OnDeleteSelectedFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { page, EventArgs.Empty });
+                Assert.Equal(-1L, Repository().GetEntityByHash(page.FolderGuid).StorageLimit);
+
+                Assert.Equal(2, page.AlreadyUploadedFiles.Count);
+                typeof(FilePointBaseForm).GetMethod("DeleteFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { share.GetAssignedFolder(web), true });
+                Assert.Empty(page.AlreadyUploadedFiles);
             });
         }
 
@@ -159,6 +194,31 @@ namespace Quabeno.Tests
         }
 
         [Fact]
+        public void FileShare_DirectDownload_StartsOnOpeningOnly_UnderTheTitleAsText()
+        {
+            var share = SavedShare("R&D <draft>", "3", "plan.txt");
+            web.AllProperties["lsfp_directdownload"] = "True";
+            web.Update();
+            try
+            {
+                MailDrop.Clear();
+                var opened = anonymous.Get(Layouts + "Forms/FileShare.aspx?hash=" + share.FolderName, page =>
+                    Assert.StartsWith(string.Format(Text("Forms_Share_Title"), "R&amp;D &lt;draft&gt;"), Control<Label>(page, "TitleLabel").Text));
+                Assert.Contains("&files=" + share.GetAssignedFolder(web).GetFiles().Single().Item.ID + "__", opened.Body);
+                Assert.Contains("To: " + Farm.Owner, Assert.Single(MailDrop.Sent()));
+
+                MailDrop.Clear();
+                Assert.Equal(200, anonymous.Post(opened).Status);
+                Assert.Empty(MailDrop.Sent());
+            }
+            finally
+            {
+                web.AllProperties["lsfp_directdownload"] = "False";
+                web.Update();
+            }
+        }
+
+        [Fact]
         public void FileShare_DownloadOfChosenFiles_StreamsThemZipped_AndTheLastAllowedOneClosesTheShare()
         {
             var share = SavedShare("Photos", "1", "a.txt", "b.txt", "c.txt");
@@ -220,6 +280,31 @@ namespace Quabeno.Tests
             Assert.DoesNotContain(">Old drafts</a>", after.Body);
             Assert.Null(Repository().GetEntityByHash(share.GetFolderId()));
             Assert.DoesNotContain(web.SiteGroups.Cast<SPGroup>(), g => g.Name.Contains(share.FolderName));
+        }
+
+        [Fact]
+        public void ShareViewWebPart_AndTheShareView_ShowTitleAndPeopleAsText_AndTheEditLinksComeBackToThePage()
+        {
+            var hash = Guid.Empty;
+            web.EnsureUser("rd.member@farm.test").Name = "Member <R&D>";
+            OnNewShare("R&D <draft>", page =>
+            {
+                Control<ClientPeoplePicker>(page, "Members").AllEntities.Add(new PickerEntity { Key = "rd.member@farm.test" });
+                Assert.True(page.Save(true));
+                hash = page.FolderGuid;
+            });
+
+            var home = browser.Get("/default.aspx?note=Tom's%20plan");
+
+            Assert.Contains(">R&amp;D &lt;draft&gt;</a>", home.Body);
+            Assert.Contains(" | Member &lt;R&amp;D&gt; | ", home.Body);
+            // a browser unescapes a javascript: link once before it runs it
+            var script = Uri.UnescapeDataString(HttpUtility.HtmlDecode(Regex.Match(home.Body, "href=\"javascript:([^\"]*" + hash + "[^\"]*view=1[^\"]*)\"").Groups[1].Value));
+            var dialog = Regex.Match(script, "^Quabeno\\.FilePoint\\.WebParts\\.ShareView\\.openSPDialog\\('','([^']*)'\\);$");
+            Assert.True(dialog.Success, script);
+            Assert.EndsWith("/default.aspx?note=Tom's%20plan", HttpUtility.ParseQueryString(new Uri(Farm.Current.Url, dialog.Groups[1].Value).Query)["Source"]);
+            browser.Get(Layouts + "forms/CreateShare.aspx?hash=" + hash + "&view=1", view =>
+                Assert.Equal(new[] { "Member &lt;R&amp;D&gt;" }, view.FindControl("Members").Parent.Controls.OfType<Label>().Where(l => l.CssClass == "lsfp-member-view").Select(l => l.Text)));
         }
 
         private static string Text(string key)
