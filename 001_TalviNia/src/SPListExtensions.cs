@@ -61,7 +61,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentNullException("list");
             }
 
-            return (list.ParentWebUrl.EnsureEndsWith("/") + list.RootFolder.Url).TrimEnd('/');
+            return (list.ParentWebUrl.Substring(list.ParentWeb.Site.ServerRelativeUrl.TrimEnd('/').Length).EnsureEndsWith("/") + list.RootFolder.Url).TrimEnd('/');
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
 using System.Xml;
+using Microsoft.SharePoint;
 using Xunit;
 
 namespace Quabeno.Tests
@@ -46,13 +47,26 @@ namespace Quabeno.Tests
         }
 
         [Fact]
-        public void IsValidV4Ip_AcceptsOnlyAWholeAddress()
+        public void IpAndUrlChecks_TakeOnlyTheWholeString()
         {
             Func<string, bool> valid = s => (bool)Method("Quabeno.Tools.Core.Extensions.StringExtensions", "IsValidV4Ip", typeof(string)).Invoke(null, new object[] { s });
+            Func<string, bool> validUrl = s => (bool)Method("Quabeno.Tools.Core.Extensions.StringExtensions", "IsValidUrl", typeof(string)).Invoke(null, new object[] { s });
 
             Assert.True(valid("192.168.1.20"));
             Assert.False(valid("server 192.168.1.20"));
             Assert.False(valid("192.168.1.20.7"));
+            Assert.True(validUrl("https://www.example.com/docs/plan.aspx?id=1"));
+            Assert.False(validUrl("see https://www.example.com/docs"));
+        }
+
+        [Fact]
+        public void ListSiteRelativeUrl_InASiteCollectionBelowTheRoot_LeavesOutTheSitePath()
+        {
+            var site = Farm.Current.Site.WebApplication.Sites.Add("/sites/fptools" + Guid.NewGuid().ToString("N"), Farm.Owner, Farm.Owner);
+            var team = site.RootWeb.Webs.Add("team");
+            var list = team.Lists[team.Lists.Add("Notes", string.Empty, SPListTemplateType.GenericList)];
+
+            Assert.Equal("/team/" + list.RootFolder.Url, Method("Quabeno.Tools.SharePoint.Extensions.SPListExtensions", "GetSiteRelativeUrl", typeof(SPList)).Invoke(null, new object[] { list }));
         }
 
         [Fact]

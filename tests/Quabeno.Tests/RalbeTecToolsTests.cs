@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Xml;
 using Microsoft.SharePoint;
 using Xunit;
 using TopNavigationProvider = ralbetec::Quabeno.RalbeTec.NavigationProviders.TopNavigationProvider;
@@ -49,6 +51,18 @@ namespace Quabeno.Tests
             Assert.True((bool)Call(strings, "IsValidUrl", "https://www.example.com/docs/plan.aspx?id=1"));
             Assert.False((bool)Call(strings, "IsValidUrl", "see https://www.example.com/docs"));
             Assert.False((bool)Call(strings, "IsValidUrl", "https://www.example.com/R&D <draft>"));
+        }
+
+        [Fact]
+        public void XmlDocumentToString_ReadsBackInTheWritersEncoding()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<navigation title=\"Müller &amp; Söhne\" />");
+
+            var text = Library.GetType("Quabeno.Tools.Core.Extensions.XmlDocumentExtensions", true).GetMethod("ToString", new[] { typeof(XmlDocument), typeof(Encoding) })
+                .Invoke(null, new object[] { document, Encoding.GetEncoding("iso-8859-1") });
+
+            Assert.Contains("title=\"Müller &amp; Söhne\"", (string)text);
         }
 
         [Fact]

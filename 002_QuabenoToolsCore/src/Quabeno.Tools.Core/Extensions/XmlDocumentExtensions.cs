@@ -144,7 +144,7 @@ namespace Quabeno.Tools.Core.Extensions {
                 using (var xmlWriter = XmlWriter.Create(ms, xmlWriterSettings))
                     document.Save(xmlWriter);
 
-                using (var sr = new StreamReader(ms)) {
+                using (var sr = new StreamReader(ms, encoding)) {
                     ms.Seek(0, SeekOrigin.Begin);
                     return sr.ReadToEnd();
                 }

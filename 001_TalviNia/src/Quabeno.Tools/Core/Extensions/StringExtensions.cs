@@ -60,7 +60,7 @@ namespace Quabeno.Tools.Core.Extensions
 
         public static bool IsValidUrl(this string str)
         {
-            return Regex.IsMatch(str, "http(s)?://([\\w-]+\\.)+[\\w-]+(/[\\w- ./?%&=]*)?");
+            return Regex.IsMatch(str, "^http(s)?://([\\w-]+\\.)+[\\w-]+(/[\\w- ./?%&=]*)?$");
         }
 
         public static bool IsValidEmail(this string str)
