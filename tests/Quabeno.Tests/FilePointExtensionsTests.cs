@@ -3,6 +3,7 @@ extern alias talvinia;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml;
@@ -67,6 +68,21 @@ namespace Quabeno.Tests
             var list = team.Lists[team.Lists.Add("Notes", string.Empty, SPListTemplateType.GenericList)];
 
             Assert.Equal("/team/" + list.RootFolder.Url, Method("Quabeno.Tools.SharePoint.Extensions.SPListExtensions", "GetSiteRelativeUrl", typeof(SPList)).Invoke(null, new object[] { list }));
+        }
+
+        [Fact]
+        public void CollectionExtensions_AddRangeAndRemoveAll_ChangeTheCollectionItself()
+        {
+            var methods = typeof(talvinia::Quabeno.TalviNia.ArrayExtensions).Assembly.GetType("Quabeno.Tools.Core.Extensions.ICollectionExtensions").GetMethods();
+            Func<string, bool, MethodInfo> method = (name, array) => methods.Single(m => m.Name == name && (name == "RemoveAll" || m.GetParameters()[1].ParameterType.IsArray == array));
+            var titles = new List<string> { "Budget" };
+
+            method("AddRange", true).MakeGenericMethod(typeof(string), typeof(string)).Invoke(null, new object[] { titles, new[] { "R&D <draft>" } });
+            method("AddRange", false).MakeGenericMethod(typeof(string), typeof(string)).Invoke(null, new object[] { titles, new List<string> { "Draft notes" } });
+            Assert.Equal(new[] { "Budget", "R&D <draft>", "Draft notes" }, titles);
+
+            method("RemoveAll", false).MakeGenericMethod(typeof(string)).Invoke(null, new object[] { titles, new Predicate<string>(t => t.Contains("raft")) });
+            Assert.Equal(new[] { "Budget" }, titles);
         }
 
         [Fact]

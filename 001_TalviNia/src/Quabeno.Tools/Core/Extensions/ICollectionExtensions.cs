@@ -16,8 +16,11 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 throw new ArgumentNullException("values");
             }
-            return collection.Concat(from n in values
-                                     select (T)((object)n)).ToArray<T>();
+            foreach (U value in values)
+            {
+                collection.Add(value);
+            }
+            return collection;
         }
 
         public static IEnumerable<T> AddRange<T, U>(this ICollection<T> collection, IEnumerable<U> values) where U : T
@@ -30,8 +33,11 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 throw new ArgumentNullException("values");
             }
-            return collection.Concat(from n in values
-                                     select (T)((object)n)).ToArray<T>();
+            foreach (U value in values)
+            {
+                collection.Add(value);
+            }
+            return collection;
         }
 
         public static IEnumerable<T> RemoveAll<T>(this ICollection<T> collection, Predicate<T> predicate)
@@ -40,9 +46,13 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 throw new ArgumentNullException("collection");
             }
-            return (from n in collection
-                    where !predicate(n)
-                    select n).ToArray<T>();
+            foreach (T item in (from n in collection
+                                where predicate(n)
+                                select n).ToArray<T>())
+            {
+                collection.Remove(item);
+            }
+            return collection;
         }
     }
 }
