@@ -103,7 +103,7 @@ namespace Microsoft.SharePoint
         public bool ReadOnlyField { get; set; }
         public bool Indexed { get; set; }
         public bool Indexable { get { return Type != SPFieldType.Note && Type != SPFieldType.Calculated; } }
-        public bool CanToggleHidden { get { return true; } }
+        public bool CanToggleHidden { get { return IsTrue(Schema.GetAttribute("CanToggleHidden")); } }
         public bool? ShowInDisplayForm { get; set; }
         public bool? ShowInEditForm { get; set; }
         public bool? ShowInNewForm { get; set; }
@@ -261,6 +261,8 @@ namespace Microsoft.SharePoint
         public string LookupField { get; set; }
         public Guid LookupWebId { get; set; }
         public bool AllowMultipleValues { get; set; }
+        /// <summary>Sets an attribute of the schema, as SharePoint's internal member of this name does; "List" is the lookup list.</summary>
+        internal void SetFieldAttributeValue(string name, string value) { Schema.SetAttribute(name, value); if (name == "List") LookupList = value; }
         public override Type FieldValueType { get { return AllowMultipleValues ? typeof(SPFieldLookupValueCollection) : typeof(SPFieldLookupValue); } }
         public override object GetFieldValue(string value)
         {

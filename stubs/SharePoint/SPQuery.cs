@@ -258,7 +258,7 @@ namespace Microsoft.SharePoint
             if (field is SPFieldLookup || field.Type == SPFieldType.User || field.Type == SPFieldType.Lookup)
             {
                 var pairs = new SPFieldLookupValueCollection(Text(actual));
-                bool byId = lookupId || type == "Integer" || type == "User" || type == "Lookup" && Regex.IsMatch(expected, "^\\d+$");
+                bool byId = lookupId || type == "Integer" || type == "Lookup" && Regex.IsMatch(expected, "^\\d+$");
                 return pairs.Any(p => byId ? p.LookupId.ToString(CultureInfo.InvariantCulture) == expected : string.Equals(p.LookupValue, expected, StringComparison.OrdinalIgnoreCase)) ? 0 : 1;
             }
             if (actual is bool) return ((bool)actual ? 1 : 0).CompareTo(expected == "1" || SPField.IsTrue(expected) ? 1 : 0);
