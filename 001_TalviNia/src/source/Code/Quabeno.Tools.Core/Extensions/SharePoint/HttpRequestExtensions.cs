@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 
 namespace Quabeno.Tools.SharePoint.Extensions
@@ -8,8 +9,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
 		public static string GetClientIp(this HttpRequest request)
 		{
 
-			if (!String.IsNullOrEmpty(request.ServerVariables["HTTP_X_FORWARDED_FOR"]))
-				return request.ServerVariables["HTTP_X_FORWARDED_FOR"].Split(',')[0].Trim();
+			if (request.IsLocal && !String.IsNullOrEmpty(request.ServerVariables["HTTP_X_FORWARDED_FOR"]))
+				return request.ServerVariables["HTTP_X_FORWARDED_FOR"].Split(',').Last().Trim();
 			else
 				return request.ServerVariables["REMOTE_ADDR"];
 		}

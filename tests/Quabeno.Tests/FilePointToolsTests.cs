@@ -1,0 +1,92 @@
+extern alias talvinia;
+
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Web;
+using System.Web.Hosting;
+using Microsoft.SharePoint;
+using talvinia::Quabeno.TalviNia;
+using talvinia::Quabeno.TalviNia.Services;
+using Xunit;
+
+namespace Quabeno.Tests
+{
+    /// <summary>FilePoint's helper library where no page, receiver or job reaches it: its methods called as they stand, on the farm's webs.</summary>
+    public class FilePointToolsTests
+    {
+        private static readonly Assembly TalviNia = typeof(Constants).Assembly;
+
+        [Fact]
+        public void GetClientIp_ClientSendsForwardedFor_IsTheAddressTheRequestCameFrom()
+        {
+            var request = new HttpContext(new ClientRequest("192.0.2.10", "X-Forwarded-For", "10.1.2.3")).Request;
+
+            Assert.Equal("192.0.2.10", Call("Quabeno.Tools.SharePoint.Extensions.HttpRequestExtensions", "GetClientIp", request));
+        }
+
+        private static SPWeb NewWeb()
+        {
+            return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));
+        }
+
+        private static SPList NewList(SPWeb web, SPListTemplateType template)
+        {
+            return web.Lists[web.Lists.Add("Tasks", string.Empty, "Lists/Tasks", null, (int)template, "100")];
+        }
+
+        private static object NewFieldInfo(string internalName, string fieldType, string defaultValue, params string[] choiceKeys)
+        {
+            var type = TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.FieldInfo");
+            var typeEnum = TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.FieldTypes+FieldType");
+            return Activator.CreateInstance(type, LocalizationService.Instance, internalName, "R&D", "Tom's \"plan\"", "Q&A <draft>", Guid.NewGuid(),
+                Enum.Parse(typeEnum, fieldType), defaultValue, choiceKeys);
+        }
+
+        /// <summary>Calls an internal static method of FilePoint's assembly by its type, name and number of arguments.</summary>
+        private static object Call(string typeName, string method, params object[] args)
+        {
+            var target = TalviNia.GetType(typeName, true).GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
+                .Single(m => m.Name == method && !m.IsGenericMethod && m.GetParameters().Length == args.Length);
+            return Unwrapped(() => target.Invoke(null, args));
+        }
+
+        private static object Invoke(object instance, string method, params object[] args)
+        {
+            var target = instance.GetType().GetMethods().Single(m => m.Name == method && m.GetParameters().Length == args.Length);
+            return Unwrapped(() => target.Invoke(instance, args));
+        }
+
+        private static object Unwrapped(Func<object> call)
+        {
+            try
+            {
+                return call();
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+
+        /// <summary>A request from a client at an address, with one more header.</summary>
+        private sealed class ClientRequest : SimpleWorkerRequest
+        {
+            private readonly string address, header, value;
+
+            public ClientRequest(string address, string header, string value) : base(string.Empty, string.Empty, TextWriter.Null)
+            {
+                this.address = address;
+                this.header = header;
+                this.value = value;
+            }
+
+            public override string GetRemoteAddress() { return address; }
+            public override string GetUnknownRequestHeader(string name) { return string.Equals(name, header, StringComparison.OrdinalIgnoreCase) ? value : null; }
+            public override string[][] GetUnknownRequestHeaders() { return new[] { new[] { header, value } }; }
+        }
+    }
+}
