@@ -27,6 +27,32 @@ namespace Quabeno.Tests
             Assert.Equal("192.0.2.10", Call("Quabeno.Tools.SharePoint.Extensions.HttpRequestExtensions", "GetClientIp", request));
         }
 
+        [Fact]
+        public void FieldInfo_TextsWithApostropheAmpersandOrBracket_GiveSchemasTheWebAccepts()
+        {
+            var web = NewWeb();
+            var mode = TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.ResourceKeyService").GetProperty("CurrentResourceKeyMode");
+            var oldMode = mode.GetValue(null);
+            mode.SetValue(null, Enum.Parse(mode.PropertyType, "InputTextIsText"));
+            try
+            {
+                var text = NewFieldInfo("ToolsPlan", "TextSingleLine", null);
+                var taxonomy = NewFieldInfo("ToolsTopic", "TaxonomySingleClosed", Guid.NewGuid().ToString(), "Topics", "Areas");
+
+                web.Fields.AddFieldAsXml((string)Invoke(text, "CreateFieldSchemaXml", web));
+                web.Fields.AddFieldAsXml((string)Invoke(taxonomy, "CreateFieldSchemaXml", web));
+
+                foreach (var field in new[] { web.Fields.GetFieldByInternalName("ToolsPlan"), web.Fields.GetFieldByInternalName("ToolsTopic") })
+                {
+                    Assert.Equal(new[] { "Tom's \"plan\"", "Q&A <draft>", "R&D" }, new[] { field.Title, field.Description, field.Group });
+                }
+            }
+            finally
+            {
+                mode.SetValue(null, oldMode);
+            }
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));

@@ -195,7 +195,7 @@ namespace Quabeno.Tools.SharePoint.Provisioning.Advanced
             }
 
             cache = "<Field ID='{{{0}}}' Name='{1}' DisplayName='{2}' Description='{3}' Group='{4}' {5} CanToggleHidden='TRUE'>\r\n                    {6}\r\n                    {7}\r\n                </Field>";
-            return string.Format(cache, FieldID.ToString(), InternalName, DisplayName, Description, Group, fieldTypeXml, fieldChoiceValuesXml, fieldDefaultValueXml);
+            return string.Format(cache, FieldID.ToString(), InternalName, SecurityElement.Escape(DisplayName), SecurityElement.Escape(Description), SecurityElement.Escape(Group), fieldTypeXml, fieldChoiceValuesXml, fieldDefaultValueXml);
         }
 
         ///----------------------------------------------------------------------------------------------
@@ -276,7 +276,7 @@ namespace Quabeno.Tools.SharePoint.Provisioning.Advanced
             }
             else throw new ArgumentException("Choice key array must have exactly 2 values for taxonomy fields: [0]TermGroupName, [1]TermSetName");
             var fieldTypeXml = FieldTypes.GetFieldTypeXml(this.FieldType);
-            var result = string.Format("<Field ID='{{{0}}}' Name='{1}' DisplayName='{2}' Description='{3}' Group='{4}' {5}>", this.FieldID.ToString(), this.InternalName, this.DisplayName, this.Description, this.Group, fieldTypeXml);
+            var result = string.Format("<Field ID='{{{0}}}' Name='{1}' DisplayName='{2}' Description='{3}' Group='{4}' {5}>", this.FieldID.ToString(), this.InternalName, SecurityElement.Escape(this.DisplayName), SecurityElement.Escape(this.Description), SecurityElement.Escape(this.Group), fieldTypeXml);
             var textFieldNode = string.Format("<Property><Name>TextField</Name><Value xmlns:q6='http://www.w3.org/2001/XMLSchema' p4:type='q6:string' xmlns:p4='http://www.w3.org/2001/XMLSchema-instance'>{{{0}}}</Value></Property>", this.DefaultValue.ToLowerInvariant());
             var openTaxonomyNode = this.IsOpenTaxonomy() ? "<Property><Name>Open</Name><Value xmlns:q5='http://www.w3.org/2001/XMLSchema' p4:type='q5:boolean' xmlns:p4='http://www.w3.org/2001/XMLSchema-instance'>true</Value></Property>" : string.Empty;
             var customizationXml = string.Format("<Customization>\r\n                    <ArrayOfProperty>\r\n                        {0}\r\n                        {1}\r\n                    </ArrayOfProperty>\r\n                </Customization>", textFieldNode, openTaxonomyNode);
