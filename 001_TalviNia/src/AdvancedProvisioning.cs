@@ -107,7 +107,7 @@ namespace Quabeno.Tools.SharePoint.Provisioning.Advanced
 
             if (field.Hidden != contentTypeFieldInfo.IsHidden)
             {
-                field.Required = contentTypeFieldInfo.IsHidden;
+                field.Required = contentTypeFieldInfo.IsRequired;
                 fieldUpdated = true;
             }
 

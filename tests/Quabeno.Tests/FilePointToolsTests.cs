@@ -53,6 +53,19 @@ namespace Quabeno.Tests
             }
         }
 
+        [Fact]
+        public void UpdateListField_FieldThatCannotToggleHidden_KeepsTheDefinitionsRequiredSetting()
+        {
+            var list = NewList(NewWeb(), SPListTemplateType.GenericList);
+            list.Fields.AddFieldAsXml("<Field Type='Text' Name='Budget' DisplayName='Budget' />");
+            var hiddenOptional = Activator.CreateInstance(TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.ContentTypeFieldInfo"),
+                LocalizationService.Instance, "Budget", false, true, true, null, null, false, false);
+
+            Call("Quabeno.Tools.SharePoint.Provisioning.Advanced.ListFieldUpdater", "UpdateListField", list, list.DefaultView, hiddenOptional, true);
+
+            Assert.False(list.Fields.GetFieldByInternalName("Budget").Required);
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));
