@@ -66,6 +66,23 @@ namespace Quabeno.Tests
             Assert.False(list.Fields.GetFieldByInternalName("Budget").Required);
         }
 
+        [Fact]
+        public void CreateUserCheckQuery_ForAGivenUser_FindsTheItemsOfThatUser()
+        {
+            var web = NewWeb();
+            var list = NewList(web, SPListTemplateType.GenericList);
+            list.Fields.AddFieldAsXml("<Field Type='User' Name='Reviewer' DisplayName='Reviewer' />");
+            var reviewer = web.EnsureUser("reviewer-" + Guid.NewGuid().ToString("N") + "@farm.test");
+            var item = list.AddItem();
+            item["Title"] = "Plan";
+            item["Reviewer"] = new SPFieldUserValue(web, reviewer.ID, reviewer.Name);
+            item.Update();
+
+            var items = list.GetItems(new SPQuery { Query = ProvisioningActions.CreateUserCheckQuery("Reviewer", false, reviewer) });
+
+            Assert.Equal(new[] { "Plan" }, items.Cast<SPListItem>().Select(i => i.Title));
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));

@@ -466,20 +466,20 @@ namespace Quabeno.TalviNia.Services
 		public static string CreateUserCheckQuery(string fieldName, bool useCurrentUser, SPUser user = null, string fieldName2 = "", SPUser user2 = null, bool useCurrentUser2 = false, bool and = true, string sortField = "Title", bool ascending = true)
 		{
 			string query = string.Empty;
-			string queryValue = useCurrentUser ? "<Value Type=\"Integer\"><UserID /></Value>" : user != null ? $"<Value Type=\"User\">{user.ID}</Value>" : string.Empty;
+			string queryValue = useCurrentUser ? "<Value Type=\"Integer\"><UserID /></Value>" : user != null ? $"<Value Type=\"Integer\">{user.ID}</Value>" : string.Empty;
 
 			if (user2 != null || useCurrentUser2)
 			{
 				string op = and ? "And" : "Or";
-				string queryValue2 = useCurrentUser2 ? "<Value Type=\"Integer\"><UserID /></Value>" : user2 != null ? $"<Value Type=\"User\">{user2.ID}</Value>" : string.Empty;
+				string queryValue2 = useCurrentUser2 ? "<Value Type=\"Integer\"><UserID /></Value>" : user2 != null ? $"<Value Type=\"Integer\">{user2.ID}</Value>" : string.Empty;
 				query = $@"
                   <Where>
                         <{op}>
                             <Eq>
-                              <FieldRef Name='{fieldName}' />{queryValue}
+                              <FieldRef Name='{fieldName}' LookupId='TRUE' />{queryValue}
                             </Eq>
                             <Eq>
-                              <FieldRef Name='{fieldName2}' />{queryValue2}
+                              <FieldRef Name='{fieldName2}' LookupId='TRUE' />{queryValue2}
                             </Eq>
                         </{op}>
                   </Where>";
@@ -489,7 +489,7 @@ namespace Quabeno.TalviNia.Services
 				query = $@"
                   <Where>
                     <Eq>
-                      <FieldRef Name='{fieldName}' />{queryValue}
+                      <FieldRef Name='{fieldName}' LookupId='TRUE' />{queryValue}
                     </Eq>
                   </Where>";
 			}
