@@ -83,6 +83,16 @@ namespace Quabeno.Tests
             Assert.Equal(new[] { "Plan" }, items.Cast<SPListItem>().Select(i => i.Title));
         }
 
+        [Fact]
+        public void ConvertSharePointFieldValue_LookupOrUserValueToNullableInteger_IsTheLookupId()
+        {
+            var web = NewWeb();
+            Func<object, object> convert = value => Call("Quabeno.Tools.SharePoint.Extensions.ObjectExtensions", "ConvertSharePointFieldValue", value, web, typeof(int?));
+
+            Assert.Equal(7, convert(new SPFieldLookupValue(7, "Region")));
+            Assert.Equal(9, convert(new SPFieldUserValue(web, 9, "Tom")));
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));

@@ -179,7 +179,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 		private static object ConvertFromSPFieldUserValue(object obj, Type targetType)
 		{
 			// From SPFieldUserValue
-			if (targetType == typeof(int))
+			if (targetType == typeof(int) || targetType == typeof(int?))
 			{
 				return ((SPFieldUserValue) obj).LookupId;
 			}
@@ -193,7 +193,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 		private static object ConvertFromSPFieldLookupValue(object obj, Type targetType)
 		{
 			// From SPFieldLookupValue
-			if (targetType == typeof(int))
+			if (targetType == typeof(int) || targetType == typeof(int?))
 			{
 				return ((SPFieldLookupValue) obj).LookupId;
 			}
