@@ -93,6 +93,20 @@ namespace Quabeno.Tests
             Assert.Equal(9, convert(new SPFieldUserValue(web, 9, "Tom")));
         }
 
+        [Fact]
+        public void EnsureListIdAsLookupListProperty_ListInTheLookupWeb_IsLinked()
+        {
+            var web = NewWeb();
+            var lookupWeb = web.Webs.Add("regions");
+            var regions = NewList(lookupWeb, SPListTemplateType.GenericList);
+            web.Fields.AddFieldAsXml(string.Format("<Field Type='Lookup' Name='ToolsRegion' DisplayName='Region' List='{0}' WebId='{1}' />", regions.RootFolder.Url, lookupWeb.ID));
+            var field = (SPFieldLookup)web.Fields.GetFieldByInternalName("ToolsRegion");
+
+            Call("Quabeno.Tools.SharePoint.Extensions.SPFieldLookupExtensions", "EnsureListIdAsLookupListProperty", field, web, false);
+
+            Assert.Equal(regions.ID.ToString("B"), field.LookupList);
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));

@@ -28,11 +28,11 @@ namespace Quabeno.Tools.SharePoint.Extensions
 			if (targetList.ToLower().StartsWith("$resources"))
 				throw new InvalidOperationException("Failed to resolve list URL resource " + targetList);
 
-			using (parentWeb.Site.OpenWeb(lookupField.LookupWebId))
+			using (var lookupWeb = parentWeb.Site.OpenWeb(lookupField.LookupWebId))
 			{
 				try
 				{
-					var targetListObj = parentWeb.GetListByWebRelativeUrl(targetList);
+					var targetListObj = lookupWeb.GetListByWebRelativeUrl(targetList);
 					lookupField.UpdateLookupListProperty(targetListObj, pushChangesToLists);
 				}
 				catch (Exception ex)
