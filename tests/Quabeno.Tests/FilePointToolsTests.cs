@@ -107,6 +107,16 @@ namespace Quabeno.Tests
             Assert.Equal(regions.ID.ToString("B"), field.LookupList);
         }
 
+        [Fact]
+        public void GetListRelativeUrl_ItemOfAGenericList_IsRelativeToTheListsRootFolder()
+        {
+            var list = NewList(NewWeb(), SPListTemplateType.GenericList);
+            var folder = list.AddItem(list.RootFolder.ServerRelativeUrl, SPFileSystemObjectType.Folder, "Plans");
+            folder.Update();
+
+            Assert.Equal("/Plans", Call("Quabeno.Tools.SharePoint.Extensions.SPListItemExtensions", "GetListRelativeUrl", folder));
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));

@@ -423,11 +423,9 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentException("The specified user originates from a different site collection than the item.", "user");
             }
 
-            using (SPWeb userWeb = user.ParentWeb)
-            {
-                item[SPBuiltInFieldId.Editor] = new SPFieldUserValue(userWeb, user.ID, user.Name);
-                item.Update();
-            }
+            SPWeb userWeb = user.ParentWeb;
+            item[SPBuiltInFieldId.Editor] = new SPFieldUserValue(userWeb, user.ID, user.Name);
+            item.Update();
         }
 
         /// <summary>
@@ -469,7 +467,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentNullException("item");
             }
 
-            return item.Url.Remove(0, item.ParentList.RootFolder.Name.Length).TrimEnd('/').EnsureStartsWith("/");
+            return item.Url.Remove(0, item.ParentList.RootFolder.Url.Length).TrimEnd('/').EnsureStartsWith("/");
         }
 
         #endregion
