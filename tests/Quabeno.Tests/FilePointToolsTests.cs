@@ -117,6 +117,18 @@ namespace Quabeno.Tests
             Assert.Equal("/Plans", Call("Quabeno.Tools.SharePoint.Extensions.SPListItemExtensions", "GetListRelativeUrl", folder));
         }
 
+        [Fact]
+        public void DocumentSearchResult_FolderNamedLikeTheStartOfAParentSegment_SplitsAtItsOwnName()
+        {
+            var result = Activator.CreateInstance(TalviNia.GetType("Quabeno.Tools.SharePoint.Search.DocumentSearchResult"), true);
+            var indexer = result.GetType().GetProperty("Item");
+            indexer.SetValue(result, "http://farm.test/Shared Documents/Shared", new object[] { "Path" });
+            indexer.SetValue(result, "Shared", new object[] { "Title" });
+            result.GetType().GetProperty("IsContainer").SetValue(result, true);
+
+            Assert.Equal("http://farm.test/Shared%20Documents", Invoke(result, "GetFileDir"));
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));

@@ -68,7 +68,7 @@ namespace Quabeno.Tools.SharePoint.Search
                 // Document and folder URL is from Path rather than ParentLink
                 var s = SPHttpUtility.UrlPathDecode(this.Path, false);
                 return SPHttpUtility.UrlPathEncode(
-                    Regex.Split(s, string.Format("/{0}", Regex.Escape(this.GetFileName(true))),
+                    Regex.Split(s, string.Format("/{0}$", Regex.Escape(this.GetFileName(true))),
                     RegexOptions.IgnoreCase)[0], false);
             }
             else
