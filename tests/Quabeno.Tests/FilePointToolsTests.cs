@@ -129,6 +129,25 @@ namespace Quabeno.Tests
             Assert.Equal("http://farm.test/Shared%20Documents", Invoke(result, "GetFileDir"));
         }
 
+        [Fact]
+        public void ToUnixTimestamp_LocalTime_CountsFromTheEpochInUtc()
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var local = new DateTime(2024, 1, 15, 9, 30, 0, DateTimeKind.Local);
+
+                Assert.Equal(new DateTimeOffset(local).ToUnixTimeSeconds(), Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "ToUnixTimestamp", local));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         private static SPWeb NewWeb()
         {
             return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));

@@ -150,7 +150,7 @@ namespace Quabeno.Tools.Core.Extensions
         public static long ToUnixTimestamp(this DateTime dateTime)
         {
             var epoch = new DateTime(1970, 1, 1, 0, 0, 0);
-            return (long)(dateTime - epoch).TotalSeconds;
+            return (long)((dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime) - epoch).TotalSeconds;
         }
 
         public static DateTime GetEasterSunday(this DateTime dateTime)
