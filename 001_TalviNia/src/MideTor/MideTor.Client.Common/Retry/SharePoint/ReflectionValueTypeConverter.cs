@@ -149,7 +149,7 @@ namespace Quabeno.Tools.SharePoint.ServerStub
                         if (propertyTargetType == typeof(DateTime))
                         {
                             DateTime dateTimeValue;
-                            if (!DateTime.TryParse(stringValue, out dateTimeValue))
+                            if (!DateTime.TryParse(stringValue, null, System.Globalization.DateTimeStyles.RoundtripKind, out dateTimeValue))
                             {
                                 this.ThrowConversionError(stringValue, propertyTargetType.Name, propertyReflectionInfo.Name);
                             }
