@@ -132,14 +132,25 @@ namespace Quabeno.Tests
         [Fact]
         public void ToUnixTimestamp_LocalTime_CountsFromTheEpochInUtc()
         {
+            InBerlin(local => Assert.Equal(new DateTimeOffset(local).ToUnixTimeSeconds(), Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "ToUnixTimestamp", local)));
+        }
+
+        [Fact]
+        public void GetAllDaysUntil_AnEarlierOtherDate_KeepsItAndLeavesOutTheStartDate()
+        {
+            var days = (System.Collections.Generic.IEnumerable<DateTime>)Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "GetAllDaysUntil", new DateTime(2024, 3, 5), new DateTime(2024, 3, 1), false, true);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, days.Select(d => d.Day));
+        }
+
+        /// <summary>Runs the test on a local time of a zone away from UTC (this machine's zone may be UTC).</summary>
+        internal static void InBerlin(Action<DateTime> test)
+        {
             string zone = Environment.GetEnvironmentVariable("TZ");
             Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
             TimeZoneInfo.ClearCachedData();
             try
             {
-                var local = new DateTime(2024, 1, 15, 9, 30, 0, DateTimeKind.Local);
-
-                Assert.Equal(new DateTimeOffset(local).ToUnixTimeSeconds(), Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "ToUnixTimestamp", local));
+                test(new DateTime(2024, 1, 15, 9, 30, 0, DateTimeKind.Local));
             }
             finally
             {
@@ -194,7 +205,8 @@ namespace Quabeno.Tests
         }
 
         /// <summary>A request from a client at an address, with one more header.</summary>
-        private sealed class ClientRequest : SimpleWorkerRequest
+        /// <summary>A request from the address, with the header.</summary>
+        internal sealed class ClientRequest : SimpleWorkerRequest
         {
             private readonly string address, header, value;
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Web;
 using System.Xml;
 using Microsoft.SharePoint;
 using Xunit;
@@ -39,6 +40,20 @@ namespace Quabeno.Tests
         {
             var days = (IEnumerable<DateTime>)Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "GetAllDaysUntil", new DateTime(2024, 3, 5), new DateTime(2024, 3, 1), false, true);
             Assert.Equal(new[] { 1, 2, 3, 4 }, days.Select(d => d.Day));
+        }
+
+        [Fact]
+        public void ToUnixTimestamp_LocalTime_CountsFromTheEpochInUtc()
+        {
+            FilePointToolsTests.InBerlin(local => Assert.Equal(new DateTimeOffset(local).ToUnixTimeSeconds(), Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "ToUnixTimestamp", local)));
+        }
+
+        [Fact]
+        public void GetClientIp_ClientSendsForwardedFor_IsTheAddressTheRequestCameFrom()
+        {
+            var request = new HttpContext(new FilePointToolsTests.ClientRequest("192.0.2.10", "X-Forwarded-For", "10.1.2.3")).Request;
+
+            Assert.Equal("192.0.2.10", Call("Quabeno.Tools.SharePoint.Extensions.HttpRequestExtensions", "GetClientIp", request));
         }
 
         [Fact]

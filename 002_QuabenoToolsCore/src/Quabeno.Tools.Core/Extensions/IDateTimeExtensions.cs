@@ -247,8 +247,8 @@ namespace Quabeno.Tools.Core.Extensions {
         /// <param name="dateTime">The original DateTime.</param>
         /// <returns>The amount of seconds since UNIX epoch.</returns>
         public static long ToUnixTimestamp(this DateTime dateTime) {
-            var origin = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return (long)(dateTime.ToUniversalTime() - origin).TotalSeconds;
+            var origin = new DateTime(1970, 1, 1, 0, 0, 0);
+            return (long)((dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime) - origin).TotalSeconds;
         }
 
         /// <summary>

@@ -130,6 +130,9 @@ namespace Quabeno.Tools.Core.Extensions
                 var swap = until;
                 until = since;
                 since = swap;
+                var swapInclude = includeFirst;
+                includeFirst = includeLast;
+                includeLast = swapInclude;
             }
             var result = new List<DateTime>();
             for (var day = since; day <= until; day = day.AddDays(1.0))
