@@ -267,6 +267,9 @@ namespace Microsoft.SharePoint
         public override object GetFieldValue(string value)
         {
             if (string.IsNullOrEmpty(value)) return null;
+            int id;
+            // a value that is neither "id;#value" nor an id, such as a file's FileRef, is not a lookup value
+            if (!value.Contains(";#") && !int.TryParse(value, out id)) throw new ArgumentException("Value does not fall within the expected range.", "value");
             return AllowMultipleValues ? (object)new SPFieldLookupValueCollection(value) : new SPFieldLookupValue(value);
         }
     }

@@ -155,14 +155,15 @@ namespace Quabeno.Tests
         }
 
         [Fact]
-        public void CreateShare_FromChosenLinks_LinksTheDocumentsTheyPointTo()
+        public void CreateShare_FromChosenDocumentsAndLinks_LinksEachDocument()
         {
             var library = web.Lists[web.Lists.Add("Drop off " + Guid.NewGuid().ToString("N"), string.Empty, SPListTemplateType.DocumentLibrary)];
             library.ContentTypes.Add(web.AvailableContentTypes[SPBuiltInContentTypeId.LinkToDocument]);
             var link = Link(library, library.RootFolder, web.Url + "/" + library.RootFolder.Files.Add("budget.txt", Encoding.UTF8.GetBytes("budget")).Url);
+            var document = library.RootFolder.Files.Add("plan.txt", Encoding.UTF8.GetBytes("plan"));
 
-            browser.Get(Layouts + "forms/CreateShare.aspx?ListID=" + library.ID + "&FileIDs=" + link.Item.ID, page =>
-                Assert.Equal("budget.txt.aspx", FolderService.GetFolder(web, ((CreateShare)page).FolderGuid).GetFiles().Single().Name));
+            browser.Get(Layouts + "forms/CreateShare.aspx?ListID=" + library.ID + "&FileIDs=" + link.Item.ID + "__" + document.Item.ID, page =>
+                Assert.Equal(new[] { "budget.txt.aspx", "plan.txt.aspx" }, FolderService.GetFolder(web, ((CreateShare)page).FolderGuid).GetFiles().Select(f => f.Name).OrderBy(n => n)));
         }
 
         [Fact]
