@@ -1,12 +1,16 @@
 extern alias talvinia;
 
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Text;
 using System.Web;
 using System.Web.Hosting;
+using System.Xml;
 using Microsoft.SharePoint;
 using talvinia::Quabeno.TalviNia;
 using talvinia::Quabeno.TalviNia.Services;
@@ -138,8 +142,107 @@ namespace Quabeno.Tests
         [Fact]
         public void GetAllDaysUntil_AnEarlierOtherDate_KeepsItAndLeavesOutTheStartDate()
         {
-            var days = (System.Collections.Generic.IEnumerable<DateTime>)Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "GetAllDaysUntil", new DateTime(2024, 3, 5), new DateTime(2024, 3, 1), false, true);
+            var days = (IEnumerable<DateTime>)Call("Quabeno.Tools.Core.Extensions.DateTimeExtensions", "GetAllDaysUntil", new DateTime(2024, 3, 5), new DateTime(2024, 3, 1), false, true);
             Assert.Equal(new[] { 1, 2, 3, 4 }, days.Select(d => d.Day));
+        }
+
+        [Fact]
+        public void XmlDocumentToString_ReadsBackInTheWritersEncoding()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<share title=\"Müller &amp; Söhne\" />");
+
+            var text = (string)Method("Quabeno.Tools.Core.Extensions.XmlDocumentExtensions", "ToString", typeof(XmlDocument), typeof(Encoding))
+                .Invoke(null, new object[] { document, Encoding.GetEncoding("iso-8859-1") });
+
+            Assert.Contains("title=\"Müller &amp; Söhne\"", text);
+        }
+
+        [Fact]
+        public void ClientValueConverter_KeepsOneConverterPerType()
+        {
+            var converter = Method("Quabeno.Tools.SharePoint.ServerStub.ClientValueHelper", "GetGenericConverterMethod", typeof(Type));
+
+            converter.Invoke(null, new object[] { typeof(List<int>) });
+            var method = (MethodInfo)converter.Invoke(null, new object[] { typeof(List<string>) });
+
+            Assert.Equal(typeof(List<string>), method.ReturnType);
+        }
+
+        [Fact]
+        public void UserValueCollection_HoldsOnlyTheUsersGiven()
+        {
+            var type = TalviNia.GetType("Quabeno.Tools.SharePoint.Search.UserValueCollection");
+
+            Assert.Empty((IList)Activator.CreateInstance(type, string.Empty));
+            Assert.Single((IList)Activator.CreateInstance(type, "tom@farm.test | Tom | i:0#.w|tom;"));
+        }
+
+        [Fact]
+        public void IpAndUrlChecks_TakeOnlyTheWholeString()
+        {
+            Func<string, bool> valid = s => (bool)Method("Quabeno.Tools.Core.Extensions.StringExtensions", "IsValidV4Ip", typeof(string)).Invoke(null, new object[] { s });
+            Func<string, bool> validUrl = s => (bool)Method("Quabeno.Tools.Core.Extensions.StringExtensions", "IsValidUrl", typeof(string)).Invoke(null, new object[] { s });
+
+            Assert.True(valid("192.168.1.20"));
+            Assert.False(valid("server 192.168.1.20"));
+            Assert.False(valid("192.168.1.20.7"));
+            Assert.True(validUrl("https://www.example.com/docs/plan.aspx?id=1"));
+            Assert.False(validUrl("see https://www.example.com/docs"));
+        }
+
+        [Fact]
+        public void ListSiteRelativeUrl_InASiteCollectionBelowTheRoot_LeavesOutTheSitePath()
+        {
+            var site = Farm.Current.Site.WebApplication.Sites.Add("/sites/fptools" + Guid.NewGuid().ToString("N"), Farm.Owner, Farm.Owner);
+            var team = site.RootWeb.Webs.Add("team");
+            var list = team.Lists[team.Lists.Add("Notes", string.Empty, SPListTemplateType.GenericList)];
+
+            Assert.Equal("/team/" + list.RootFolder.Url, Method("Quabeno.Tools.SharePoint.Extensions.SPListExtensions", "GetSiteRelativeUrl", typeof(SPList)).Invoke(null, new object[] { list }));
+        }
+
+        [Fact]
+        public void CollectionExtensions_AddRangeAndRemoveAll_ChangeTheCollectionItself()
+        {
+            var methods = TalviNia.GetType("Quabeno.Tools.Core.Extensions.ICollectionExtensions").GetMethods();
+            Func<string, bool, MethodInfo> method = (name, array) => methods.Single(m => m.Name == name && (name == "RemoveAll" || m.GetParameters()[1].ParameterType.IsArray == array));
+            var titles = new List<string> { "Budget" };
+
+            method("AddRange", true).MakeGenericMethod(typeof(string), typeof(string)).Invoke(null, new object[] { titles, new[] { "R&D <draft>" } });
+            method("AddRange", false).MakeGenericMethod(typeof(string), typeof(string)).Invoke(null, new object[] { titles, new List<string> { "Draft notes" } });
+            Assert.Equal(new[] { "Budget", "R&D <draft>", "Draft notes" }, titles);
+
+            method("RemoveAll", false).MakeGenericMethod(typeof(string)).Invoke(null, new object[] { titles, new Predicate<string>(t => t.Contains("raft")) });
+            Assert.Equal(new[] { "Budget" }, titles);
+        }
+
+        [Fact]
+        public void DictionaryAdd_TakesZeroAsANullableKey()
+        {
+            var dictionary = new Dictionary<int?, List<string>>();
+
+            Method("Quabeno.Tools.Core.Extensions.IDictionaryExtensions", "Add").MakeGenericMethod(typeof(int?), typeof(string), typeof(List<string>))
+                .Invoke(null, new object[] { dictionary, 0, "R&D" });
+
+            Assert.Equal(new[] { "R&D" }, dictionary[0]);
+        }
+
+        private static SPWeb NewWeb()
+        {
+            return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));
+        }
+
+        private static SPList NewList(SPWeb web, SPListTemplateType template)
+        {
+            return web.Lists[web.Lists.Add("Tasks", string.Empty, "Lists/Tasks", null, (int)template, "100")];
+        }
+
+        private static object NewFieldInfo(string internalName, string fieldType, string defaultValue, params string[] choiceKeys)
+        {
+            var type = TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.FieldInfo");
+            var typeEnum = TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.FieldTypes+FieldType");
+            return Activator.CreateInstance(type, LocalizationService.Instance, internalName, "R&D", "Tom's \"plan\"", "Q&A <draft>", Guid.NewGuid(),
+                Enum.Parse(typeEnum, fieldType), defaultValue, choiceKeys);
         }
 
         /// <summary>Runs the test on a local time of a zone away from UTC (this machine's zone may be UTC).</summary>
@@ -159,22 +262,11 @@ namespace Quabeno.Tests
             }
         }
 
-        private static SPWeb NewWeb()
+        /// <summary>An internal static method of FilePoint's assembly by its type, name and parameter types.</summary>
+        private static MethodInfo Method(string type, string name, params Type[] parameters)
         {
-            return Farm.Current.Site.RootWeb.Webs.Add("tools" + Guid.NewGuid().ToString("N"));
-        }
-
-        private static SPList NewList(SPWeb web, SPListTemplateType template)
-        {
-            return web.Lists[web.Lists.Add("Tasks", string.Empty, "Lists/Tasks", null, (int)template, "100")];
-        }
-
-        private static object NewFieldInfo(string internalName, string fieldType, string defaultValue, params string[] choiceKeys)
-        {
-            var type = TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.FieldInfo");
-            var typeEnum = TalviNia.GetType("Quabeno.Tools.SharePoint.Provisioning.Advanced.FieldTypes+FieldType");
-            return Activator.CreateInstance(type, LocalizationService.Instance, internalName, "R&D", "Tom's \"plan\"", "Q&A <draft>", Guid.NewGuid(),
-                Enum.Parse(typeEnum, fieldType), defaultValue, choiceKeys);
+            var declaring = TalviNia.GetType(type);
+            return parameters.Length == 0 ? declaring.GetMethod(name, BindingFlags.Public | BindingFlags.Static) : declaring.GetMethod(name, parameters);
         }
 
         /// <summary>Calls an internal static method of FilePoint's assembly by its type, name and number of arguments.</summary>
@@ -205,7 +297,6 @@ namespace Quabeno.Tests
         }
 
         /// <summary>A request from a client at an address, with one more header.</summary>
-        /// <summary>A request from the address, with the header.</summary>
         internal sealed class ClientRequest : SimpleWorkerRequest
         {
             private readonly string address, header, value;
