@@ -47,6 +47,14 @@ namespace Quabeno.RalbeTec.NavigationProviders
         }
 
         /// <summary>
+        /// Gets the login of the current user; an anonymous visitor's is empty.
+        /// </summary>
+        private static string CurrentUserLogin
+        {
+            get { return SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName; }
+        }
+
+        /// <summary>
         /// Builds the sitemap to represent a navigation structure.
         /// </summary>
         /// <returns>Root node of the created sitemap. Null if sitemap could not be created.</returns>
@@ -71,7 +79,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
                         ProductLicense license = licenseService.GetLicense();
 
                         // get cached data
-                        ScopeConfigData navData = NavigationService.GetCachedNodes(HttpContext.Current.Cache, config.FromGuid, SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName);
+                        ScopeConfigData navData = NavigationService.GetCachedNodes(HttpContext.Current.Cache, config.FromGuid, CurrentUserLogin);
                         
                         // Cache empty or navigationentries are expired
                         if (navData == null || navData.LastUpdate < config.Config.LastUpdate)
@@ -125,7 +133,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
                             // cache them
                             if (navData.NavigationEntries != null)
                             {
-                                NavigationService.CacheNodes(HttpContext.Current.Cache, config.FromGuid, SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName, navData);
+                                NavigationService.CacheNodes(HttpContext.Current.Cache, config.FromGuid, CurrentUserLogin, navData);
                             }
                         }
 
@@ -184,7 +192,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
             {
                 // Get SPWeb from the context
                 SPWeb contextWeb = SPContext.Current.Web;
-                string userLogin = SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName;
+                string userLogin = CurrentUserLogin;
 
                 // we iterate in reverse array order as we want to remove/add nodes while processing an entry
                 for (int i = entries.Count - 1; i >= 0; i--)
@@ -301,7 +309,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
         {
             if (parentNode != null && navEntries != null)
             {
-                string userLogin = SPContext.Current.Web.CurrentUser == null ? string.Empty : SPContext.Current.Web.CurrentUser.LoginName;
+                string userLogin = CurrentUserLogin;
 
                 for (int i = 0; i < navEntries.Count; i++)
                 {

@@ -46,9 +46,7 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 throw new ArgumentNullException("collection");
             }
-            foreach (T item in (from n in collection
-                                where predicate(n)
-                                select n).ToArray<T>())
+            foreach (T item in collection.Where(n => predicate(n)).ToArray())
             {
                 collection.Remove(item);
             }
