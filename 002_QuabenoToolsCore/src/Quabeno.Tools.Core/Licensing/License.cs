@@ -1,25 +1,48 @@
-namespace Quabeno.Tools.Core {
-    using System;
-    using System.Collections.Generic;
-    using System.Net.NetworkInformation;
-    using System.Security.Cryptography;
-    using System.Security.Cryptography.X509Certificates;
-    using System.Security.Cryptography.Xml;
-    using global::Quabeno.Tools.Core.Extensions;
+using Quabeno.Tools.Core.Extensions;
 
-    internal class KeyEqualityComparer<T, TKey> : IEqualityComparer<T> {
-        protected readonly Func<T, TKey> KeyExtractor;
+namespace Quabeno.Tools.Core.Licensing
+{
+    public class License
+    {
+        #region Constructors
 
-        public KeyEqualityComparer(Func<T, TKey> keyExtractor) {
-            KeyExtractor = keyExtractor;
+        public License()
+        {
+            this.ValidationCode = LicenseValidationCode.NotValidated;
+            this.ValidationMessage = string.Empty;
         }
 
-        public virtual bool Equals(T x, T y) {
-            return KeyExtractor(x).Equals(KeyExtractor(y));
+        #endregion
+
+        #region Public Properties
+
+        public long ValidationCode { get; internal set; }
+        public string ValidationMessage { get; internal set; }
+
+        public bool IsValid
+        {
+            get
+            {
+                return this.ValidationCode == LicenseValidationCode.Valid;
+            }
         }
 
-        public int GetHashCode(T obj) {
-            return KeyExtractor(obj).GetHashCode();
+        public VersionNumber SchemaVersion { get; protected set; }
+
+        #endregion
+
+        #region Internal Methods
+
+        protected internal virtual void InitializeFromLicenseData(LicenseData licenseData)
+        {
+            if (licenseData == null)
+            {
+                throw new System.ArgumentNullException("licenseData");
+            }
+
+            this.SchemaVersion = new VersionNumber(licenseData.SchemaVersion);
         }
+
+        #endregion
     }
 }
