@@ -14,12 +14,12 @@ namespace Quabeno.Tools.Core
         public VersionNumber( string versionString )
             : this()
         {
-            var temp = Parse( versionString );
+            var parsed = Parse( versionString );
 
-            Major = temp.Major;
-            Minor = temp.Minor;
-            Revision = temp.Revision;
-            Build = temp.Build;
+            Major = parsed.Major;
+            Minor = parsed.Minor;
+            Revision = parsed.Revision;
+            Build = parsed.Build;
         }
 
         /// <summary>

@@ -12,9 +12,9 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 throw new ArgumentNullException("collection");
             }
-            foreach (var obj in collection)
+            foreach (var item in collection)
             {
-                action(obj);
+                action(item);
             }
             return collection;
         }
@@ -59,14 +59,14 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 return -1;
             }
-            var num = 0;
-            foreach (var obj in coll)
+            var index = 0;
+            foreach (var item in coll)
             {
-                if (comparer.Equals(obj, value))
+                if (comparer.Equals(item, value))
                 {
-                    return num;
+                    return index;
                 }
-                num++;
+                index++;
             }
             return -1;
         }
@@ -77,14 +77,14 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 return -1;
             }
-            var num = 0;
-            foreach (var obj in collection)
+            var index = 0;
+            foreach (var item in collection)
             {
-                if (predicate(obj))
+                if (predicate(item))
                 {
-                    return num;
+                    return index;
                 }
-                num++;
+                index++;
             }
             return -1;
         }

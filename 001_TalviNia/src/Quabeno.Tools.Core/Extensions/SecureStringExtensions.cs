@@ -12,16 +12,16 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 return null;
             }
-            var intPtr = IntPtr.Zero;
+            var unmanagedString = IntPtr.Zero;
             string result;
             try
             {
-                intPtr = Marshal.SecureStringToGlobalAllocUnicode(secureString);
-                result = Marshal.PtrToStringUni(intPtr);
+                unmanagedString = Marshal.SecureStringToGlobalAllocUnicode(secureString);
+                result = Marshal.PtrToStringUni(unmanagedString);
             }
             finally
             {
-                Marshal.ZeroFreeGlobalAllocUnicode(intPtr);
+                Marshal.ZeroFreeGlobalAllocUnicode(unmanagedString);
             }
             return result;
         }

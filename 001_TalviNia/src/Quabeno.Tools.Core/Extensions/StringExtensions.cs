@@ -16,9 +16,9 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 return str;
             }
-            var array = str.ToCharArray();
-            array[0] = char.ToUpper(array[0]);
-            return new string(array);
+            var chars = str.ToCharArray();
+            chars[0] = char.ToUpper(chars[0]);
+            return new string(chars);
         }
 
         public static string Truncate(this string str, int length, bool avoidWordSplit)
@@ -36,17 +36,17 @@ namespace Quabeno.Tools.Core.Extensions
             {
                 return str;
             }
-            var text = str.Substring(0, Math.Max(length - ellipsis.Length, 0));
+            var truncated = str.Substring(0, Math.Max(length - ellipsis.Length, 0));
             if (avoidWordSplit)
             {
-                var num = text.LastIndexOf(' ');
-                if (num >= 0)
+                var lastSpaceIndex = truncated.LastIndexOf(' ');
+                if (lastSpaceIndex >= 0)
                 {
-                    text = text.Substring(0, num);
+                    truncated = truncated.Substring(0, lastSpaceIndex);
                 }
             }
-            text += ellipsis.Substring(0, Math.Min(length, ellipsis.Length));
-            return text;
+            truncated += ellipsis.Substring(0, Math.Min(length, ellipsis.Length));
+            return truncated;
         }
 
         public static bool IsValidV4Ip(this string str)
@@ -153,8 +153,8 @@ namespace Quabeno.Tools.Core.Extensions
 
         public static string StringBeforeFirst(this string str, string delimiter)
         {
-            int num = -1;
-            return (string.IsNullOrEmpty(str) || (num = str.IndexOf(delimiter)) < 0) ? str : str.Substring(0, num);
+            int index = -1;
+            return (string.IsNullOrEmpty(str) || (index = str.IndexOf(delimiter)) < 0) ? str : str.Substring(0, index);
         }
 
         public static string StringBeforeLast(this string str, char delimiter)
@@ -164,8 +164,8 @@ namespace Quabeno.Tools.Core.Extensions
 
         public static string StringBeforeLast(this string str, string delimiter)
         {
-            int num = -1;
-            return (string.IsNullOrEmpty(str) || (num = str.LastIndexOf(delimiter)) < 0) ? str : str.Substring(0, num);
+            int index = -1;
+            return (string.IsNullOrEmpty(str) || (index = str.LastIndexOf(delimiter)) < 0) ? str : str.Substring(0, index);
         }
 
         public static string StringAfterFirst(this string str, char delimiter)
@@ -175,8 +175,8 @@ namespace Quabeno.Tools.Core.Extensions
 
         public static string StringAfterFirst(this string str, string delimiter)
         {
-            int num = -1;
-            return (string.IsNullOrEmpty(str) || (num = str.IndexOf(delimiter)) < 0) ? str : str.Remove(0, num + delimiter.Length);
+            int index = -1;
+            return (string.IsNullOrEmpty(str) || (index = str.IndexOf(delimiter)) < 0) ? str : str.Remove(0, index + delimiter.Length);
         }
 
         public static string StringAfterLast(this string str, char delimiter)
@@ -186,8 +186,8 @@ namespace Quabeno.Tools.Core.Extensions
 
         public static string StringAfterLast(this string str, string delimiter)
         {
-            int num = -1;
-            return (string.IsNullOrEmpty(str) || (num = str.LastIndexOf(delimiter)) < 0) ? str : str.Remove(0, num + delimiter.Length);
+            int index = -1;
+            return (string.IsNullOrEmpty(str) || (index = str.LastIndexOf(delimiter)) < 0) ? str : str.Remove(0, index + delimiter.Length);
         }
 
         public static string[] Split(this string str, string separator, StringSplitOptions option)

@@ -6,16 +6,16 @@ namespace Quabeno.Tools.Core.Extensions
     {
         public static XmlElement CreateAndAppendElement(this XmlElement element, string name)
         {
-            var xmlElement = element.OwnerDocument.CreateElement(name);
-            element.AppendChild(xmlElement);
-            return xmlElement;
+            var childElement = element.OwnerDocument.CreateElement(name);
+            element.AppendChild(childElement);
+            return childElement;
         }
 
         public static XmlElement CreateAndAppendElement(this XmlElement element, string name, string text)
         {
-            var xmlElement = element.CreateAndAppendElement(name);
-            xmlElement.InnerText = (text ?? string.Empty);
-            return xmlElement;
+            var childElement = element.CreateAndAppendElement(name);
+            childElement.InnerText = (text ?? string.Empty);
+            return childElement;
         }
     }
 }
