@@ -43,9 +43,9 @@ namespace Quabeno.Tools.SharePoint.Search
         /// </summary>
         public override bool Equals(object obj)
         {
-            var mpAttribbyteObj = obj as ManagedPropertyMappingAttribute;
+            var otherAttribute = obj as ManagedPropertyMappingAttribute;
 
-            return mpAttribbyteObj != null && this.ManagedPropertyName.Equals(mpAttribbyteObj.ManagedPropertyName);
+            return otherAttribute != null && this.ManagedPropertyName.Equals(otherAttribute.ManagedPropertyName);
         }
 
         /// <summary>

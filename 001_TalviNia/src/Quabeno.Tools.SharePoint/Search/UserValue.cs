@@ -49,10 +49,10 @@ namespace Quabeno.Tools.SharePoint.Search
             string displayName = parts.Length > 1 && !parts[1].IsNullOrWhitespace() ? parts[1] : string.Empty;
             string loginName = parts.Length > 2 && !parts[2].IsNullOrWhitespace() ? parts[2] : string.Empty;
 
-            int slashIndex = loginName.IndexOf(' ');
-            if (slashIndex >= 0)
+            int spaceIndex = loginName.IndexOf(' ');
+            if (spaceIndex >= 0)
             {
-                loginName = loginName.Substring(slashIndex).Trim();
+                loginName = loginName.Substring(spaceIndex).Trim();
             }
 
             this.Email = email ?? string.Empty;

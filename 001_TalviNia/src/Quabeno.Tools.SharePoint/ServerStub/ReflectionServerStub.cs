@@ -164,7 +164,7 @@ namespace Quabeno.Tools.SharePoint.ServerStub
 
                 List<object> parameterValues = new List<object>();
 
-                System.Int32 j = 0;
+                System.Int32 argumentIndex = 0;
                 foreach (ParameterInfo pInfo in this.GetCallableMethodParameters(method, true))
                 {
                     if (pInfo.ParameterType == typeof(SPWeb))
@@ -179,7 +179,7 @@ namespace Quabeno.Tools.SharePoint.ServerStub
                     {
                         try
                         {
-                            parameterValues.Add(ClientValueHelper.GetGenericConverterMethod(pInfo.ParameterType).Invoke(args[j], null));
+                            parameterValues.Add(ClientValueHelper.GetGenericConverterMethod(pInfo.ParameterType).Invoke(args[argumentIndex], null));
                         }
                         catch (Exception ex)
                         {
@@ -187,7 +187,7 @@ namespace Quabeno.Tools.SharePoint.ServerStub
 
                             throw;
                         }
-                        j = j + 1;
+                        argumentIndex = argumentIndex + 1;
                     }
                 }
 
