@@ -6,7 +6,7 @@ namespace Quabeno.Tools.Core.Extensions
     {
         public static T To<T>(this IConvertible obj) where T : IConvertible
         {
-            return (T)((object)Convert.ChangeType(obj, typeof(T)));
+            return (T)Convert.ChangeType(obj, typeof(T));
         }
 
         public static T To<T>(this IConvertible obj, bool preventException) where T : IConvertible

@@ -38,19 +38,19 @@ namespace Quabeno.Tools.Core.Extensions
             var memoryStream = new MemoryStream();
             binaryFormatter.Serialize(memoryStream, obj);
             memoryStream.Seek(0L, SeekOrigin.Begin);
-            var result = (T)((object)binaryFormatter.Deserialize(memoryStream));
+            var result = (T)binaryFormatter.Deserialize(memoryStream);
             memoryStream.Close();
             return result;
         }
 
         public static bool Equals<T, TResult>(this T obj, object value, Func<T, TResult> selector)
         {
-            return value is T && selector(obj).Equals(selector((T)((object)value)));
+            return value is T && selector(obj).Equals(selector((T)value));
         }
 
         public static bool EqualsAny<T>(this T obj, params T[] list)
         {
-            if ((object)obj == null)
+            if (obj == null)
             {
                 throw new ArgumentNullException("obj");
             }

@@ -174,7 +174,7 @@ namespace Quabeno.Tools.SharePoint.Data
             if(this.ContentTypeId != null && this.ContentTypeId.Value.ToString() != "0x")
             {
                 camlQuery.Query = string.Format("<Where><{0}><FieldRef ID='{1}' /><Value Type='ContentTypeId'>{2}</Value></{0}></Where>",
-                    this.IncludeChildContentTypes ? "BeginsWith" : "Eq", (Guid)SPBuiltInFieldId.ContentTypeId,
+                    this.IncludeChildContentTypes ? "BeginsWith" : "Eq", SPBuiltInFieldId.ContentTypeId,
                     this.IncludeChildContentTypes ? this.ContentTypeId.Value.ToString() : this.List.ContentTypes.BestMatch(this.ContentTypeId.Value).ToString());
             }
 
@@ -193,7 +193,7 @@ namespace Quabeno.Tools.SharePoint.Data
             {
                 var originalQuery = query.Query ?? string.Empty;
                 var contentTypeQuery = string.Format("<{0}><FieldRef ID='{1}' /><Value Type='ContentTypeId'>{2}</Value></{0}>", 
-                    this.IncludeChildContentTypes ? "BeginsWith" : "Eq", (Guid)SPBuiltInFieldId.ContentTypeId,
+                    this.IncludeChildContentTypes ? "BeginsWith" : "Eq", SPBuiltInFieldId.ContentTypeId,
                     (this.IncludeChildContentTypes ? ContentTypeId.Value.ToString() : this.List.ContentTypes.BestMatch(ContentTypeId.Value).ToString()));
 
                 if (originalQuery.Contains("<Where>"))
@@ -495,7 +495,7 @@ namespace Quabeno.Tools.SharePoint.Data
             if (this.ContentTypeId != null && this.ContentTypeId.Value.ToString() != "0x")
             {
                 camlQueryString = string.Format("<Where><And><{0}><FieldRef ID='{1}' /><Value Type='ContentTypeId'>{2}</Value></{0}><Eq><FieldRef Name='ID' /><Value Type='Integer'>{3}</Value></Eq></And></Where>",
-                    this.IncludeChildContentTypes ? "BeginsWith" : "Eq", (Guid)SPBuiltInFieldId.ContentTypeId,
+                    this.IncludeChildContentTypes ? "BeginsWith" : "Eq", SPBuiltInFieldId.ContentTypeId,
                     this.IncludeChildContentTypes ? this.ContentTypeId.ToString() : this.List.ContentTypes.BestMatch(this.ContentTypeId.Value).ToString(), 
                     itemId.ToString(CultureInfo.InvariantCulture));
             }

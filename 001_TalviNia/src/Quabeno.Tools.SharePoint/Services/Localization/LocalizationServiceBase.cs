@@ -8,13 +8,13 @@ namespace Quabeno.Tools.SharePoint.Services.Localization
 {
     public abstract class LocalizationServiceBase
     {
-        public string GetLocalizedString(string resourceKey) => GetLocalizedString(resourceKey, (int)CultureInfo.CurrentUICulture.LCID);
+        public string GetLocalizedString(string resourceKey) => GetLocalizedString(resourceKey, CultureInfo.CurrentUICulture.LCID);
 
         public string GetLocalizedString(string resourceKey, uint lcid) => GetLocalizedString(resourceKey, (int)lcid);
 
         public string GetLocalizedString(string resourceKey, int lcid)
         {
-            string fullResourceKey = (resourceKey.StartsWith("$Resources:") ? resourceKey : "$Resources:" + (string) resourceKey);
+            string fullResourceKey = (resourceKey.StartsWith("$Resources:") ? resourceKey : "$Resources:" + resourceKey);
             fullResourceKey = (fullResourceKey.EndsWith(";") ? fullResourceKey : fullResourceKey + ";");
 
             try
