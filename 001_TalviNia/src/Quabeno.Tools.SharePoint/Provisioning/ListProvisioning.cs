@@ -58,14 +58,14 @@ namespace Quabeno.Tools.SharePoint.Provisioning
         /// </summary>
         private void EnsureList()
         {
-            var fieldByUrl = Util.FindListByUrl(this.Plan.Web, this.URL);
-            if (fieldByUrl == null)
+            var existingList = Util.FindListByUrl(this.Plan.Web, this.URL);
+            if (existingList == null)
             {
                 this.CreateList();
             }
             else
             {
-                this.List = fieldByUrl;
+                this.List = existingList;
             }
         }
     }
