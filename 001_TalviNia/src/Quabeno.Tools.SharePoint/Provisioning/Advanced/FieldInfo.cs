@@ -269,9 +269,9 @@ namespace Quabeno.Tools.SharePoint.Provisioning.Advanced
 
             if (this.ChoiceResourceKeys.Length == 2)
             {
-                foreach (var diKey in this.ChoiceResourceKeys)
+                foreach (var choiceKey in this.ChoiceResourceKeys)
                 {
-                    if (diKey.IsNullOrWhitespace()) throw new ArgumentException("Choice keys cannot be null or empty for taxonomy fields.");
+                    if (choiceKey.IsNullOrWhitespace()) throw new ArgumentException("Choice keys cannot be null or empty for taxonomy fields.");
                 }
             }
             else throw new ArgumentException("Choice key array must have exactly 2 values for taxonomy fields: [0]TermGroupName, [1]TermSetName");

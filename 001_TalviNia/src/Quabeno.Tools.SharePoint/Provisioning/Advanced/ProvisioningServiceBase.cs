@@ -655,11 +655,11 @@ namespace Quabeno.Tools.SharePoint.Provisioning.Advanced
 
 	    private void AddSiteColumnsToProvisioningPlan(ProvisioningPlan plan, SPWeb web, FieldInfo[] fieldInfos)
 		{
-			foreach (var fai in fieldInfos)
+			foreach (var fieldInfo in fieldInfos)
 			{
 				plan.AddAction(new SiteColumnProvisioning(ProvisioningType.Ensure)
 				{
-					SchemaXml = fai.CreateFieldSchemaXml(web)
+					SchemaXml = fieldInfo.CreateFieldSchemaXml(web)
 				});
 			}
 		}
@@ -751,11 +751,11 @@ namespace Quabeno.Tools.SharePoint.Provisioning.Advanced
 
                 if (withContentTypes)
                 {
-                    foreach (var lictId in curListInfo.ContentTypeIds)
+                    foreach (var contentTypeId in curListInfo.ContentTypeIds)
                     {
-                        if (!lictId.IsNullOrWhitespace())
+                        if (!contentTypeId.IsNullOrWhitespace())
                         {
-                            plan.AddAction(new ListContentTypeProvisioning(ProvisioningType.Ensure, curListInfo.ListUrl, lictId));
+                            plan.AddAction(new ListContentTypeProvisioning(ProvisioningType.Ensure, curListInfo.ListUrl, contentTypeId));
                         }
                     }
                 }
