@@ -110,7 +110,7 @@ namespace Quabeno.Tools.SharePoint.Data
             {
                 query.Query = String.Format("<Where><{0}><FieldRef ID='{1}' /><Value Type='ContentTypeId'>{2}</Value></{0}></Where>",
                     this.IncludeChildContentTypes ? "BeginsWith" : "Eq",
-                    ((Guid)SPBuiltInFieldId.ContentTypeId).ToString(),
+                    SPBuiltInFieldId.ContentTypeId.ToString(),
                     this.IncludeChildContentTypes ? this.ContentTypeId.Value.ToString() : this.List.ContentTypes.BestMatch(this.ContentTypeId.Value).ToString());
             }
 
@@ -132,7 +132,7 @@ namespace Quabeno.Tools.SharePoint.Data
 
                 String subQuery = String.Format("<{0}><FieldRef ID='{1}' /><Value Type='ContentTypeId'>{2}</Value></{0}>",
                     this.IncludeChildContentTypes ? "BeginsWith" : "Eq",
-                    ((Guid)SPBuiltInFieldId.ContentTypeId).ToString(),
+                    SPBuiltInFieldId.ContentTypeId.ToString(),
                     this.IncludeChildContentTypes ? this.ContentTypeId.Value.ToString() : this.List.ContentTypes.BestMatch(this.ContentTypeId.Value).ToString());
 
                 if (q.Contains("<Where>"))
@@ -356,7 +356,7 @@ namespace Quabeno.Tools.SharePoint.Data
             {
                 xml = String.Format(@"<Where><And><{0}><FieldRef ID='{1}' /><Value Type='ContentTypeId'>{2}</Value></{0}><Eq><FieldRef Name='ID' /><Value Type='Integer'>{3}</Value></Eq></And></Where>",
                     this.IncludeChildContentTypes ? "BeginsWith" : "Eq",
-                    ((Guid)SPBuiltInFieldId.ContentTypeId).ToString(),
+                    SPBuiltInFieldId.ContentTypeId.ToString(),
                     this.IncludeChildContentTypes ? this.ContentTypeId.Value.ToString() : this.List.ContentTypes.BestMatch(this.ContentTypeId.Value).ToString(),
                     itemId.ToString(CultureInfo.InvariantCulture));
             }

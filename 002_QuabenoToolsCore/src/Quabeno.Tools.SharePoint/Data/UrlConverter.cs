@@ -38,7 +38,7 @@ namespace Quabeno.Tools.SharePoint.Data
         var type = value.GetType();
         if (type == typeof(UrlValue))
         {
-          return (UrlValue)value;
+          return value;
         }
         else if (type == typeof(SPFieldUrlValue))
         {

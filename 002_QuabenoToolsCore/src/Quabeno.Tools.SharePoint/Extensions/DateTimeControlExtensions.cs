@@ -11,9 +11,9 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
             control.Calendar = (SPCalendarType) settings.CalendarType;
             control.LocaleId = (int) settings.LocaleId;
-            control.TimeZoneID = (int) settings.TimeZone.ID;
+            control.TimeZoneID = settings.TimeZone.ID;
             control.UseTimeZoneAdjustment = false;
-            control.HijriAdjustment = (int) settings.AdjustHijriDays;
+            control.HijriAdjustment = settings.AdjustHijriDays;
             control.HoursMode24 = settings.Time24;
             control.FirstDayOfWeek = (int) settings.FirstDayOfWeek;
             control.FirstWeekOfYear = settings.FirstWeekOfYear;

@@ -29,7 +29,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     if (obj is int?)
                     {
                         var target = (int?) obj;
-                        return target.Value < 1 ? null : new SPFieldUserValue(web, ((int?) obj).Value, null);
+                        return target.Value < 1 ? null : new SPFieldUserValue(web, target.Value, null);
                     }
                     
                     return new SPFieldUserValue(web, obj.ToString());
@@ -59,7 +59,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     if (obj is int?)
                     {
                         var target = (int?) obj;
-                        return target.Value < 1 ? null : new SPFieldLookupValue(((int?) obj).Value, null);
+                        return target.Value < 1 ? null : new SPFieldLookupValue(target.Value, null);
                     }
                     
                     return new SPFieldLookupValue(obj.ToString());
@@ -125,7 +125,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
                 if (obj is SPFieldUserValue && targetType == typeof(int))
                 {
-                    return ((SPFieldLookupValue) (SPFieldUserValue) obj).LookupId;
+                    return ((SPFieldUserValue) obj).LookupId;
                 }
 
                 if (obj is SPFieldLookupValueCollection)

@@ -202,7 +202,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     {
                         VersionId = p.VersionId,
                         Date = p.Created,
-                        UserId = ((SPFieldLookupValue)p.CreatedBy).LookupId,
+                        UserId = p.CreatedBy.LookupId,
                         UserValue = p.CreatedBy.ToString(),
                         Text = currentValue,
                     });
