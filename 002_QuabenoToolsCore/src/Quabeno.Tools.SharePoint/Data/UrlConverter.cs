@@ -82,8 +82,7 @@ namespace Quabeno.Tools.SharePoint.Data
         else if (destinationType == typeof(string))
         {
           var fieldVal = new SPFieldUrlValue { Description = val.Description, Url = val.Url };
-          var convertedValue = fieldVal.ToString();
-          return convertedValue;
+          return fieldVal.ToString();
         }
       }
 

@@ -203,8 +203,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                         return converter.ConvertTo(null, new CultureInfo((int) web.Language), obj, targetType);
                     }
 
-                    var done = Convert.ChangeType(obj, targetType, new CultureInfo((int) web.Language));
-                    return done;
+                    return Convert.ChangeType(obj, targetType, new CultureInfo((int) web.Language));
                 }
 
                 if (targetType == typeof(string))

@@ -52,11 +52,9 @@ namespace Quabeno.Tools.SharePoint.Extensions
             var docLibId = file.DocumentLibrary.ID;
             var itemId = file.Item.ID;
 
-            var result = user.Alerts.Cast<SPAlert>()
+            return user.Alerts.Cast<SPAlert>()
                 .Where(n => n.AlertType == SPAlertType.Item && n.ListID == docLibId && n.ItemID == itemId)
                 .ToArray();
-
-            return result;
         }
 
     }

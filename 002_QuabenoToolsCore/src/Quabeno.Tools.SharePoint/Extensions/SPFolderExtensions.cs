@@ -90,10 +90,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
             if (isRoot) return string.Empty;
             
-            var value = $"<Query><Or><Eq><FieldRef Name=\"ItemFullUrl\"/><Value type=\"string\">{folder.ServerRelativeUrl.TrimStart('/').ToLowerInvariant()}</Value></Eq>" +
+            return $"<Query><Or><Eq><FieldRef Name=\"ItemFullUrl\"/><Value type=\"string\">{folder.ServerRelativeUrl.TrimStart('/').ToLowerInvariant()}</Value></Eq>" +
                 $"<BeginsWith><FieldRef Name=\"ItemFullUrl\"/><Value type=\"string\">{folder.ServerRelativeUrl.TrimStart('/').ToLowerInvariant()}/</Value></BeginsWith></Or></Query>";
-
-            return value;
         }
     }
 }

@@ -158,8 +158,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 association.AutoStartChange = autoStartChange;
                 association.AutoStartCreate = autoStartCreate;
                 association.AllowManual = allowManualStart;
-                association = list.WorkflowAssociations.Add(association);
-                return association;
+                return list.WorkflowAssociations.Add(association);
             }
         }
 
@@ -230,8 +229,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
         public static SPListItem AddItem(this SPList list)
         {
             SPQuery query = new SPQuery() { Query = "<Where><Eq><FieldRef Name='ID' /><Value Type='Integer'>-1</Value></Eq></Where>" };
-            SPListItemCollection coll = list.GetItems(query);
-            return coll.Add();
+            return list.GetItems(query).Add();
         }
 
         // Adds the rating fields that need to be in every list where ratings are enabled

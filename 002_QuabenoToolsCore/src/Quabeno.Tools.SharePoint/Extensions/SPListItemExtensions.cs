@@ -133,8 +133,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
                 if (conversionType == typeof(Quabeno.Tools.SharePoint.Data.TextHistoryValueCollection))
                 {
-                    fieldValue = item.GetTextFieldHistory(fieldId);
-                    return fieldValue;
+                    return item.GetTextFieldHistory(fieldId);
                 }
 
                 fieldValue = item[fieldId];
@@ -142,8 +141,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     fieldValue = item.Fields[fieldId].GetFieldValue((string)fieldValue);
             }
             // Convert raw field value
-            object value = fieldValue.ConvertSharePointFieldValue(item.Web, conversionType);
-            return value;
+            return fieldValue.ConvertSharePointFieldValue(item.Web, conversionType);
         }
 
         // Gets the value of a field specified by its internal name and type.
@@ -213,8 +211,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
             result.Reverse();
 
-            TextHistoryValueCollection v = new TextHistoryValueCollection(result);
-            return v;
+            return new TextHistoryValueCollection(result);
         }
 
         // Changes the target user on a user field without updating any other fields.
