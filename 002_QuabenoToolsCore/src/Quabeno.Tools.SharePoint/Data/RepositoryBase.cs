@@ -47,10 +47,10 @@ namespace Quabeno.Tools.SharePoint.Data
             SPListItem item = this.GetItemById(itemId);
             if (item != null && item.Versions != null)
             {
-                var itemV = item.Versions.GetVersionFromID(versionId);
-                if (itemV != null && itemV.ListItem != null)
+                var version = item.Versions.GetVersionFromID(versionId);
+                if (version != null && version.ListItem != null)
                 {
-                    return this.CreateEntity(itemV.ListItem);
+                    return this.CreateEntity(version.ListItem);
                 }
             }
 
@@ -62,10 +62,10 @@ namespace Quabeno.Tools.SharePoint.Data
             SPListItem item = this.GetItemById(itemId);
             if (item != null && item.Versions != null)
             {
-                var itemV = item.Versions.GetVersionFromLabel(versionLabel);
-                if (itemV != null && itemV.ListItem != null)
+                var version = item.Versions.GetVersionFromLabel(versionLabel);
+                if (version != null && version.ListItem != null)
                 {
-                    return this.CreateEntity(itemV.ListItem);
+                    return this.CreateEntity(version.ListItem);
                 }
             }
 
@@ -128,24 +128,24 @@ namespace Quabeno.Tools.SharePoint.Data
 
             if (this.ContentTypeId != null && this.ContentTypeId.Value.ToString() != SPContentTypeId.Root.ToString())
             {
-                String q = query.Query ?? String.Empty;
+                String queryXml = query.Query ?? String.Empty;
 
                 String subQuery = String.Format("<{0}><FieldRef ID='{1}' /><Value Type='ContentTypeId'>{2}</Value></{0}>",
                     this.IncludeChildContentTypes ? "BeginsWith" : "Eq",
                     SPBuiltInFieldId.ContentTypeId.ToString(),
                     this.IncludeChildContentTypes ? this.ContentTypeId.Value.ToString() : this.List.ContentTypes.BestMatch(this.ContentTypeId.Value).ToString());
 
-                if (q.Contains("<Where>"))
+                if (queryXml.Contains("<Where>"))
                 {
-                    q = q.Replace("<Where>", "<Where><And>" + subQuery);
-                    q = q.Replace("</Where>", "</And></Where>");
+                    queryXml = queryXml.Replace("<Where>", "<Where><And>" + subQuery);
+                    queryXml = queryXml.Replace("</Where>", "</And></Where>");
                 }
                 else
                 {
-                    q = "<Where>" + subQuery + "</Where>" + q;
+                    queryXml = "<Where>" + subQuery + "</Where>" + queryXml;
                 }
 
-                query.Query = q;
+                query.Query = queryXml;
             }
 
             //Check the ViewFields
@@ -244,12 +244,12 @@ namespace Quabeno.Tools.SharePoint.Data
 
             if (item.Versions != null)
             {
-                var itemV = item.Versions.GetVersionFromID(versionId);
-                if (itemV != null && !itemV.IsCurrentVersion)
+                var version = item.Versions.GetVersionFromID(versionId);
+                if (version != null && !version.IsCurrentVersion)
                 {
                     Boolean origAllowUnsafeUpdates = this.List.ParentWeb.AllowUnsafeUpdates;
                     this.List.ParentWeb.AllowUnsafeUpdates = true;
-                    itemV.Delete();
+                    version.Delete();
                     this.List.ParentWeb.AllowUnsafeUpdates = origAllowUnsafeUpdates;
                 }
             }
@@ -274,12 +274,12 @@ namespace Quabeno.Tools.SharePoint.Data
 
             if (item.Versions != null)
             {
-                var itemV = item.Versions.GetVersionFromID(versionId);
-                if (itemV != null && !itemV.IsCurrentVersion)
+                var version = item.Versions.GetVersionFromID(versionId);
+                if (version != null && !version.IsCurrentVersion)
                 {
                     Boolean origAllowUnsafeUpdates = this.List.ParentWeb.AllowUnsafeUpdates;
                     this.List.ParentWeb.AllowUnsafeUpdates = true;
-                    item.Versions.RestoreByID(itemV.VersionId);
+                    item.Versions.RestoreByID(version.VersionId);
                     this.List.ParentWeb.AllowUnsafeUpdates = origAllowUnsafeUpdates;
                 }
             }

@@ -28,8 +28,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     
                     if (obj is int?)
                     {
-                        var target = (int?) obj;
-                        return target.Value < 1 ? null : new SPFieldUserValue(web, target.Value, null);
+                        var userId = (int?) obj;
+                        return userId.Value < 1 ? null : new SPFieldUserValue(web, userId.Value, null);
                     }
                     
                     return new SPFieldUserValue(web, obj.ToString());
@@ -58,8 +58,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     
                     if (obj is int?)
                     {
-                        var target = (int?) obj;
-                        return target.Value < 1 ? null : new SPFieldLookupValue(target.Value, null);
+                        var lookupId = (int?) obj;
+                        return lookupId.Value < 1 ? null : new SPFieldLookupValue(lookupId.Value, null);
                     }
                     
                     return new SPFieldLookupValue(obj.ToString());
@@ -234,8 +234,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
         public static T ConvertSharePointFieldValue<T>(this object obj, SPWeb web)
         {
-            var done = ConvertSharePointFieldValue(obj, web, typeof(T));
-            return done == null ? default(T) : (T) done;
+            var value = ConvertSharePointFieldValue(obj, web, typeof(T));
+            return value == null ? default(T) : (T) value;
         }
     }
 }

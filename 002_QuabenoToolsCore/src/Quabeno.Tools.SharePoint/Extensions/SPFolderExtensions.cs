@@ -61,7 +61,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
             // collect only this document library alerts
             var docLibId = folder.DocumentLibrary.ID;
             
-            var value = user.Alerts.Cast<SPAlert>()
+            var libraryAlerts = user.Alerts.Cast<SPAlert>()
                 .Where(n => n.AlertType == SPAlertType.List && n.ListID == docLibId)
                 .ToArray();
 
@@ -70,13 +70,13 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
             if (isRoot)
             {
-                result = value.Where(n => string.IsNullOrEmpty(n.Filter)).ToArray();
+                result = libraryAlerts.Where(n => string.IsNullOrEmpty(n.Filter)).ToArray();
             }
             else
             {
                 var filter = GetAlertFilter(folder);
 
-                result = value.Where(n => n.Filter == filter).ToArray();
+                result = libraryAlerts.Where(n => n.Filter == filter).ToArray();
             }
 
             return result;

@@ -13,13 +13,13 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 return grp.RequestToJoinLeaveEmailSetting;
             }
 
-            var value = grp.Users.Cast<SPUser>()
+            var emails = grp.Users.Cast<SPUser>()
                 .Where(u => !string.IsNullOrEmpty(u.Email))
                 .Select(u => u.Email)
                 .Distinct()
                 .ToArray();
 
-            return string.Join(";", value);
+            return string.Join(";", emails);
         }
     }
 }

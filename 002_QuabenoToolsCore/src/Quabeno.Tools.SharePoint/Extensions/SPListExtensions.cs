@@ -80,14 +80,14 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentException("This list does not support instance series entries.", "list");
 
             SPField instanceProperty = list.Fields[SPBuiltInFieldId.InstanceID];
-            SPQuery q = new SPQuery
+            SPQuery query = new SPQuery
             {
                 Query = String.Format(
                     "<Where><Eq><FieldRef Name='{0}'/><Value Type='Text'>{1}</Value></Eq></Where>",
                     instanceProperty.InternalName,
                     System.Security.SecurityElement.Escape(instanceId))
             };
-            return list.GetItems(q).Cast<SPListItem>().ToArray();
+            return list.GetItems(query).Cast<SPListItem>().ToArray();
         }
 
         // Adds an SPWorkflow to the current list.

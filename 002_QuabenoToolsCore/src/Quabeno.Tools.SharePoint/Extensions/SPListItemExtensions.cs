@@ -187,10 +187,10 @@ namespace Quabeno.Tools.SharePoint.Extensions
             for (int i = versions.Count - 1; i >= 0; //reverse loop
                 i--)
             {
-                SPListItemVersion p = versions[i];
+                SPListItemVersion version = versions[i];
 
                 
-                string currentValue = Convert.ToString(p[internalName]);
+                string currentValue = Convert.ToString(version[internalName]);
 
                 if (currentValue != lastValue)
                 {
@@ -198,10 +198,10 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
                     result.Add(new Quabeno.Tools.SharePoint.Data.TextHistoryValue()
                     {
-                        VersionId = p.VersionId,
-                        Date = p.Created,
-                        UserId = p.CreatedBy.LookupId,
-                        UserValue = p.CreatedBy.ToString(),
+                        VersionId = version.VersionId,
+                        Date = version.Created,
+                        UserId = version.CreatedBy.LookupId,
+                        UserValue = version.CreatedBy.ToString(),
                         Text = currentValue,
                     });
                 }

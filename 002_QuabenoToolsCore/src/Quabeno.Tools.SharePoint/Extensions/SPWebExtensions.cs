@@ -80,8 +80,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
         public static SPList GetListByWebRelativeUrl(this SPWeb web, string webRelativeListUrl)
         {
-            string list = web.ServerRelativeUrl.EnsureEndsWith("/") + webRelativeListUrl.Trim('/');
-            return web.GetList(list);
+            string listUrl = web.ServerRelativeUrl.EnsureEndsWith("/") + webRelativeListUrl.Trim('/');
+            return web.GetList(listUrl);
         }
 
         /// <summary>

@@ -187,9 +187,9 @@ namespace Quabeno.Tools.SharePoint.WebControls
 
             // add lists
             var lists = currentWeb.Lists;
-            for (int listCount = 0; listCount < lists.Count; ++listCount)
+            for (int listIndex = 0; listIndex < lists.Count; ++listIndex)
             {
-                var currentList = lists[listCount];
+                var currentList = lists[listIndex];
                 if (!this.ShowHiddenLists && currentList.Hidden)
                 {
                     // skip hidden lists if not explicitly needed
@@ -229,9 +229,9 @@ namespace Quabeno.Tools.SharePoint.WebControls
             if (this.ShowSubsites)
             {
                 var webs = currentWeb.Webs;
-                for (int webCount = 0; webCount < webs.Count; ++webCount)
+                for (int webIndex = 0; webIndex < webs.Count; ++webIndex)
                 {
-                    var subWeb = webs[webCount];
+                    var subWeb = webs[webIndex];
                     this.PopulateTreeRecursive(subWeb, webNode);
                     subWeb.Dispose();
                 }
