@@ -38,7 +38,7 @@ namespace Quabeno.Tools.SharePoint.Data
         var type = value.GetType();
         if (type == typeof(UrlValue))
         {
-          return (UrlValue)value;
+          return value;
         }
         else if (type == typeof(SPFieldUrlValue))
         {
@@ -82,8 +82,7 @@ namespace Quabeno.Tools.SharePoint.Data
         else if (destinationType == typeof(string))
         {
           var fieldVal = new SPFieldUrlValue { Description = val.Description, Url = val.Url };
-          var convertedValue = fieldVal.ToString();
-          return convertedValue;
+          return fieldVal.ToString();
         }
       }
 

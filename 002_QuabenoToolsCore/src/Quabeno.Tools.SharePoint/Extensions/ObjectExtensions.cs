@@ -28,8 +28,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     
                     if (obj is int?)
                     {
-                        var target = (int?) obj;
-                        return target.Value < 1 ? null : new SPFieldUserValue(web, ((int?) obj).Value, null);
+                        var userId = (int?) obj;
+                        return userId.Value < 1 ? null : new SPFieldUserValue(web, userId.Value, null);
                     }
                     
                     return new SPFieldUserValue(web, obj.ToString());
@@ -58,8 +58,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     
                     if (obj is int?)
                     {
-                        var target = (int?) obj;
-                        return target.Value < 1 ? null : new SPFieldLookupValue(((int?) obj).Value, null);
+                        var lookupId = (int?) obj;
+                        return lookupId.Value < 1 ? null : new SPFieldLookupValue(lookupId.Value, null);
                     }
                     
                     return new SPFieldLookupValue(obj.ToString());
@@ -125,7 +125,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
                 if (obj is SPFieldUserValue && targetType == typeof(int))
                 {
-                    return ((SPFieldLookupValue) (SPFieldUserValue) obj).LookupId;
+                    return ((SPFieldUserValue) obj).LookupId;
                 }
 
                 if (obj is SPFieldLookupValueCollection)
@@ -203,8 +203,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                         return converter.ConvertTo(null, new CultureInfo((int) web.Language), obj, targetType);
                     }
 
-                    var done = Convert.ChangeType(obj, targetType, new CultureInfo((int) web.Language));
-                    return done;
+                    return Convert.ChangeType(obj, targetType, new CultureInfo((int) web.Language));
                 }
 
                 if (targetType == typeof(string))
@@ -235,8 +234,8 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
         public static T ConvertSharePointFieldValue<T>(this object obj, SPWeb web)
         {
-            var done = ConvertSharePointFieldValue(obj, web, typeof(T));
-            return done == null ? default(T) : (T) done;
+            var value = ConvertSharePointFieldValue(obj, web, typeof(T));
+            return value == null ? default(T) : (T) value;
         }
     }
 }

@@ -80,14 +80,14 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 throw new ArgumentException("This list does not support instance series entries.", "list");
 
             SPField instanceProperty = list.Fields[SPBuiltInFieldId.InstanceID];
-            SPQuery q = new SPQuery
+            SPQuery query = new SPQuery
             {
                 Query = String.Format(
                     "<Where><Eq><FieldRef Name='{0}'/><Value Type='Text'>{1}</Value></Eq></Where>",
                     instanceProperty.InternalName,
                     System.Security.SecurityElement.Escape(instanceId))
             };
-            return list.GetItems(q).Cast<SPListItem>().ToArray();
+            return list.GetItems(query).Cast<SPListItem>().ToArray();
         }
 
         // Adds an SPWorkflow to the current list.
@@ -158,8 +158,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 association.AutoStartChange = autoStartChange;
                 association.AutoStartCreate = autoStartCreate;
                 association.AllowManual = allowManualStart;
-                association = list.WorkflowAssociations.Add(association);
-                return association;
+                return list.WorkflowAssociations.Add(association);
             }
         }
 
@@ -230,8 +229,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
         public static SPListItem AddItem(this SPList list)
         {
             SPQuery query = new SPQuery() { Query = "<Where><Eq><FieldRef Name='ID' /><Value Type='Integer'>-1</Value></Eq></Where>" };
-            SPListItemCollection coll = list.GetItems(query);
-            return coll.Add();
+            return list.GetItems(query).Add();
         }
 
         // Adds the rating fields that need to be in every list where ratings are enabled

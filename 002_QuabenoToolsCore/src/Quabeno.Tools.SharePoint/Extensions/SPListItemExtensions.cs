@@ -133,8 +133,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
                 if (conversionType == typeof(Quabeno.Tools.SharePoint.Data.TextHistoryValueCollection))
                 {
-                    fieldValue = item.GetTextFieldHistory(fieldId);
-                    return fieldValue;
+                    return item.GetTextFieldHistory(fieldId);
                 }
 
                 fieldValue = item[fieldId];
@@ -142,8 +141,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                     fieldValue = item.Fields[fieldId].GetFieldValue((string)fieldValue);
             }
             // Convert raw field value
-            object value = fieldValue.ConvertSharePointFieldValue(item.Web, conversionType);
-            return value;
+            return fieldValue.ConvertSharePointFieldValue(item.Web, conversionType);
         }
 
         // Gets the value of a field specified by its internal name and type.
@@ -189,10 +187,10 @@ namespace Quabeno.Tools.SharePoint.Extensions
             for (int i = versions.Count - 1; i >= 0; //reverse loop
                 i--)
             {
-                SPListItemVersion p = versions[i];
+                SPListItemVersion version = versions[i];
 
                 
-                string currentValue = Convert.ToString(p[internalName]);
+                string currentValue = Convert.ToString(version[internalName]);
 
                 if (currentValue != lastValue)
                 {
@@ -200,10 +198,10 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
                     result.Add(new Quabeno.Tools.SharePoint.Data.TextHistoryValue()
                     {
-                        VersionId = p.VersionId,
-                        Date = p.Created,
-                        UserId = ((SPFieldLookupValue)p.CreatedBy).LookupId,
-                        UserValue = p.CreatedBy.ToString(),
+                        VersionId = version.VersionId,
+                        Date = version.Created,
+                        UserId = version.CreatedBy.LookupId,
+                        UserValue = version.CreatedBy.ToString(),
                         Text = currentValue,
                     });
                 }
@@ -213,8 +211,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
 
             result.Reverse();
 
-            TextHistoryValueCollection v = new TextHistoryValueCollection(result);
-            return v;
+            return new TextHistoryValueCollection(result);
         }
 
         // Changes the target user on a user field without updating any other fields.
