@@ -197,9 +197,7 @@ namespace Quabeno.Tools.SharePoint.Extensions
                 association.AutoStartCreate = autoStartCreate;
                 association.AllowManual = allowManualStart;
 
-                association = list.WorkflowAssociations.Add(association);
-
-                return association;
+                return list.WorkflowAssociations.Add(association);
             }
         }
 
