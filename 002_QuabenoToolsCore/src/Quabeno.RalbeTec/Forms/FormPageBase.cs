@@ -16,8 +16,7 @@ namespace Quabeno.RalbeTec.Forms
             string controlsFolderLocation = "/" + SPUtility.GetControlTemplatesFolder(SPContext.Current.Site).Trim('/') + "/Quabeno.RalbeTec/";
             string controlLocation = controlsFolderLocation + controlName + (controlName.EndsWith(".ascx") ? string.Empty : ".ascx");
 
-            Control ctrl = base.LoadControl(controlLocation);
-            return ctrl;
+            return base.LoadControl(controlLocation);
         }
 
         protected TableRow GetTableRow(string internalName, string title, string description, Control fieldControl, bool fieldRequired)

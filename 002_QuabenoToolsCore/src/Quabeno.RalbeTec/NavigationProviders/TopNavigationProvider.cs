@@ -313,7 +313,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
 
                 for (int i = 0; i < navEntries.Count; i++)
                 {
-                    NavigationEntry navEntry = (NavigationEntry)navEntries[i];
+                    NavigationEntry navEntry = navEntries[i];
 
                     if (!navEntry.Hidden)
                     {
