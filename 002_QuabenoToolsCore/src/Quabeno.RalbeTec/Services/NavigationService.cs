@@ -65,7 +65,7 @@ namespace Quabeno.RalbeTec.Services
                     cacheKey,
                     config,
                     null,
-                    DateTime.Now.AddMinutes(Math.Max(config.CacheTimeout > 0 ? config.CacheTimeout : 30, 1)),
+                    DateTime.Now.AddMinutes(Math.Max(config.CacheTimeout > 0 ? config.CacheTimeout : Constants.DefaultCacheTimeout, 1)),
                     Cache.NoSlidingExpiration);
             }
         }

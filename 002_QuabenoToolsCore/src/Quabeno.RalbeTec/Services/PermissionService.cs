@@ -31,7 +31,7 @@ namespace Quabeno.RalbeTec.Services
                             {
                                 if (targetWeb.Exists)
                                 {
-                                    SPBasePermissions permissions = 0;
+                                    SPBasePermissions permissions = SPBasePermissions.EmptyMask;
 
                                     string layoutsFragment = targetWeb.Url.TrimEnd('/') + "/" + SPUtility.GetLayoutsFolder(targetWeb).Trim('/') + "/start.aspx#";
 
