@@ -482,9 +482,9 @@ namespace Quabeno.RalbeTec.Controls
                 {
                     if (!imageUrl.Contains("_in"))
                     {
-                        string enumeration = imageUrl.Substring(imageUrl.Length - 4, 4);
-                        imageUrl = imageUrl.Replace(enumeration, string.Empty);
-                        image.ImageUrl = imageUrl + "_in" + enumeration;
+                        string extension = imageUrl.Substring(imageUrl.Length - 4, 4);
+                        imageUrl = imageUrl.Replace(extension, string.Empty);
+                        image.ImageUrl = imageUrl + "_in" + extension;
                     }
                 }
             }

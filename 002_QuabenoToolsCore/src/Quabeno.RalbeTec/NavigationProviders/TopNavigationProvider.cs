@@ -96,7 +96,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
                             }
 
                             // set bool for catching AcessDeniedException
-                            var caughtAccessDeniedException = SPSecurity.CatchAccessDeniedException;
+                            var catchAccessDeniedException = SPSecurity.CatchAccessDeniedException;
                             try
                             {
                                 // hide AccessDeniedExceptions
@@ -127,7 +127,7 @@ namespace Quabeno.RalbeTec.NavigationProviders
                             finally 
                             {
                                 // reset AccessDeniedException bool
-                                SPSecurity.CatchAccessDeniedException = caughtAccessDeniedException;
+                                SPSecurity.CatchAccessDeniedException = catchAccessDeniedException;
                             }
 
                             // cache them

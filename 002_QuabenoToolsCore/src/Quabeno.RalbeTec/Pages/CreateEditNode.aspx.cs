@@ -336,8 +336,8 @@ namespace Quabeno.RalbeTec.Pages
         {
             if (Page.IsValid)
             {
-                NavigationEntryCollection coll = this.NavigationEntries;
-                NavigationEntry node = string.IsNullOrWhiteSpace(this.currentNodeId) ? new NavigationEntry() : coll.GetById(this.currentNodeId);
+                NavigationEntryCollection navEntries = this.NavigationEntries;
+                NavigationEntry node = string.IsNullOrWhiteSpace(this.currentNodeId) ? new NavigationEntry() : navEntries.GetById(this.currentNodeId);
                 node.Title = this.nodeName.Text ?? string.Empty;
                 node.Url = this.nodeUrl.Text ?? string.Empty;
                 node.Hidden = false;
@@ -358,22 +358,22 @@ namespace Quabeno.RalbeTec.Pages
                     if (string.IsNullOrWhiteSpace(this.parentNodeId))
                     {
                         // Node is a root node.
-                        coll.Add(node);
+                        navEntries.Add(node);
                     }
                     else
                     {
                         // Node is a sub node.
-                        NavigationEntry parent = coll.GetById(this.parentNodeId);
+                        NavigationEntry parent = navEntries.GetById(this.parentNodeId);
                         parent.Children.Add(node);
                     }
                 }
 
-                this.NavigationEntries = coll;
+                this.NavigationEntries = navEntries;
 
-                string sb = $@"<script language='javascript'>" +
+                string script = $@"<script language='javascript'>" +
                     $@"SP.SOD.executeFunc('sp.js', 'SP.UI.ModalDialog', function () {{ LS.NavigationEditor.commitNodeData(); }});" +
                     $@"</script>";
-                this.Page.ClientScript.RegisterClientScriptBlock(this.OkButton.GetType(), "OkHandler", sb);
+                this.Page.ClientScript.RegisterClientScriptBlock(this.OkButton.GetType(), "OkHandler", script);
             }
         }
 

@@ -133,8 +133,8 @@ namespace Quabeno.RalbeTec.Pages
             importConfigData.LastUpdate = DateTime.UtcNow;
             Services.ScopeConfigService.SaveConfigurationByScope(this.Web, importConfigData, contextScope, scopeId);
 
-            string returnValue = @"<script type='text/javascript'>SP.SOD.executeFunc('sp.js', 'SP.UI.ModalDialog', function () { SP.UI.ModalDialog.commonModalDialogClose(1, ''); });</script>";
-            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "CommitDialogScript", returnValue, false);
+            string script = @"<script type='text/javascript'>SP.SOD.executeFunc('sp.js', 'SP.UI.ModalDialog', function () { SP.UI.ModalDialog.commonModalDialogClose(1, ''); });</script>";
+            this.ClientScript.RegisterClientScriptBlock(this.GetType(), "CommitDialogScript", script, false);
         }
 
         /// <summary>

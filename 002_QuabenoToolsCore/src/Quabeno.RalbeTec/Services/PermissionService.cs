@@ -46,29 +46,29 @@ namespace Quabeno.RalbeTec.Services
                                     }
                                     else
                                     {
-                                        object obj = targetWeb.GetObject(url);
+                                        object targetObject = targetWeb.GetObject(url);
 
-                                        if (obj != null)
+                                        if (targetObject != null)
                                         {
-                                            if (obj is SPSecurableObject)
+                                            if (targetObject is SPSecurableObject)
                                             {
-                                                permissions = (obj as SPSecurableObject).GetUserEffectivePermissions(login);
+                                                permissions = (targetObject as SPSecurableObject).GetUserEffectivePermissions(login);
                                             }
-                                            else if (obj is SPFile || obj is SPFolder)
+                                            else if (targetObject is SPFile || targetObject is SPFolder)
                                             {
                                                 permissions = targetWeb.GetUserEffectivePermissions(login);
                                             }
                                         }
                                     }
 
-                                    bool permission = IsSufficientForAccess(permissions);
+                                    bool hasAccess = IsSufficientForAccess(permissions);
 
-                                    if (!permission)
+                                    if (!hasAccess)
                                     {
                                         LoggingService.Instance.LogMonitorable("User \"" + login + "\" does not have access to URL \"" + url + "\".");
                                     }
 
-                                    return permission;
+                                    return hasAccess;
                                 }
                             }
                         }

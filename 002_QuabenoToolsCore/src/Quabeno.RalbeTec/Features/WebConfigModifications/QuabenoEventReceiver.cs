@@ -64,9 +64,9 @@ namespace Quabeno.RalbeTec.Features.WebConfigModifications
             SPWebService contentService = SPWebService.ContentService;
             string ownerName = typeof(QuabenoEventReceiver).FullName;
             var configmods = contentService.WebConfigModifications;
-            foreach (var lc in configmods.Where(n => n.Owner != null && n.Owner.Equals(ownerName, StringComparison.InvariantCultureIgnoreCase)).ToArray())
+            foreach (var modification in configmods.Where(n => n.Owner != null && n.Owner.Equals(ownerName, StringComparison.InvariantCultureIgnoreCase)).ToArray())
             {
-                configmods.Remove(lc);
+                configmods.Remove(modification);
             }
 
             contentService.Update();
