@@ -150,7 +150,7 @@ namespace Quabeno.RalbeTec.Controls
             if (selectedNode != null)
             {
                 NavigationEntryType navigationEntryType = NavigationEntries.GetById(selectedNode.Value).Type;
-                this.RefeshActions(selectedNode, navigationEntryType);
+                this.RefreshActions(selectedNode, navigationEntryType);
                 this.RefreshInfoTable();
                 this.RegisterEditNodeHandler();
             }
@@ -272,7 +272,7 @@ namespace Quabeno.RalbeTec.Controls
                         {
                             selectedTreeNode.Select();
                             NavigationEntry selectedNode = navEntries.GetById(selectedNodeValue);
-                            this.RefeshActions(selectedTreeNode, selectedNode.Type);
+                            this.RefreshActions(selectedTreeNode, selectedNode.Type);
                             this.RefreshInfoTable();
                             this.RegisterEditNodeHandler();
                         }
@@ -323,7 +323,7 @@ namespace Quabeno.RalbeTec.Controls
             }
         }
 
-        private void RefeshActions(TreeNode selectedNode, NavigationEntryType type)
+        private void RefreshActions(TreeNode selectedNode, NavigationEntryType type)
         {
             this.EnableDisableActions(true);
 
@@ -344,20 +344,20 @@ namespace Quabeno.RalbeTec.Controls
 
                 NavigationEntry navEntry = rootNavEntries.GetById(node.Value);
                 NavigationEntry parentEntry = navEntry.Type == NavigationEntryType.RootNode ? null : rootNavEntries.GetById(node.Parent.Value);
-                NavigationEntryCollection collectionToModifiy = parentEntry == null ? rootNavEntries : parentEntry.Children;
+                NavigationEntryCollection collectionToModify = parentEntry == null ? rootNavEntries : parentEntry.Children;
 
-                int entryIndex = collectionToModifiy.IndexOf(navEntry);
+                int entryIndex = collectionToModify.IndexOf(navEntry);
 
                 if (moveUp && entryIndex > 0)
                 {
-                    collectionToModifiy.RemoveAt(entryIndex);
-                    collectionToModifiy.Insert(entryIndex - 1, navEntry);
+                    collectionToModify.RemoveAt(entryIndex);
+                    collectionToModify.Insert(entryIndex - 1, navEntry);
                     moved = true;
                 }
-                else if (!moveUp && entryIndex < collectionToModifiy.Count - 1)
+                else if (!moveUp && entryIndex < collectionToModify.Count - 1)
                 {
-                    collectionToModifiy.RemoveAt(entryIndex);
-                    collectionToModifiy.Insert(entryIndex + 1, navEntry);
+                    collectionToModify.RemoveAt(entryIndex);
+                    collectionToModify.Insert(entryIndex + 1, navEntry);
                     moved = true;
                 }
 

@@ -292,7 +292,7 @@ namespace Quabeno.RalbeTec.Pages
             {
                 cacheTimeout = 0;
             }
-            var resolutieBehavior = this.ResolutionBehaviorDropDown.SelectedValue == "show" ? NodeResolutionBehaviors.Show : NodeResolutionBehaviors.Undefined;
+            var resolutionBehavior = this.ResolutionBehaviorDropDown.SelectedValue == "show" ? NodeResolutionBehaviors.Show : NodeResolutionBehaviors.Undefined;
             var aggregationMode = this.AggregationModeDropDown.SelectedValue == "search" ? AggregationModes.Search : AggregationModes.Direct;
 
             // save configuration
@@ -301,7 +301,7 @@ namespace Quabeno.RalbeTec.Pages
                 LastUpdate = DateTime.UtcNow,
                 Activated = this.ActivatedCheckBox.Checked,
                 CacheTimeout = cacheTimeout,
-                ResolutionBehavior = resolutieBehavior,
+                ResolutionBehavior = resolutionBehavior,
                 AggregationMode = aggregationMode,
                 Inherits = inherits,
                 InheritanceScope = inheritsScope,

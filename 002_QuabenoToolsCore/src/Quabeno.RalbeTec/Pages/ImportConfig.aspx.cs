@@ -160,20 +160,20 @@ namespace Quabeno.RalbeTec.Pages
                     scopeConfig.InheritanceGuid = contextWeb.Site.WebApplication.Farm.Id;
                     break;
                 case Scopes.WebApplication:
-                    SPWebApplication targeWebApp = contextWeb.Site.WebApplication.Farm.GetObject(scopeConfig.InheritanceGuid) as SPWebApplication;
-                    if (targeWebApp == null)
+                    SPWebApplication targetWebApp = contextWeb.Site.WebApplication.Farm.GetObject(scopeConfig.InheritanceGuid) as SPWebApplication;
+                    if (targetWebApp == null)
                     {
                         return LocalizationService.Instance.GetLocalizedString("Pages_ImportConfig_Error_TargetWebAppNotFound");
                     }
 
                     // Check if for WebApp config: If the configured inheritance is the webapp itself and the import target is also this webapp.
-                    if (scope == Scopes.WebApplication && targeWebApp.Id == scopeId)
+                    if (scope == Scopes.WebApplication && targetWebApp.Id == scopeId)
                     {
                         return LocalizationService.Instance.GetLocalizedString("Pages_ImportConfig_Error_TargetWebAppIsCurrent");
                     }
 
                     // Check if for WebApp config: If the target webapp inherits from the current webapp (will create a loop).
-                    if (scope == Scopes.WebApplication && ScopeConfigService.IsCircularInheritance(scopeId, targeWebApp))
+                    if (scope == Scopes.WebApplication && ScopeConfigService.IsCircularInheritance(scopeId, targetWebApp))
                     {
                         return LocalizationService.Instance.GetLocalizedString("Pages_ImportConfig_Error_TargetWebAppCircularInheritance");
                     }
