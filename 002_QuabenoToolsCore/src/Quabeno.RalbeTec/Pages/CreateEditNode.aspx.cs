@@ -277,16 +277,16 @@ namespace Quabeno.RalbeTec.Pages
 
                 if (currentEntry.Localizations != null && this.nodeNameLocalizations != null && this.nodeUrlLocalizations != null)
                 {
-                    foreach (NavigationEntryLocalization l in currentEntry.Localizations)
+                    foreach (NavigationEntryLocalization localization in currentEntry.Localizations)
                     {
-                        if (this.nodeNameLocalizations.ContainsKey(l.LCID))
+                        if (this.nodeNameLocalizations.ContainsKey(localization.LCID))
                         {
-                            this.nodeNameLocalizations[l.LCID].Text = l.Title ?? string.Empty;
+                            this.nodeNameLocalizations[localization.LCID].Text = localization.Title ?? string.Empty;
                         }
 
-                        if (this.nodeUrlLocalizations.ContainsKey(l.LCID))
+                        if (this.nodeUrlLocalizations.ContainsKey(localization.LCID))
                         {
-                            this.nodeUrlLocalizations[l.LCID].Text = l.Url ?? string.Empty;
+                            this.nodeUrlLocalizations[localization.LCID].Text = localization.Url ?? string.Empty;
                         }
                     }
                 }
