@@ -20,9 +20,9 @@ namespace Quabeno.TalviNia
             {
                 return string.Format("{0:0.00}", size / 1073741824) + " GB";
             }
-            else if (size > 1048576)
+            else if (size > Constants.MegaByteInBytes)
             {
-                return string.Format("{0:0.00}", size / 1048576) + " MB";
+                return string.Format("{0:0.00}", size / Constants.MegaByteInBytes) + " MB";
             }
             else if (size > 1024)
             {

@@ -66,7 +66,7 @@ namespace Quabeno.TalviNia.Extensions
                 return "∞";
 
             // Convert to MegaBytes with 1024 * 1024 = BytesToMegaBytes = 1048576
-            float value = (float)(entity.StorageLimit - entity.StorageUsage) / 1048576;
+            float value = (float)(entity.StorageLimit - entity.StorageUsage) / Constants.MegaByteInBytes;
 
             if (value < 0)
                 return "0 MB";
@@ -76,7 +76,7 @@ namespace Quabeno.TalviNia.Extensions
         public static string GetStorageLimitDisplayString(this ShareEntity entity)
         {
             // Convert to MegaBytes with 1024 * 1024 = BytesToMegaBytes
-            float value = (float)(entity.StorageLimit ?? -1) / 1048576;
+            float value = (float)(entity.StorageLimit ?? -1) / Constants.MegaByteInBytes;
 
             if (value < 0)
                 return "∞";
@@ -86,7 +86,7 @@ namespace Quabeno.TalviNia.Extensions
         public static string GetStorageUsageDisplayString(this ShareEntity entity)
         {
             // Convert to MegaBytes with 1024 * 1024 = BytesToMegaBytes
-            float value = (float)entity.StorageUsage / 1048576;
+            float value = (float)entity.StorageUsage / Constants.MegaByteInBytes;
 
             if (value < 0)
                 return "0 MB";
@@ -156,7 +156,7 @@ namespace Quabeno.TalviNia.Extensions
         }
         public static long GetMinimalQuota(this ShareEntity entity, SPWeb web)
         {
-            return entity.GetAssignedFolder(web).GetSize() + (1 * 1048576);
+            return entity.GetAssignedFolder(web).GetSize() + (1 * Constants.MegaByteInBytes);
         }
         public static long GetMinimalQuota(this ShareEntity entity, SPFolder folder)
         {
@@ -167,7 +167,7 @@ namespace Quabeno.TalviNia.Extensions
         }
         public static int GetMinimalQuotaInMegaByte(this ShareEntity entity, SPFolder folder)
         {
-            return (int)Math.Ceiling((float)entity.GetMinimalQuota(folder) / 1048576);
+            return (int)Math.Ceiling((float)entity.GetMinimalQuota(folder) / Constants.MegaByteInBytes);
         }
         public static string ResolveCalculatedValue(this string value)
         {

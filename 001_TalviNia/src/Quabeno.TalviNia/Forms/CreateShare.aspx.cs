@@ -378,7 +378,7 @@ namespace Quabeno.TalviNia.Forms
                         {
                             // Check if the quota is too small.
                             long minimalQuota = entity.GetMinimalQuota(folder);
-                            quotaLimit = quotaLimit * 1048576;
+                            quotaLimit = quotaLimit * Constants.MegaByteInBytes;
 
                             if (quotaLimit < minimalQuota)
                             {
@@ -659,7 +659,7 @@ namespace Quabeno.TalviNia.Forms
                         quota = quota * 1024;
                     }
 
-                    quota = quota * 1048576;
+                    quota = quota * Constants.MegaByteInBytes;
                 }
             }
 
@@ -1148,11 +1148,11 @@ namespace Quabeno.TalviNia.Forms
                     foreach (var postedFile in this.UploadFilesInput.PostedFiles)
                     {
                         var redirectUrl = string.Empty;
-                        if (postedFile.ContentLength >= 2147483648)
+                        if (postedFile.ContentLength >= Constants.UploadLimitFileSize)
                         {
                             success = false;
                         }
-                        else if (postedFile.ContentLength >= (524288000))
+                        else if (postedFile.ContentLength >= (Constants.LongOperationSizeThreshold))
                         {
                             if (success)
                             {

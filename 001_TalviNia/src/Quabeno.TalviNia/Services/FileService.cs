@@ -82,7 +82,7 @@ namespace Quabeno.TalviNia.Services
                     page.Response.ContentType = "application/octet-stream";
                     page.Response.AddHeader("Content-Length", fileSize.ToString());
                     page.Response.AddHeader("Content-Disposition", "attachment; filename=\"" + fileName + "\"; filename*=UTF-8''" + Uri.EscapeDataString(fileName));
-                    dataStream.CopyTo(page.Response.OutputStream, 8192);
+                    dataStream.CopyTo(page.Response.OutputStream, Constants.DownloadBufferSize);
                     page.Response.Flush();
                     dataStream.Dispose();
                     page.Response.End();
@@ -391,11 +391,11 @@ namespace Quabeno.TalviNia.Services
                     
                     LoggingService.Instance.LogMedium("Target filename will be \"" + fileName + "\"");
 
-                    if (file.ContentLength < 524288000)
+                    if (file.ContentLength < Constants.LongOperationSizeThreshold)
                     {
                         // Upload Directly (To prevent an exception for smaller files being uploaded to the staging library;
                         // see http://stackoverflow.com/questions/6202727/crossproccontext-error-iis7-with-wss3-long-running-operation
-                        LoggingService.Instance.LogMedium("Uploading file directly, because content length (" + file.ContentLength + ") is less than the long operation threshold (" + 524288000 + ")");
+                        LoggingService.Instance.LogMedium("Uploading file directly, because content length (" + file.ContentLength + ") is less than the long operation threshold (" + Constants.LongOperationSizeThreshold + ")");
                         if (userCanOverwrite)
                         {
                             LoggingService.Instance.LogMedium("Adding file and overwriting if necessary");
@@ -431,7 +431,7 @@ namespace Quabeno.TalviNia.Services
                         // Upload executed by an authenticated user
                         // Can't use an long operation, since users have no elevated access on the sharepoint lists!
                         // FIXED: using elevated access for adding the file to the library (overwrite if necessary)
-                        LoggingService.Instance.LogMedium("Uploading as long operation, because content length (" + file.ContentLength + ") is larger than the long operation threshold (" + 524288000 + ")");
+                        LoggingService.Instance.LogMedium("Uploading as long operation, because content length (" + file.ContentLength + ") is larger than the long operation threshold (" + Constants.LongOperationSizeThreshold + ")");
                         using (SPLongOperation operation = new SPLongOperation(page))
                         {
                             try
