@@ -15,7 +15,7 @@ namespace Quabeno.TalviNia.Extensions
             if (entity.StorageLimit.HasValue && entity.StorageLimit.Value >= 0)
                 return (entity.StorageLimit.Value / 1024 / 1024); // 1024 * 1024 = BytesToMegaBytes = 1048576
 
-            return -1;
+            return Constants.Unlimited;
         }
         /// <summary>
         /// Gets the storage limit remaining.
@@ -39,11 +39,11 @@ namespace Quabeno.TalviNia.Extensions
                 return (entity.Limit.Value - entity.Usage);
             }
 
-            return -1;
+            return Constants.Unlimited;
         }
         public static string GetLimitRemainingDisplayString(this ShareEntity entity)
         {
-            if (entity.Limit == -1)
+            if (entity.Limit == Constants.Unlimited)
                 return "∞";
 
             int value = entity.GetLimitRemaining();
@@ -62,7 +62,7 @@ namespace Quabeno.TalviNia.Extensions
         }
         public static string GetStorageLimitRemainingDisplayString(this ShareEntity entity)
         {
-            if (entity.StorageLimit == null || entity.StorageLimit == -1)
+            if (entity.StorageLimit == null || entity.StorageLimit == Constants.Unlimited)
                 return "∞";
 
             // Convert to MegaBytes with 1024 * 1024 = BytesToMegaBytes = 1048576
@@ -76,7 +76,7 @@ namespace Quabeno.TalviNia.Extensions
         public static string GetStorageLimitDisplayString(this ShareEntity entity)
         {
             // Convert to MegaBytes with 1024 * 1024 = BytesToMegaBytes
-            float value = (float)(entity.StorageLimit ?? -1) / Constants.MegaByteInBytes;
+            float value = (float)(entity.StorageLimit ?? Constants.Unlimited) / Constants.MegaByteInBytes;
 
             if (value < 0)
                 return "∞";
@@ -197,7 +197,7 @@ namespace Quabeno.TalviNia.Extensions
                 return valid;
 
             // Share is Valid if LimitRemaining greater 0 or -1 which means unlimited
-            valid &= (entity.GetLimitRemaining() > 0 || entity.GetLimitRemaining() == -1);
+            valid &= (entity.GetLimitRemaining() > 0 || entity.GetLimitRemaining() == Constants.Unlimited);
 
             return valid;
         }

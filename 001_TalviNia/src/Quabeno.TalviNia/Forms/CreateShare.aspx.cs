@@ -202,7 +202,7 @@ namespace Quabeno.TalviNia.Forms
                         }
                         else
                         {
-                            entity.StorageLimit = -1;
+                            entity.StorageLimit = Constants.Unlimited;
                         }
 
                         if (this.DownloadLimitUnlimitedTrigger.Checked == false)
@@ -214,12 +214,12 @@ namespace Quabeno.TalviNia.Forms
                             }
                             else
                             {
-                                entity.Limit = -1;
+                                entity.Limit = Constants.Unlimited;
                             }
                         }
                         else
                         {
-                            entity.Limit = -1;
+                            entity.Limit = Constants.Unlimited;
                         }
 
                         if (Configuration.MaxDaysUntilExpiry != null && this.ExpiryDateControl.IsDateEmpty)
@@ -728,7 +728,7 @@ namespace Quabeno.TalviNia.Forms
                 {
                     text = Configuration.MaxDownloadCount.Value.ToString();
                 }
-                else if (entity.Limit != null && entity.Limit.Value == -1 && Configuration.MaxDownloadCount != null)
+                else if (entity.Limit != null && entity.Limit.Value == Constants.Unlimited && Configuration.MaxDownloadCount != null)
                 {
                     text = Configuration.MaxDownloadCount.Value.ToString();
                 }
@@ -738,7 +738,7 @@ namespace Quabeno.TalviNia.Forms
                 }
 
                 this.DownloadLimit.Text = text;
-                this.DownloadLimitUnlimitedTrigger.Checked = entity.Limit == -1;
+                this.DownloadLimitUnlimitedTrigger.Checked = entity.Limit == Constants.Unlimited;
             }
 
             if (Configuration.MaxQuota != null)
@@ -763,7 +763,7 @@ namespace Quabeno.TalviNia.Forms
                 {
                     text = Configuration.MaxQuota.Value.ToString();
                 }
-                else if (entity.StorageLimit != null && entity.StorageLimit.Value == -1 && Configuration.MaxQuota != null)
+                else if (entity.StorageLimit != null && entity.StorageLimit.Value == Constants.Unlimited && Configuration.MaxQuota != null)
                 {
                     text = Configuration.MaxQuota.Value.ToString();
                 }
@@ -774,7 +774,7 @@ namespace Quabeno.TalviNia.Forms
                 }
 
                 this.Quota.Text = text;
-                this.QuotaUnlimitedTrigger.Checked = entity.StorageLimit == -1;
+                this.QuotaUnlimitedTrigger.Checked = entity.StorageLimit == Constants.Unlimited;
             }
         }
 
@@ -1136,7 +1136,7 @@ namespace Quabeno.TalviNia.Forms
 
                     if (shareEntity.GetStorageLimitRemaining() < totalSize)
                     {
-                        if (shareEntity.StorageLimit != -1)
+                        if (shareEntity.StorageLimit != Constants.Unlimited)
                         {
                             FormValidationLabel.Text = LocalizationService.Instance.GetLocalizedString("Forms_Download_Error_FileTooBig");
                             return;
@@ -1200,7 +1200,7 @@ namespace Quabeno.TalviNia.Forms
                     }
 
                     folder = FolderService.GetFolder(web, this.FolderGuid);
-                    shareEntity.UpdateUploadQuota(web, this.QuotaUnlimitedTrigger.Checked ? -1 : this.CalculateQuotaFromTextfield());
+                    shareEntity.UpdateUploadQuota(web, this.QuotaUnlimitedTrigger.Checked ? Constants.Unlimited : this.CalculateQuotaFromTextfield());
 
                     GenerateFileList(folder);
                     BuildFileList(UploadedFilesList, FileModes.Manage);
@@ -1260,7 +1260,7 @@ namespace Quabeno.TalviNia.Forms
                 {
                     var shareEntity = RepositoryService.GetEntityFromFolder(folder);
                     DeleteSelectedFiles(folder, shareEntity.UserHasDeletePermission);
-                    shareEntity.UpdateUploadQuota(web, this.QuotaUnlimitedTrigger.Checked ? -1 : this.CalculateQuotaFromTextfield());
+                    shareEntity.UpdateUploadQuota(web, this.QuotaUnlimitedTrigger.Checked ? Constants.Unlimited : this.CalculateQuotaFromTextfield());
                     UpdateUsedLabel(folder);
                     this.AlreadyUploadedFiles = new List<FilePointFileInfo>();
                     GenerateFileList(folder);
@@ -1285,7 +1285,7 @@ namespace Quabeno.TalviNia.Forms
                     this.ValueBarTotal.Text = entity.GetStorageLimitDisplayString() + " " + LocalizationService.Instance.GetLocalizedString("Forms_Share_Total_Title");
                     this.BarUsed.Text = entity.GetStorageUsageDisplayString() + " " + LocalizationService.Instance.GetLocalizedString("Forms_Share_Usage_Title");
                     float realUsagePercentage = 0;
-                    if (entity.StorageLimit != null && entity.StorageLimit > -1)
+                    if (entity.StorageLimit != null && entity.StorageLimit > Constants.Unlimited)
                     {
                         if (entity.StorageLimit != null && entity.StorageLimit > 0)
                         {

@@ -131,9 +131,9 @@ namespace Quabeno.TalviNia.Forms {
                     fieldValues.Add(SPBuiltInFieldId.ContentTypeId, Constants.ContentTypeIds.SharedFolder);
                     fieldValues.Add(SPBuiltInFieldId.Title, folderId);
                     fieldValues.Add(Constants.Fields.Ids.ShareLink, DownloadLink);
-                    fieldValues.Add(Constants.Fields.Ids.Limit, -1);
+                    fieldValues.Add(Constants.Fields.Ids.Limit, Constants.Unlimited);
                     fieldValues.Add(Constants.Fields.Ids.Usage, 0);
-                    fieldValues.Add(Constants.Fields.Ids.LimitStorage, -1);
+                    fieldValues.Add(Constants.Fields.Ids.LimitStorage, Constants.Unlimited);
                     fieldValues.Add(Constants.Fields.Ids.UsageStorage, 0);
                     fieldValues.Add(Constants.Fields.Ids.AllowDownloads, true);
                     fieldValues.Add(Constants.Fields.Ids.AllowUploads, false);

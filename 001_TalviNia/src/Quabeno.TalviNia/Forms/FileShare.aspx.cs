@@ -920,7 +920,7 @@ namespace Quabeno.TalviNia.Forms
 
                                 this.Entity.UpdateFolderSize(web);
 
-                                if (this.Entity.StorageLimit != -1)
+                                if (this.Entity.StorageLimit != Constants.Unlimited)
                                 {
                                     this.UploadLimit.Text = this.Entity.GetStorageLimitRemainingDisplayString();
                                 }
@@ -988,7 +988,7 @@ namespace Quabeno.TalviNia.Forms
                     {
                         SPFolder folder = this.Entity.GetAssignedFolder(web);
                         var difference = this.Entity.StorageLimit.Value - (folder.GetSize() + fileSize);
-                        if (difference >= 0 || this.Entity.StorageLimit == -1)
+                        if (difference >= 0 || this.Entity.StorageLimit == Constants.Unlimited)
                         {
                             isAllowed = true;
                         }
@@ -1018,7 +1018,7 @@ namespace Quabeno.TalviNia.Forms
                 this.ExecuteAction((SPSite site, SPWeb web) =>
                 {
                     int difference = this.Entity.Limit.Value - (this.Entity.Usage + fileCount);
-                    if (difference < 0 && this.Entity.Limit != -1)
+                    if (difference < 0 && this.Entity.Limit != Constants.Unlimited)
                     {
                         // the remaining download limit is exhausted
                         this.DisplayInfoStatus(LocalizationService.Instance.GetLocalizedString("Forms_Download_Error_TooManyDownloads"), false, "error");
@@ -1027,7 +1027,7 @@ namespace Quabeno.TalviNia.Forms
                     {
                         // success
                         this.DisplayInfoStatus(LocalizationService.Instance.GetLocalizedString("Forms_Download_Status_FileDownloaded"), false, "info");
-                        if (this.Entity.Limit != -1)
+                        if (this.Entity.Limit != Constants.Unlimited)
                         {
                             this.DownloadLimit.Text = difference.ToString();
                         }
@@ -1064,7 +1064,7 @@ namespace Quabeno.TalviNia.Forms
                             // Increment usage (for statistics)
                             this.Entity.Usage += 1;
 
-                            if (this.Entity.GetLimitRemaining() < 0 && this.Entity.Limit != -1)
+                            if (this.Entity.GetLimitRemaining() < 0 && this.Entity.Limit != Constants.Unlimited)
                             {
                                 string errorString = LocalizationService.Instance.GetLocalizedString("Forms_Download_Error_DownloadLimitReached");
 

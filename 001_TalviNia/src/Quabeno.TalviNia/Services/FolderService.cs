@@ -270,7 +270,7 @@ namespace Quabeno.TalviNia.Services
                     return SharingStatus.Expired;
                 }
             }
-            if (entity.Limit != null && entity.Limit > -1 && entity.GetLimitRemaining() <= 0)
+            if (entity.Limit != null && entity.Limit > Constants.Unlimited && entity.GetLimitRemaining() <= 0)
             {
                 if (disableShare)
                     ChangeShareStatus(web, entity, false, false);

@@ -367,7 +367,7 @@ namespace Quabeno.TalviNia.Services
             // download limit
             var downloadLimitRow = string.Empty;
             var downloadRemaining = entity.GetLimitRemaining() <= 0
-                && entity.Limit != -1 ?
+                && entity.Limit != Constants.Unlimited ?
                     LocalizationService.Instance.GetLocalizedString("Mails_Status_LimitReached", lcid) :
                     entity.GetLimitRemainingDisplayString();
 
@@ -382,7 +382,7 @@ namespace Quabeno.TalviNia.Services
             if (entity.AllowUploads)
             {
                 var uploadRemaining = entity.GetStorageLimitRemaining() <= 0
-                    && entity.StorageLimit != -1L ?
+                    && entity.StorageLimit != Constants.Unlimited ?
                         LocalizationService.Instance.GetLocalizedString("Mails_Status_LimitReached", lcid) :
                         entity.GetStorageLimitRemainingDisplayString();
 
