@@ -769,8 +769,8 @@ namespace Quabeno.TalviNia.Forms
                 }
                 else if (entity.StorageLimit != null)
                 {
-                    var bytes = entity.GetStorageLimitInMegaByte();
-                    text = bytes.ToString();
+                    var megaBytes = entity.GetStorageLimitInMegaByte();
+                    text = megaBytes.ToString();
                 }
 
                 this.Quota.Text = text;

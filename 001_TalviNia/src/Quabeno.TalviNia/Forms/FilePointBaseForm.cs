@@ -179,8 +179,8 @@ namespace Quabeno.TalviNia.Forms {
                 }
 
 
-            } catch (Exception exk) {
-                LoggingService.Instance.LogUnexpected("Can't create mail body. " + exk.ToString());
+            } catch (Exception ex) {
+                LoggingService.Instance.LogUnexpected("Can't create mail body. " + ex.ToString());
             }
             return false;
         }

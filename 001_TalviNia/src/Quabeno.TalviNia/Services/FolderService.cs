@@ -89,7 +89,7 @@ namespace Quabeno.TalviNia.Services
         {
             if (web != null)
             {
-                var delResults = new List<string>();
+                var remainingShareNames = new List<string>();
                 var repo = RepositoryService.CreateShareRepository(web);
                 if (repo != null)
                 {
@@ -99,7 +99,7 @@ namespace Quabeno.TalviNia.Services
                         var sendResult = false;
                         if (!CheckAndDeleteShare(web, item))
                         {
-                            delResults.Add(item.FolderName);
+                            remainingShareNames.Add(item.FolderName);
                             var status = CheckShareStatus(web, item, false);
                             if (status != SharingStatus.Active
                                 && status != SharingStatus.Disabled
@@ -139,7 +139,7 @@ namespace Quabeno.TalviNia.Services
                                 for (int i = 0; i < groupsToDelete.Length; i++)
                                 {
                                     var group = groupsToDelete[i];
-                                    if (!delResults.Any(gn => group.Name.Contains(gn)))
+                                    if (!remainingShareNames.Any(gn => group.Name.Contains(gn)))
                                     {
                                         elvWeb.SiteGroups.RemoveByID(group.ID);
                                         changesNeeded = true;

@@ -424,8 +424,8 @@ namespace Quabeno.TalviNia.Services
 
             if (deleteDays >= 0 && entity.IsExpired())
             {
-                var checkedEntity = FolderService.CheckShareStatus(web, entity, false);
-                var deletionDate = FolderService.CalculateDeletionDate(checkedEntity, configuration, entity);
+                var sharingStatus = FolderService.CheckShareStatus(web, entity, false);
+                var deletionDate = FolderService.CalculateDeletionDate(sharingStatus, configuration, entity);
                 var header = LocalizationService.Instance.GetLocalizedString("Mails_Header_DaysUntilDeletion", lcid);
                 var value = deletionDate.HasValue ? deletionDate.Value.Date.ToString("d", cultureInfo) : string.Empty;
 

@@ -292,11 +292,11 @@ namespace Quabeno.TalviNia.Services
 					{
 						if (listExistsAction != null)
 						{
-							var taxList = webUrlWeb.GetList(absoluteListUrl);
-							if (taxList != null)
+							var list = webUrlWeb.GetList(absoluteListUrl);
+							if (list != null)
 							{
 								listFound = true;
-								listExistsAction(taxList);
+								listExistsAction(list);
 							}
 						}
 					}

@@ -120,16 +120,16 @@ namespace Quabeno.TalviNia.Services {
                         sharedFolderCT.Update();
                     }
 
-                    SPContentTypeId exchangeShareCTID = shareList.ContentTypes.BestMatch(Constants.ContentTypeIds.SharedFolder);
-                    SPContentType exchangeShareCT = shareList.ContentTypes[exchangeShareCTID];
-                    if (!exchangeShareCT.Fields.ContainsField(expFld.InternalName)) {
+                    SPContentTypeId listSharedFolderCTID = shareList.ContentTypes.BestMatch(Constants.ContentTypeIds.SharedFolder);
+                    SPContentType listSharedFolderCT = shareList.ContentTypes[listSharedFolderCTID];
+                    if (!listSharedFolderCT.Fields.ContainsField(expFld.InternalName)) {
                         if (!shareList.Fields.ContainsField(expFld.InternalName)) {
                             shareList.Fields.Add(expFld);
                             shareList.Update();
                         }
 
-                        exchangeShareCT.FieldLinks.Add( new SPFieldLink(expFld) );
-                        exchangeShareCT.Update();
+                        listSharedFolderCT.FieldLinks.Add( new SPFieldLink(expFld) );
+                        listSharedFolderCT.Update();
                     }
                     
 

@@ -192,9 +192,9 @@ namespace Quabeno.TalviNia.WebParts
                 LinkButton b = (LinkButton)sender;
                 if (b.ID.Contains("ViewID_"))
                 {
-                    string guid = b.ID.Split(new string[] { "ViewID_" }, StringSplitOptions.None)[1];
+                    string viewIdString = b.ID.Split(new string[] { "ViewID_" }, StringSplitOptions.None)[1];
                     Guid viewid = Guid.Empty;
-                    if (Guid.TryParse(guid, out viewid))
+                    if (Guid.TryParse(viewIdString, out viewid))
                     {
                         b.CssClass += " selected";
                         CreateShareTable(GetSharesByView(viewid));
@@ -533,20 +533,20 @@ namespace Quabeno.TalviNia.WebParts
             if (sender is LinkButton)
             {
                 LinkButton lb = (LinkButton)sender;
-                string guidstring = lb.ID.Split(new string[] { "deleteItem_" }, StringSplitOptions.None)[1];
+                string itemIdString = lb.ID.Split(new string[] { "deleteItem_" }, StringSplitOptions.None)[1];
                 int itemId = 0;
-                if (int.TryParse(guidstring, out itemId))
+                if (int.TryParse(itemIdString, out itemId))
                 {
                     if (itemId > 0)
                     {
-                        FilePointBaseForm.ExecuteInFilePointWeb((w, u) =>
+                        FilePointBaseForm.ExecuteInFilePointWeb((web, user) =>
                         {
-                            var repo = RepositoryService.CreateShareRepository(w);
+                            var repo = RepositoryService.CreateShareRepository(web);
                             var share = repo.GetEntityById(itemId);
                             if (share != null && share.UserHasDeletePermission)
                             {
                                 repo.Delete(share);
-                                FolderService.RemoveGroupsOfShare(w, share.GetFolderId());
+                                FolderService.RemoveGroupsOfShare(web, share.GetFolderId());
                                 CreateShareTable(GetSharesByView(CurrentView));
                             }
                         });
