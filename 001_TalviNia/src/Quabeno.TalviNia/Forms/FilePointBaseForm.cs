@@ -324,10 +324,9 @@ namespace Quabeno.TalviNia.Forms {
             if (String.IsNullOrWhiteSpace(sourceUrl) || !IsLocalRedirectUrl(sourceUrl)) {
                 sourceUrl = this.RedirectUrl;
             }
-            string url = sourceUrl;
             string sourceParameter = HttpUtility.UrlEncode(Convert.ToString(this.RedirectUrl));
-            string sourceString = url.Contains("?") ? "&Source=" + sourceParameter : "?Source=" + sourceParameter;
-            string redirectTo = url + sourceString;
+            string sourceString = sourceUrl.Contains("?") ? "&Source=" + sourceParameter : "?Source=" + sourceParameter;
+            string redirectTo = sourceUrl + sourceString;
             this.Redirect(redirectTo, true);
         }
 

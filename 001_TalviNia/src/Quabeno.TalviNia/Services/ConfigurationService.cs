@@ -11,18 +11,16 @@ namespace Quabeno.TalviNia.Services
         public static string GetFilePointLibraryWebUrl(SPWeb web)
         {
             string url = string.Empty;
-            string fpweb = string.Empty;
 
             web.RunAsElevatedUnsafeUpdate((elvSite, elvWeb) =>
             {
                 var farm = elvSite.WebApplication.Farm;
                 url = Convert.ToString(farm.Properties["lsfp_libraryweb"]);
-                fpweb = url;
             });
 
-            if (!string.IsNullOrWhiteSpace(fpweb))
+            if (!string.IsNullOrWhiteSpace(url))
             {
-                return fpweb;
+                return url;
             }
 
             return string.Empty;
