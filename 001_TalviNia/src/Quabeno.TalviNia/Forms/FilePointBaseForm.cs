@@ -131,9 +131,9 @@ namespace Quabeno.TalviNia.Forms {
                     fieldValues.Add(SPBuiltInFieldId.ContentTypeId, Constants.ContentTypeIds.SharedFolder);
                     fieldValues.Add(SPBuiltInFieldId.Title, folderId);
                     fieldValues.Add(Constants.Fields.Ids.ShareLink, DownloadLink);
-                    fieldValues.Add(Constants.Fields.Ids.Limit, -1);
+                    fieldValues.Add(Constants.Fields.Ids.Limit, Constants.Unlimited);
                     fieldValues.Add(Constants.Fields.Ids.Usage, 0);
-                    fieldValues.Add(Constants.Fields.Ids.LimitStorage, -1);
+                    fieldValues.Add(Constants.Fields.Ids.LimitStorage, Constants.Unlimited);
                     fieldValues.Add(Constants.Fields.Ids.UsageStorage, 0);
                     fieldValues.Add(Constants.Fields.Ids.AllowDownloads, true);
                     fieldValues.Add(Constants.Fields.Ids.AllowUploads, false);
@@ -179,8 +179,8 @@ namespace Quabeno.TalviNia.Forms {
                 }
 
 
-            } catch (Exception exk) {
-                LoggingService.Instance.LogUnexpected("Can't create mail body. " + exk.ToString());
+            } catch (Exception ex) {
+                LoggingService.Instance.LogUnexpected("Can't create mail body. " + ex.ToString());
             }
             return false;
         }
@@ -324,10 +324,9 @@ namespace Quabeno.TalviNia.Forms {
             if (String.IsNullOrWhiteSpace(sourceUrl) || !IsLocalRedirectUrl(sourceUrl)) {
                 sourceUrl = this.RedirectUrl;
             }
-            string url = sourceUrl;
             string sourceParameter = HttpUtility.UrlEncode(Convert.ToString(this.RedirectUrl));
-            string sourceString = url.Contains("?") ? "&Source=" + sourceParameter : "?Source=" + sourceParameter;
-            string redirectTo = url + sourceString;
+            string sourceString = sourceUrl.Contains("?") ? "&Source=" + sourceParameter : "?Source=" + sourceParameter;
+            string redirectTo = sourceUrl + sourceString;
             this.Redirect(redirectTo, true);
         }
 

@@ -367,7 +367,7 @@ namespace Quabeno.TalviNia.Services
             // download limit
             var downloadLimitRow = string.Empty;
             var downloadRemaining = entity.GetLimitRemaining() <= 0
-                && entity.Limit != -1 ?
+                && entity.Limit != Constants.Unlimited ?
                     LocalizationService.Instance.GetLocalizedString("Mails_Status_LimitReached", lcid) :
                     entity.GetLimitRemainingDisplayString();
 
@@ -382,7 +382,7 @@ namespace Quabeno.TalviNia.Services
             if (entity.AllowUploads)
             {
                 var uploadRemaining = entity.GetStorageLimitRemaining() <= 0
-                    && entity.StorageLimit != -1L ?
+                    && entity.StorageLimit != Constants.Unlimited ?
                         LocalizationService.Instance.GetLocalizedString("Mails_Status_LimitReached", lcid) :
                         entity.GetStorageLimitRemainingDisplayString();
 
@@ -424,8 +424,8 @@ namespace Quabeno.TalviNia.Services
 
             if (deleteDays >= 0 && entity.IsExpired())
             {
-                var checkedEntity = FolderService.CheckShareStatus(web, entity, false);
-                var deletionDate = FolderService.CalculateDeletionDate(checkedEntity, configuration, entity);
+                var sharingStatus = FolderService.CheckShareStatus(web, entity, false);
+                var deletionDate = FolderService.CalculateDeletionDate(sharingStatus, configuration, entity);
                 var header = LocalizationService.Instance.GetLocalizedString("Mails_Header_DaysUntilDeletion", lcid);
                 var value = deletionDate.HasValue ? deletionDate.Value.Date.ToString("d", cultureInfo) : string.Empty;
 
