@@ -12,14 +12,14 @@ namespace Quabeno.Tools.SharePoint.Extensions
 		public static void ApplyRegionalSettings(this DateTimeControl control, SPWeb currentWeb)
 		{
 			var regional = currentWeb.RegionalSettings;
-			control.Calendar = (SPCalendarType) (int) regional.CalendarType;
+			control.Calendar = (SPCalendarType) regional.CalendarType;
 			control.LocaleId = (int) regional.LocaleId;
-			control.TimeZoneID = (int) regional.TimeZone.ID;
+			control.TimeZoneID = regional.TimeZone.ID;
 			control.UseTimeZoneAdjustment = false;
-			control.HijriAdjustment = (int) regional.AdjustHijriDays;
+			control.HijriAdjustment = regional.AdjustHijriDays;
 			control.HoursMode24 = regional.Time24;
 			control.FirstDayOfWeek = (int) regional.FirstDayOfWeek;
-			control.FirstWeekOfYear = (int) regional.FirstWeekOfYear;
+			control.FirstWeekOfYear = regional.FirstWeekOfYear;
 			control.ShowWeekNumber = regional.ShowWeeks;
 
 			if (currentWeb.ServerRelativeUrl != "/")
